@@ -1,0 +1,10 @@
+namespace Mobile.Core
+{
+    public static class CurrencyCodes
+    {
+
+        public const string DollarsUS = "usd";
+
+    }
+
+}

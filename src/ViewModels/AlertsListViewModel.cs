@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Mobile.Core.Models;
+using Xamarin.Forms;
+
+namespace Mobile.Core.ViewModels
+{
+	/// <summary>
+	/// Loads the member's wall feed in pages of RowCount items, keyed by date.
+	/// </summary>
+	public class AlertsListViewModel : ViewModel
+	{
+		private List<CustomerWallItem> _walitems;
+		private DateTime _startDate;
+		private int _lastID;
+		private bool _isPaginationBusy;
+
+		public int RowCount = 25;
+
+		#region Data
+
+		public AlertsListViewModel()
+		{
+			WallItems = new List<CustomerWallItem>();
+			// EndOfDay makes the first request include all of today's entries.
+			StartDate = DateTime.Now.EndOfDay();
+		}
+
+		public List<CustomerWallItem> WallItems
+		{
+			get { return _walitems; }
+			set
+			{
+				if (_walitems == value)
+					return;
+
+				_walitems = value;
+				OnPropertyChanged("WallItems");
+			}
+		}
+
+		public DateTime StartDate
+		{
+			get { return _startDate; }
+			set
+			{
+				if (DateTime.Equals(_startDate, value))
+					return;
+
+				_startDate = value;
+				OnPropertyChanged("StartDate");
+			}
+		}
+
+		public int LastID
+		{
+			get { return _lastID; }
+			set
+			{
+				if (_lastID == value)
+					return;
+
+				_lastID = value;
+				OnPropertyChanged("LastID");
+			}
+		}
+
+		public event EventHandler IsPaginationBusyChanged;
+		protected virtual void OnIsPaginationBusyChanged()
+		{
+			var handler = IsPaginationBusyChanged;
+			if (handler != null)
+				handler(this, EventArgs.Empty);
+		}
+		public bool IsPaginationBusy
+		{
+			get { return _isPaginationBusy; }
+			set
+			{
+				if (_isPaginationBusy == value)
+					return;
+
+				_isPaginationBusy = value;
+				OnIsPaginationBusyChanged();
+				OnPropertyChanged("IsPaginationBusy");
+			}
+		}
+
+		#endregion
+
+		#region Methods
+
+		/// <summary>
+		/// isPagination chooses which busy flag is shown: the footer spinner for later pages, or
+		/// the full-page indicator for the first load.
+		/// </summary>
+		public async Task GetCustomerWallItemsAsync(bool isPagination = false)
+		{
+			// The busy flags drive the UI, so they are set on the main thread.
+			Device.BeginInvokeOnMainThread(() =>
+			{
+				if (isPagination)
+					IsPaginationBusy = true;
+				else
+					IsBusy = true;
+			});
+
+			var items = (await App.DataService.GetCustomerWallItemsAsync(App.Identity.CustomerID, RowCount, StartDate)).ToList();
+			var itemsSize = items.Count();
+
+			if (items.Count > 0)
+			{
+				// The next page starts from the last returned entry's date.
+				StartDate = items.Last().EntryDate;
+				LastID = items.Last().CustomerWallItemID;
+			}
+
+			var walList = items.ToList();
+			WallItems = walList;
+
+			// A short page means the feed is exhausted. Unsubscribing from CellAppearing stops
+			// scrolling from asking for more.
+			if (items.Count != RowCount)
+				MessagingCenter.Unsubscribe<Views.AlertsListItemCell, int>(this, "CellAppearing");
+
+			if (itemsSize == RowCount)
+				App.DataService.GetCustomerWallItemsAsync(App.Identity.CustomerID, RowCount, StartDate);
+
+			Device.BeginInvokeOnMainThread(() =>
+			{
+				if (isPagination)
+					IsPaginationBusy = false;
+				else
+					IsBusy = false;
+			});
+		}
+
+		#endregion
+	}
+}

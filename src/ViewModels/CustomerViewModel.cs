@@ -1,0 +1,81 @@
+using System.Threading.Tasks;
+using Mobile.Core.Models;
+
+namespace Mobile.Core.ViewModels
+{
+    public class CustomerViewModel : ViewModel
+    {
+        int _customerId;
+        Customer _customer;
+        bool? _isPersonallyEnrolled;
+
+
+        public int CustomerID
+        {
+            get
+            {
+                return _customerId;
+            }
+            set
+            {
+                if (_customerId == value)
+                    return;
+
+                _customerId = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public Customer Customer
+        {
+            get { return _customer; }
+            set
+            {
+                if (_customer == value)
+                    return;
+
+                _customer = value;
+
+                // The two derived properties read Customer, so they are notified along with it.
+                OnPropertyChanged(nameof(IsPersonallyEnrolled));
+                OnPropertyChanged(nameof(RankIdentifier));
+                OnPropertyChanged(nameof(Customer));
+            }
+        }
+
+        public bool IsPersonallyEnrolled
+        {
+            // Computed on the first read and cached. It is not reset when Customer changes later.
+            // Needs Customer non-null on the first read. A null EnrollerID counts as 0.
+            get { return (bool)(_isPersonallyEnrolled = _isPersonallyEnrolled != null ? (bool)_isPersonallyEnrolled : (Customer.EnrollerID ?? 0) == App.Identity.CustomerID); }
+        }
+
+        public string RankIdentifier
+        {
+            get
+            {
+                string rank = "";
+
+                // Empty unless the customer, its type and its rank are all present. Example: "Gold
+                // Distributor".
+                if (Customer != null && Customer.CustomerType != null && Customer.Rank != null)
+                {
+                    rank = string.Format("{0} {1}", Customer.Rank.RankDescription, Customer.CustomerType.CustomerTypeDescription);
+                }
+
+                return rank;
+            }
+        }
+
+        public async Task GetCustomerAsync()
+        {
+            IsBusy = true;
+
+            // Replaces Customer with a new instance, so the derived properties are notified. The
+            // cached enrollment flag is not recomputed.
+            Customer = await App.DataService.GetCustomerAsync(CustomerID, true, true);
+
+            IsBusy = false;
+        }
+    }
+}

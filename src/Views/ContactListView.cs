@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Mobile.Core.Services;
+using Mobile.Core.ViewModels;
+using Xamarin.Forms;
+
+namespace Mobile.Core.Views
+{
+    public class ContactListView : AuthenticatedContentPage
+    {
+        ContactListViewModel _viewModel;
+        ContactListViewModel ViewModel => _viewModel ?? (_viewModel = new ContactListViewModel());
+
+        public ContactListView(HashSet<string> uniqueLeads)
+        {
+            _viewModel = new ContactListViewModel(uniqueLeads);
+            Title = Resources.Labels.Contacts;
+            Padding = 0;
+            BackgroundColor = Color.White;
+            BindingContext = ViewModel;
+
+            ViewModel.Page = this;
+
+            // Placeholder shown until OnInitializing has loaded the contacts and builds the real
+            // layout.
+            Content = new LoadingLayout();
+        }
+
+        public ContactListView()
+            : this(new HashSet<string>())
+        {
+        }
+
+        protected override async void OnInitializing()
+        {
+            base.OnInitializing();
+            RegisterDoneToolbarItem();
+
+            try
+            {
+                await ViewModel.GetContactsAsync();
+            }
+            catch (AggregateException ex)
+            {
+                this.LogWithAlert(ex, Resources.Labels.Error_LoadingListFailed);
+            }
+
+            var searchBar = new SearchBar
+            {
+                Placeholder = Resources.Labels.SearchContacts,
+                HorizontalOptions = LayoutOptions.Fill
+            };
+
+            searchBar.SearchButtonPressed += searchBar_SearchButtonPressed;
+            searchBar.TextChanged += searchBar_TextChanged;
+
+            var listview = new ListView
+            {
+                ItemTemplate = new DataTemplate(typeof(ContactListItemCell)),
+                HasUnevenRows = true
+            };
+
+            listview.SetBinding(ItemsView<Cell>.ItemsSourceProperty, "Contacts");
+            listview.ItemTapped += async (sender, e) =>
+            {
+                var contact = e.Item as ContactViewModel;
+                if (contact == null)
+                {
+                    return;
+                }
+
+                // Tapping a contact that is already selected only deselects it, with no duplicate
+                // check.
+                if (contact.IsSelected)
+                {
+                    // Contact.Index is used as the position in Contacts, so Index must equal the
+                    // item's place in that list.
+                    ViewModel.Contacts[contact.Index].IsSelected = false;
+                    ViewModel.Contacts[contact.Index].ImageName = string.Empty;
+                    return;
+                }
+
+                // Only a possible match with an existing lead asks the user; answering No leaves
+                // the contact unselected.
+                if (ViewModel.PossibleMatch(contact))
+                {
+                    var shouldCreateLeadAndFollowUp = await DisplayAlert(Resources.Labels.Alert_DuplicateLeadFoundTitle, Resources.Labels.Alert_DuplicateLeadFoundBody, Resources.Labels.Yes, Resources.Labels.No);
+                    if (!shouldCreateLeadAndFollowUp)
+                    {
+                        return;
+                    }
+                }
+
+                // Selection sets IsSelected and the check image together; deselecting clears both.
+                ViewModel.Contacts.Where(c => c.Index == contact.Index).FirstOrDefault().IsSelected = true;
+                ViewModel.Contacts.Where(c => c.Index == contact.Index).FirstOrDefault().ImageName = "button_check.png";
+            };
+
+            var searchContainer = new StackLayout 
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Orientation = StackOrientation.Vertical,
+                Padding = new Thickness(0),
+                Spacing = 0
+            };
+
+            searchContainer.Children.Add(searchBar);
+            searchContainer.Children.Add(App.Controls.Separator());
+            searchContainer.Children.Add(listview);
+
+            Content = searchContainer;
+        }
+
+        private void searchBar_TextChanged(object sender, TextChangedEventArgs textChangedEventArgs)
+        {
+            // Filtering happens only when the search button is pressed; typing does nothing until
+            // the text is cleared, which shows the full list again.
+            if (textChangedEventArgs.NewTextValue == string.Empty)
+            {
+                if (textChangedEventArgs.OldTextValue.Length > 1)
+                {
+                    ViewModel.ResetFilter();
+                }
+                else
+                    ViewModel.ResetFilter();
+            }
+        }
+
+        private void searchBar_SearchButtonPressed(object sender, EventArgs e)
+        {
+            var searchBar = (SearchBar) sender;
+            ViewModel.FilterContacts(searchBar.Text.ToLower());
+        }
+
+        void RegisterDoneToolbarItem()
+        {
+            // Remove any existing Done item first, so running initialization again leaves only one
+            // Done button.
+            var done = ToolbarItems.FirstOrDefault(c => c.Text == Resources.Labels.Done);
+            if (done != null)
+            {
+                ToolbarItems.Remove(done);
+            }
+
+            var btn = new ToolbarItem
+            {
+                Text = Resources.Labels.Done,
+                Order = ToolbarItemOrder.Primary,
+                Icon = "toolbar_check.png",
+            };
+            // The Done command resolves against the page's BindingContext, the view model.
+            btn.SetBinding(MenuItem.CommandProperty, "DoneCommand");
+            ToolbarItems.Add(btn);
+        }
+    }
+}
