@@ -13,7 +13,7 @@ namespace Mobile.Core.Cryptography
         public object Key { get; set; }
 
         public Token()
-            : this(App.ApiConfiguration.MobileSilentLoginToken)
+            : this(App.SolneniaApiConfiguration.MobileSilentLoginToken)
         {
         }
 

@@ -1,10 +1,9 @@
-using Exigo.WebService;
 using TeltaLor;
 
 namespace Mobile.Core.Settings {
 
     /// <summary>Represents an api configuration for the demonstration environment.</summary>
-    public class ExigoDemoApiConfiguration : IExigoApiConfiguration {
+    public class ExigoDemoApiConfiguration : ISolneniaApiConfiguration {
 
         /// <summary>Initializes a new instance of the Mobile.Core.Settings.ExigoDemoApiConfiguration class.</summary>
         /// <remarks>Values given correspond to the Exigo demonstration environment.</remarks>

@@ -383,12 +383,12 @@ namespace Mobile.Core.Views
 				eventArea.BackgroundColor = Color.FromHex("ff8c00");
 			}
 			// Rule 2: Corporate Order
-			else if (App.ExigoApiConfiguration.CorporateCustomerId == item.CustomerID)
+			else if (App.SolneniaApiConfiguration.CorporateCustomerId == item.CustomerID)
 			{
 				eventArea.BackgroundColor = Color.FromHex("0099ff");
 			}
 			// Rule 3: Other Distributor Order
-			else if (App.ExigoApiConfiguration.CorporateCustomerId != item.CustomerID && App.Identity.CustomerID != item.CustomerID)
+			else if (App.SolneniaApiConfiguration.CorporateCustomerId != item.CustomerID && App.Identity.CustomerID != item.CustomerID)
 			{
 				eventArea.BackgroundColor = Color.FromHex("58b058");
 			}
