@@ -6,7 +6,7 @@ namespace Mobile.Core.Caching
     public static class DataCacheExtensions
     {
 
-        private static readonly IDataCache Service = new DataCacheService();
+        private static IDataCache Service => App.Cache;
 
         public static IDataCache DataCache(this IDataService dataService)
         {

@@ -24,8 +24,8 @@ namespace Mobile.Core.Caching
         {
             App.Sqlite.Execute<DataCacheBlob>(db =>
             {
-                var expirationDate = DateTime.Now.AddSeconds(-DataCacheConfig.SecondsToLive);
-                var cachedItems = db.Table<DataCacheBlob>().Where(c => c.CreatedDate < expirationDate).ToList();
+                // Each blob expires by its own TTL; a TTL of 0 or less never expires.
+                var cachedItems = db.Table<DataCacheBlob>().Where(c => c.TTL > 0).ToList().Where(c => c.CreatedDate.AddSeconds(c.TTL) <= DateTime.Now).ToList();
 
                 cachedItems
                     .ForEach(blob => db.Delete(blob));

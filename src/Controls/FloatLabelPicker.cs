@@ -39,6 +39,7 @@ namespace Mobile.Core.Controls
                 .Bind(Picker.SelectedIndexProperty, nameof(SelectedIndex))
                 .Bind(ListPicker<T>.SelectedItemProperty, nameof(SelectedItem))
                 .Bind(ListPicker<T>.SelectedValueProperty, nameof(SelectedValue))
+                .Bind(Picker.TitleProperty, nameof(Placeholder))
                 .Bind(IsEnabledProperty, nameof(IsEnabled));
 
             // whenever the item is selected, update the label position

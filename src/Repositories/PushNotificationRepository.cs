@@ -90,14 +90,13 @@ namespace Mobile.Core.Repositories
             {
                 database.Insert(message);
                 // Newest first, so the rows that get trimmed are the oldest.
-                var items = database.Table<PushNotificationMessage>().OrderByDescending(m => m.CreatedDate);
+                var items = database.Table<PushNotificationMessage>().OrderByDescending(m => m.CreatedDate).ToList();
                 int i = 0;
                 foreach(var item in items)
                 {
-                    // The check uses the value before the increment, so positions 0 to 10 are
-                    // kept. With MAX_MESSAGE_COUNT 10, eleven messages survive and deletion starts
-                    // at the twelfth.
-                    if(i++ > MAX_MESSAGE_COUNT)
+                    // The check uses the value before the increment, so positions 0 to
+                    // MAX_MESSAGE_COUNT - 1 are kept and deletion starts at the next one.
+                    if(i++ >= MAX_MESSAGE_COUNT)
                     {
                         database.Delete(item);
                     }

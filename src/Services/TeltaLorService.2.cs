@@ -21,7 +21,7 @@ namespace Mobile.Core.Services
 
             // Any status other than Success, or zero records, yields an empty array rather than an
             // exception.
-            if (apiResponse.Status == ODataResponseStatus.Success && apiResponse.RecordCount > 0)
+            if (apiResponse.Status == ResultStatus.Success && apiResponse.RecordCount > 0)
             {
                 var data = apiResponse.Json;
                 // Ranks are fetched once per call and shared by every record, not looked up per

@@ -29,7 +29,7 @@ namespace Mobile.Core.Services
                     var historicalCommissionBonuses = new List<HistoricalCommissionBonus>();
                     // A failed or empty page gives an empty array instead of throwing, so partial
                     // results still combine.
-                    if (response.Status == ODataResponseStatus.Success && response.RecordCount > 0) {
+                    if (response.Status == ResultStatus.Success && response.RecordCount > 0) {
                         historicalCommissionBonuses.AddRange(response.Json.Select(data => new HistoricalCommissionBonus {
                             CustomerID = (int)data["CustomerID"],
                             CommissionRunID = (int)data["CommissionRunID"],
@@ -95,10 +95,28 @@ namespace Mobile.Core.Services
             }
         }
 
+        /// <summary>
+        /// Reads the full records (dates included) of the periods given by type and ID. The key
+        /// names the periods asked for, so each set is cached on its own.
+        /// </summary>
         public async Task<Period[]> GetCustomerPeriodsAsync(List<Period> periods)
         {
-            var result = await App.Cache.GetAsync(String.Format("Periods_{0}", App.Identity.CustomerID), CacheInterval.Days(1), async () => {
-                return periods;
+            var wanted = periods.Select(c => new { c.PeriodTypeID, c.PeriodID }).Distinct().OrderBy(c => c.PeriodTypeID).ThenBy(c => c.PeriodID).ToList();
+            if (wanted.Count == 0) return new Period[0];
+            var result = await App.Cache.GetAsync(String.Format("Periods_{0}", String.Join("_", wanted.Select(c => c.PeriodTypeID + "-" + c.PeriodID))), CacheInterval.Days(1), async () => {
+                var dataRequest = new ODataRequest(rowcount: 0) {
+                    Entity = "Periods",
+                    Where = String.Join(" or ", wanted.Select(c => new ODataFilter("(PeriodTypeID == {0} && PeriodID == {1})", c.PeriodTypeID, c.PeriodID).Build()))
+                };
+                var response = await SolneniaApi.OData2().GetAsync(dataRequest);
+                return EnsureSuccess(response).Select(periodData => new Period {
+                    PeriodID = (int)periodData["PeriodID"],
+                    PeriodTypeID = (int)periodData["PeriodTypeID"],
+                    PeriodDescription = (string)periodData["PeriodDescription"],
+                    StartDate = (DateTime)periodData["StartDate"],
+                    EndDate = (DateTime)periodData["EndDate"],
+                    IsCurrentPeriod = (bool)periodData["IsCurrentPeriod"]
+                }).ToArray();
             });
 
             foreach (var item in result) {
@@ -121,7 +139,7 @@ namespace Mobile.Core.Services
                 var period = Models.Period.Empty;
                 // A failed request and a query with no current period both end in Period.Empty.
                 // Callers must check for it rather than for null.
-                if (response.Status == ODataResponseStatus.Success) {
+                if (response.Status == ResultStatus.Success) {
                     var periodData = response.Json.FirstOrDefault();
                     if (periodData == null) return Period.Empty;
                     period = new Period {
@@ -152,7 +170,7 @@ namespace Mobile.Core.Services
             var response = await SolneniaApi.ODataMobileReportingContext().GetAsync(dataRequest);
 
             var Reports = new List<ReportDefinition>();
-            if (response.Status == ODataResponseStatus.Success)
+            if (response.Status == ResultStatus.Success)
             {
                 Reports.AddRange(response.Json.Select(data => new ReportDefinition
                 {
@@ -198,7 +216,7 @@ namespace Mobile.Core.Services
             // only when the set methods below invalidate it.
             var paymentMethods = await App.Cache.GetAsync(String.Format("PaymentMethods_{0}", customerID), async () => {
 
-                var response = await SolneniaApi.WebService().GetCustomerBillingAsync(request);
+                var response = EnsureSuccess(await SolneniaApi.WebService().GetCustomerBillingAsync(request));
                 var paymentMethodsList = new List<IPaymentMethod>();
                 // Each slot's Type comes from the response field it was read from, not from the
                 // data, so the primary and secondary entries can be told apart later.
@@ -209,7 +227,7 @@ namespace Mobile.Core.Services
                 secondaryCreditCard.Type = CreditCardType.Secondary;
                 paymentMethodsList.Add(secondaryCreditCard);
                 var bankAccount = (BankAccount)response.BankAccount;
-                bankAccount.Type = BankAccountType.Primary;
+                bankAccount.Type = Models.BankAccountType.Primary;
                 paymentMethodsList.Add(bankAccount);
                 var primaryWallet = (Wallet)response.PrimaryWalletAccount;
                 primaryWallet.Type = WalletType.Primary;
@@ -249,7 +267,7 @@ namespace Mobile.Core.Services
                 CustomerID = customerID
             };
 
-            var response = await SolneniaApi.WebService().GetAccountDirectDepositAsync(request);
+            var response = EnsureSuccess(await SolneniaApi.WebService().GetAccountDirectDepositAsync(request));
             return new DirectDeposit
             {
                 BankAccountNumberDisplay = response.BankAccountNumberDisplay,
@@ -269,12 +287,12 @@ namespace Mobile.Core.Services
 
         public async Task SetAccountDirectDepositAsync(SetAccountDirectDepositRequest request)
         {
-            await SolneniaApi.WebService().SetAccountDirectDepositAsync(request);
+            EnsureSuccess(await SolneniaApi.WebService().SetAccountDirectDepositAsync(request));
         }
 
         public async Task SetAccountCreditCardTokenAsync(SetAccountCreditCardTokenRequest request)
         {
-            await SolneniaApi.WebService().SetAccountCreditCardTokenAsync(request);
+            EnsureSuccess(await SolneniaApi.WebService().SetAccountCreditCardTokenAsync(request));
             // This key must match the format used in GetCustomerPaymentMethodsAsync, so the next
             // read fetches the billing data again.
             await App.Cache.InvalidateAsync("PaymentMethods_" + request.CustomerID);
@@ -282,7 +300,7 @@ namespace Mobile.Core.Services
 
         public async Task SetAccountCheckingAsync(SetAccountCheckingRequest request)
         {
-            await SolneniaApi.WebService().SetAccountCheckingAsync(request);
+            EnsureSuccess(await SolneniaApi.WebService().SetAccountCheckingAsync(request));
             // Same key format as in GetCustomerPaymentMethodsAsync, so the cached payment methods
             // are refetched after this change.
             await App.Cache.InvalidateAsync("PaymentMethods_" + request.CustomerID);
@@ -302,7 +320,7 @@ namespace Mobile.Core.Services
                     var response = await SolneniaApi.OData2().GetAsync(dataRequest);
 
                     var paymentMethodsUsedInAutoOrders = new Dictionary<AutoOrderPaymentType, List<int>>();
-                    if (response.Status == ODataResponseStatus.Success) {
+                    if (response.Status == ResultStatus.Success) {
 
                         var autoOrders = response.Json
                             .Select(data => new {
@@ -344,7 +362,7 @@ namespace Mobile.Core.Services
             // The key holds only the customer, but the request carries the language read when the
             // method is called, so a language change shows only after the entry expires.
             var result = await App.Cache.GetAsync(String.Format("Message_{0}", App.Identity.CustomerID), CacheInterval.Seconds(cacheSeconds), async () => {
-                var response = await SolneniaApi.WebService().GetRandomMessageAsync(request);
+                var response = EnsureSuccess(await SolneniaApi.WebService().GetRandomMessageAsync(request));
                 return response.Content;
             });
 

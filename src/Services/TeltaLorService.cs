@@ -52,7 +52,7 @@ namespace Mobile.Core.Services
                 var results = new List<CustomerRankScore>();
 
                 // Make sure everything is ok
-                if (resp.Status == System.Net.HttpStatusCode.OK)
+                if (resp.Status == ResultStatus.Success)
                 {
                     // Loop through the results
                     results.AddRange(resp.Json.Select(data => new CustomerRankScore()
@@ -130,7 +130,7 @@ namespace Mobile.Core.Services
                 var results = new List<CustomerRankProgress>();
 
                 // Make sure everything is ok
-                if (resp.Status == System.Net.HttpStatusCode.OK)
+                if (resp.Status == ResultStatus.Success)
                 {
                     // Loop through the results
                     results.AddRange(resp.Json.Select(data => new CustomerRankProgress()
@@ -326,7 +326,7 @@ namespace Mobile.Core.Services
                 };
 
                 // Get the response
-                var resp = await SolneniaApi.WebService().GetRealTimeCommissionsAsync(request);
+                var resp = EnsureSuccess(await SolneniaApi.WebService().GetRealTimeCommissionsAsync(request));
 
                 // Return our commissions
                 return resp.Commissions.Select(item => new RealTimeCommission()
@@ -435,13 +435,18 @@ namespace Mobile.Core.Services
                     var list = new List<Subscription>();
 
                     // Make sure everything is ok
-                    if (resp.Status == System.Net.HttpStatusCode.OK && resp.RecordCount > 0)
+                    if (resp.Status == ResultStatus.Success && resp.RecordCount > 0)
                     {
                         // Loop through the results
                         list.AddRange(resp.Json.Select(data => new Subscription()
                         {
                             SubscriptionID = (int)data["SubscriptionID"],
                             SubscriptionDescription = (string)data["Subscription"]["SubscriptionDescription"],
+                            // With the status and dates, Subscription.IsActive tells active from
+                            // expired or canceled.
+                            SubscriptionStatusID = (int)data["SubscriptionStatusID"],
+                            StartDate = (DateTime)data["StartDate"],
+                            ExpireDate = (DateTime?)data["ExpireDate"],
                         }));
                     }
 
@@ -478,28 +483,8 @@ namespace Mobile.Core.Services
                     OrderBy = "CommissionRun.Period.EndDate desc",
                 };
 
-                // Get all our commissions
-                return await SolneniaApi.OData2().SelectAllAsync<HistoricalCommission>(request, async (ctx, req) =>
-                {
-                    // Get the response
-                    var resp = await ctx.GetAsync(req);
-
-                    // Set up our results
-                    var list = new List<HistoricalCommission>();
-
-                    // Make sure everything is ok
-                    if (resp.Status == System.Net.HttpStatusCode.OK)
-                    {
-                        // Loop through the results
-                        list.AddRange(resp.Json.Select(data => new HistoricalCommission()
-                        {
-                            CustomerID = (int)data["CustomerID"],
-                        }));
-                    }
-
-                    // Return our list
-                    return list;
-                });
+                // Get all our commissions, each with its period and paid rank
+                return await SolneniaApi.OData2().SelectAllAsync<HistoricalCommission>(request, ParseHistoricalCommissionPagesAsync);
             });
 
             // Loop through the results and update the descriptions

@@ -216,11 +216,12 @@ namespace Mobile.Core.ViewModels
 		#region Methods
 
 		/// <summary>
-		/// Type is not copied. State is set before Country, so when Country changes, the region
-		/// load that follows may replace State if it is not in the new region list.
+		/// State is set before Country, so when Country changes, the region load that follows may
+		/// replace State if it is not in the new region list.
 		/// </summary>
 		public void Populate(Address address)
 		{
+			Type = address.Type;
 			Address1 = address.Address1;
 			Address2 = address.Address2;
 			City = address.City;
@@ -429,7 +430,7 @@ namespace Mobile.Core.ViewModels
 	public static class ViewModelExtensions
 	{
 		/// <summary>
-		/// A null view model gives an empty Address, never null. Type is not copied.
+		/// A null view model gives an empty Address, never null.
 		/// </summary>
 		public static Address ToModel(this AddressViewModel address)
 		{
@@ -438,6 +439,7 @@ namespace Mobile.Core.ViewModels
 			if (address == null)
 				return output;
 
+			output.Type = address.Type;
 			output.Address1 = address.Address1;
 			output.Address2 = address.Address2;
 			output.City = address.City;
@@ -460,6 +462,7 @@ namespace Mobile.Core.ViewModels
 			if (address == null)
 				return output;
 
+			output.Type = address.Type;
 			output.Address1 = address.Address1;
 			output.Address2 = address.Address2;
 			output.City = address.City;

@@ -117,7 +117,8 @@ namespace Mobile.Core.ViewModels
 				LastID = items.Last().CustomerWallItemID;
 			}
 
-			var walList = items.ToList();
+			// A later page extends the list; the first load replaces it.
+			var walList = isPagination ? WallItems.Concat(items).ToList() : items.ToList();
 			WallItems = walList;
 
 			// A short page means the feed is exhausted. Unsubscribing from CellAppearing stops

@@ -49,13 +49,13 @@ namespace Mobile.Core.ViewModels
         #endregion
 
         #region Commands
-        public ICommand CreateNewItemClicked;
+        public ICommand CreateNewItemClicked { get; private set; }
 
         public void RegisterCommands()
         {
             // A fresh navigation stack replaces the detail page, so Back cannot return to the
             // finished order. App.Navigation has to be repointed at the new stack.
-            this.CreateNewItemClicked = new Xamarin.Forms.Command(delegate
+            this.CreateNewItemClicked = new Xamarin.Forms.Command(delegate ()
             {
                 App.MasterPage.Detail = new NavigationPage(new AutoOrderItemCategoryListView());
                 App.Navigation = App.MasterPage.Detail.Navigation;

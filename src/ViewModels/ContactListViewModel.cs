@@ -27,6 +27,7 @@ namespace Mobile.Core.ViewModels
         public ContactListViewModel(HashSet<string> existingLeads)
         {
             _existingLeads = existingLeads;
+            _tapCommand = new Command<ContactViewModel>(async contact => await ToggleSelectionAsync(contact));
         }
 
         /// <summary>
@@ -93,6 +94,29 @@ namespace Mobile.Core.ViewModels
             }
         }
 
+        /// <summary>
+        /// Unselects a selected contact; selects any other, asking first when it may already be a
+        /// lead.
+        /// </summary>
+        async Task ToggleSelectionAsync(ContactViewModel contact)
+        {
+            if (contact == null)
+                return;
+
+            if (contact.IsSelected)
+            {
+                contact.IsSelected = false;
+                contact.ImageName = string.Empty;
+                return;
+            }
+
+            if (PossibleMatch(contact) && !await Page.DisplayAlert(Labels.Alert_DuplicateLeadFoundTitle, Labels.Alert_DuplicateLeadFoundBody, Labels.Yes, Labels.No))
+                return;
+
+            contact.IsSelected = true;
+            contact.ImageName = "button_check.png";
+        }
+
         public bool PossibleMatch(ContactViewModel contact)
         {
             // Matches on FullName, which is "First Last" with a single space, compared with the
@@ -117,10 +141,9 @@ namespace Mobile.Core.ViewModels
                 _unFilteredContacts = new ObservableCollection<ContactViewModel>(Contacts);
             }
 
-            // Searches the current Contacts, not the snapshot, so successive searches narrow
-            // cumulatively. Names are lower-cased but searchString is not, so the caller must pass
-            // it in lower case.
-            var filteredResults = Contacts.Where(i => i.FirstName.ToLower().Contains(searchString) ||
+            // Searches the full snapshot, so each search starts again from every contact. Names are
+            // lower-cased but searchString is not, so the caller must pass it in lower case.
+            var filteredResults = _unFilteredContacts.Where(i => i.FirstName.ToLower().Contains(searchString) ||
                                 i.LastName.ToLower().Contains(searchString)).ToList();
 
             // A search with no matches keeps the current list instead of showing an empty one.
@@ -151,7 +174,7 @@ namespace Mobile.Core.ViewModels
                 {
                     // Drops contacts with no phone and contacts where any number contains '#'.
                     var contacts = contactService.GetContacts()
-                        .Where(i => i.phones.Count > 0 && !i.phones.Any(p => p.Number.Contains("#")));
+                        .Where(i => i.Phones.Count > 0 && !i.Phones.Any(p => p.Number.Contains("#")));
 
                     Contacts = new ObservableCollection<ContactViewModel>(contacts.ToContactViewModels());
 
@@ -200,7 +223,7 @@ namespace Mobile.Core.ViewModels
             var contactAddress = contact.Addresses.FirstOrDefault();
             var contactOrg = contact.Organizations.FirstOrDefault();
             var contactEmail = contact.Emails.FirstOrDefault();
-            var contactNote = contact.notes.FirstOrDefault();  
+            var contactNote = contact.Notes.FirstOrDefault();  
 
             return new Lead()
             {
@@ -266,7 +289,7 @@ namespace Mobile.Core.ViewModels
             var contactAddress = contact.Addresses.FirstOrDefault() ?? new ContactAddress();
             var contactOrg = contact.Organizations.FirstOrDefault();
             var contactEmail = contact.Emails.FirstOrDefault();
-            var contactNote = contact.notes.FirstOrDefault();
+            var contactNote = contact.Notes.FirstOrDefault();
             string displayName = contact.DisplayName ?? "";
 
             var contactVM = new ContactViewModel()

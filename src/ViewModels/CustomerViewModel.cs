@@ -35,6 +35,7 @@ namespace Mobile.Core.ViewModels
                     return;
 
                 _customer = value;
+                _isPersonallyEnrolled = null;
 
                 // The two derived properties read Customer, so they are notified along with it.
                 OnPropertyChanged(nameof(IsPersonallyEnrolled));
@@ -45,9 +46,9 @@ namespace Mobile.Core.ViewModels
 
         public bool IsPersonallyEnrolled
         {
-            // Computed on the first read and cached. It is not reset when Customer changes later.
-            // Needs Customer non-null on the first read. A null EnrollerID counts as 0.
-            get { return (bool)(_isPersonallyEnrolled = _isPersonallyEnrolled != null ? (bool)_isPersonallyEnrolled : (Customer.EnrollerID ?? 0) == App.Identity.CustomerID); }
+            // Computed on the first read and cached until Customer changes. False while no
+            // customer is loaded. A null EnrollerID counts as 0.
+            get { if (Customer == null) return false; return (bool)(_isPersonallyEnrolled = _isPersonallyEnrolled != null ? (bool)_isPersonallyEnrolled : (Customer.EnrollerID ?? 0) == App.Identity.CustomerID); }
         }
 
         public string RankIdentifier

@@ -358,7 +358,7 @@ namespace Mobile.Core.ViewModels
             await App.Cache.InvalidateAsync("HistoricalCommissions_{0}", identity.CustomerID);
             await App.Cache.InvalidateAsync("RealTimeCommissions_{0}", identity.CustomerID);
             await App.Cache.InvalidateMatchingAsync("Volumes_{0}", identity.CustomerID);
-            await App.Cache.InvalidateAsync("CustomerRankScores_{0}", identity.CustomerID);
+            await App.Cache.InvalidateAsync("DownlineRankScores_{0}", identity.CustomerID);
             await App.Cache.InvalidateAsync("CompanyNewsSummaries_{0}", identity.CustomerID);
 
             await GetDashboardDataAsync(token);
@@ -385,20 +385,20 @@ namespace Mobile.Core.ViewModels
                 // dashboard shows progress on its own.
                 var tasks = new List<Task>
                 {
-                    Task.Factory.StartNew(async () => await GetMessageOfTheDayAsync(token)), //Message of the Day
-                    Task.Factory.StartNew(async () => await GetUpcomingPromotionsAsync(customerID, token)), //Upcoming Promotions
-                    Task.Factory.StartNew(async () => await GetNextRankDataAsync(customerID, token)), //Next Rank
-                    Task.Factory.StartNew(async () => await GetCommissionsDataAsync(customerID, token)), //Commissions
-                    Task.Factory.StartNew(async () => await GetVolumesDataAsync(customerID, token)), //Volumes
-                    Task.Factory.StartNew(async () => await GetCompanyNewsDataAsync(customerID, token)) //Company News
+                    GetMessageOfTheDayAsync(token), //Message of the Day
+                    GetUpcomingPromotionsAsync(customerID, token), //Upcoming Promotions
+                    GetNextRankDataAsync(customerID, token), //Next Rank
+                    GetCommissionsDataAsync(customerID, token), //Commissions
+                    GetVolumesDataAsync(customerID, token), //Volumes
+                    GetCompanyNewsDataAsync(customerID, token) //Company News
                 };
 
-                Task.WaitAll(tasks.ToArray());
+                await Task.WhenAll(tasks);
                 tasks.Clear();
             }
             finally
             {
-                // IsBusy is cleared in finally, so it is reset even when WaitAll throws.
+                // IsBusy is cleared in finally, so it is reset even when a section throws.
                 IsBusy = false;
             }
         }
@@ -445,6 +445,7 @@ namespace Mobile.Core.ViewModels
             {
                 //get customer
                 var customer = await App.DataService.GetCustomerAsync(customerID, false, false);
+                CustomerFirstName = customer.FirstName;
 
                 //grab next rank
                 var ranks = await App.DataService.GetRanksAsync();
@@ -511,10 +512,10 @@ namespace Mobile.Core.ViewModels
                 var volumes = await App.DataService.GetCustomerVolumesAsync(customerID, 10, null);
 
                 //update the volumes
-                Volumes[0].Value = Convert.ToDouble(volumes.Volume2);
-                Volumes[1].Value = Convert.ToDouble(volumes.Volume52);
+                Volumes[0].Value = Convert.ToDouble(volumes.Volume8);
+                Volumes[1].Value = Convert.ToDouble(volumes.Volume5);
                 Volumes[2].Value = Convert.ToDouble(volumes.Volume7);
-                Volumes[3].Value = Convert.ToDouble(volumes.Volume9);
+                Volumes[3].Value = Convert.ToDouble(volumes.Volume1);
             }
             finally
             {

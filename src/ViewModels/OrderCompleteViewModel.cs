@@ -49,13 +49,13 @@ namespace Mobile.Core.ViewModels
 
         #region Commands
 
-        public ICommand CreateNewItemClicked;
+        public ICommand CreateNewItemClicked { get; private set; }
 
         public void RegisterCommands()
         {
             // A fresh navigation stack replaces the detail page, so Back cannot return to the
             // order. App.Navigation is repointed to match.
-            this.CreateNewItemClicked = new Xamarin.Forms.Command(delegate
+            this.CreateNewItemClicked = new Xamarin.Forms.Command(delegate ()
             {
                 App.MasterPage.Detail = new NavigationPage(new ItemCategoryListView());
                 App.Navigation = App.MasterPage.Detail.Navigation;

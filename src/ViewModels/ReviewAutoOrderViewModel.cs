@@ -25,6 +25,10 @@ namespace Mobile.Core.ViewModels
         {
             this.Items = new List<CartItemViewModel>();
 
+            // The autoship starts today and repeats monthly unless the page picks otherwise.
+            this.StartDate = DateTime.Today;
+            this.Frequency = FrequencyTypes.Monthly;
+
             // Make sure a ship method is selected. This can happen
             // if the customer is viewing the cart before selecting a shipping method
             if (this.ShoppingContext.ShipMethodID == 0)
@@ -176,7 +180,7 @@ namespace Mobile.Core.ViewModels
                 this.Order = await App.DataService.CalculcateOrderAsync(
                                                     configuration,
                                                     items: items,
-                                                    shippingAddress: this.ShoppingContext.ShippingAddress,
+                                                    address: this.ShoppingContext.ShippingAddress,
                                                     shipMethodID: this.ShoppingContext.ShipMethodID,
                                                     customerID: this.ShoppingContext.CustomerID);
 
@@ -244,19 +248,23 @@ namespace Mobile.Core.ViewModels
                 Frequency = this.Frequency
             };
 
-            // Only one request is sent in the transaction, so the success path looks for a single
-            // CreateAutoOrderResponse.
+            // The autoship request goes first and its payment, when one is chosen, second. The
+            // success path looks for the single CreateAutoOrderResponse.
             var transaction = new TransactionalRequest();
             transaction.TransactionRequests.Add(request);
+
+            var paymentRequest = context.PaymentMethod != null ? this.GetPaymentRequest(context.PaymentMethod) : null;
+            if (paymentRequest != null)
+                transaction.TransactionRequests.Add(paymentRequest);
 
             try
             {
                 // Send the order via our web service
-                var api = new ExigoWebService();
+                var api = new SolneniaWebService();
                 var response = await api.ProcessTransactionAsync(transaction);
 
                 // Go to the order thank you page if we succeeded
-                if (response.Result.Status == ResultStatus.Success)
+                if (response.Result.Status == Mobile.Core.Services.Solnenia.ResultStatus.Success)
                 {
                     // First() throws if no CreateAutoOrderResponse is present. The catch below
                     // turns that into an error alert.
@@ -285,7 +293,7 @@ namespace Mobile.Core.ViewModels
         }
 
         /// <summary>
-        /// Maps a payment method to its charge request. Token types get the token request, and any
+        /// Maps a payment method to its charge request. New methods get the token request, and any
         /// other type gets the on-file request. A method that matches no case returns null.
         /// </summary>
         private ApiRequest GetPaymentRequest(IPaymentMethod request)
@@ -297,7 +305,7 @@ namespace Mobile.Core.ViewModels
                 {
                     switch (x.Type)
                     {
-                        case CreditCardType.Token: apiRequest = new ChargeCreditCardTokenRequest(x); break;
+                        case CreditCardType.New: apiRequest = new ChargeCreditCardTokenRequest(x); break;
                         default: apiRequest = new ChargeCreditCardTokenOnFileRequest(x); break;
                     }
                 })
@@ -305,7 +313,7 @@ namespace Mobile.Core.ViewModels
                 {
                     switch (x.Type)
                     {
-                        case BankAccountType.Token: apiRequest = new DebitBankAccountRequest(x); break;
+                        case Models.BankAccountType.New: apiRequest = new DebitBankAccountRequest(x); break;
                         default: apiRequest = new DebitBankAccountOnFileRequest(x); break;
                     }
                 })
@@ -313,7 +321,7 @@ namespace Mobile.Core.ViewModels
                 {
                     switch (x.Type)
                     {
-                        case WalletType.Token: apiRequest = new ChargeWalletAccountRequest(x); break;
+                        case WalletType.New: apiRequest = new ChargeWalletAccountRequest(x); break;
                         default: apiRequest = new ChargeWalletAccountOnFileRequest(x); break;
                     }
                 })

@@ -212,10 +212,11 @@ namespace Mobile.Core.ViewModels
             var order = new SolneniaWebService.CreateOrderRequest(configuration, shoppingContext.ShipMethodID, shoppingCart.Items, shippingAddress);
             order.CustomerID = shoppingContext.CustomerID;
 
-            var paymentMethodRequest = this.GetPaymentRequest(shoppingContext.PaymentMethod);
+            var paymentMethodRequest = shoppingContext.PaymentMethod != null ? this.GetPaymentRequest(shoppingContext.PaymentMethod) : null;
             var transaction = new SolneniaWebService.TransactionalRequest();
             transaction.TransactionRequests.Add(order);
-            transaction.TransactionRequests.Add(paymentMethodRequest);
+            if (paymentMethodRequest != null)
+                transaction.TransactionRequests.Add(paymentMethodRequest);
 
             try
             {
@@ -225,7 +226,7 @@ namespace Mobile.Core.ViewModels
                 // On success the first CreateOrderResponse supplies the order ID. A new navigation
                 // stack with the confirmation replaces the detail page, so Back cannot return to
                 // the review.
-                if (response.Result.Status == SolneniaWebService.ApiResponseStatus.Success)
+                if (response.Result.Status == Mobile.Core.Services.Solnenia.ResultStatus.Success)
                 {
                     var orderResponse = response.TransactionResponses.OfType<SolneniaWebService.CreateOrderResponse>().First();
                     var orderID = orderResponse.OrderID;

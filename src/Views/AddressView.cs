@@ -54,6 +54,8 @@ namespace Mobile.Core.Views
 		/// </summary>
 		protected override async void OnAuthenticatedAppearing() 
 		{
+			base.OnAuthenticatedAppearing();
+
 			//load country
 			if(ViewModel.Countries.Count == 0)
 			{
@@ -103,6 +105,11 @@ namespace Mobile.Core.Views
 			var address2 = new FloatLabelEntry () { Placeholder = "Apt, suite or box # (optional)" }; //ADDRESS2
 			address2.SetBinding (FloatLabelEntry.TextProperty, "Address2");
 			contentStack.Children.Add (address2);
+
+			//city ---------------------------------------------
+			var city = new FloatLabelEntry () { Placeholder = Mobile.Core.Resources.Labels.City };
+			city.SetBinding (FloatLabelEntry.TextProperty, "City");
+			contentStack.Children.Add (city);
 
 			//state --------------------------------------------
 			var countryState = new FloatLabelPicker<string> () { Placeholder = "State" };

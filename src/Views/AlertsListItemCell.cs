@@ -16,13 +16,13 @@ namespace Mobile.Core.Views
 			var item = (Models.CustomerWallItem)BindingContext;
 
 			// primary content cell
-			var primaryContentLayout = App.Controls.PrimaryContentLabel (item.Text, numberLines: 1, boldHighlights: true);
+			var primaryContentLayout = App.Controls.PrimaryContentLabel (item.Text, lines: 1);
 			primaryContentLayout.SetBinding (Label.TextProperty, "Text");
 
 			// secondary content cell
 			var entrydate = GlobalUtilities.GetFormattedTimeDifference(Convert.ToDateTime(item.EntryDate), DateTime.Now);
 
-			var secondaryContentLayout = App.Controls.SecondaryContentLabel (entrydate, numberLines: 1);
+			var secondaryContentLayout = App.Controls.SecondaryContentLabel (entrydate, lines: 1);
 
 			// create item layout
 			var content = new ListItemLayout {
@@ -43,7 +43,7 @@ namespace Mobile.Core.Views
 			if(int.TryParse(item.Field2,out custID))
 			{
 				// show avatar
-				var avatar = new Avatar(infiniteCaching: true);
+				var avatar = new Avatar(cache: true);
 				avatar.SetBinding (Avatar.CustomerIDProperty, "Field2");
 				content.PrimaryIcon = avatar;
 			}

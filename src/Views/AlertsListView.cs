@@ -18,7 +18,7 @@ namespace Mobile.Core.Views
 	{
 		public AlertsListView() :base()
 		{
-			this.Title = Resources.Labels.CustomerWall;
+			this.Title = Mobile.Core.Resources.Labels.CustomerWall;
 
 			this.Padding = 0;
             this.BackgroundColor = Color.White;
@@ -36,7 +36,7 @@ namespace Mobile.Core.Views
                 await ViewModel.GetCustomerWallItemsAsync (false);
                 await OnInitializingSuccessAsync ();
 			} catch (AggregateException ex) {
-				ExceptionExtensions.LogWithAlert (this, ex, Resources.Labels.Error_LoadingListFailed);
+				ExceptionExtensions.LogWithAlert (this, ex, Mobile.Core.Resources.Labels.Error_LoadingListFailed);
 			}
 		}
 
@@ -102,7 +102,7 @@ namespace Mobile.Core.Views
 			);
 
 			// show no items found indicator if not wall items
-			var lblEmptyList = new EmptyListLayout(Resources.Labels.NoCustomerWallItemsFound,"emptylist_alerts.png",imageWidth:100);
+			var lblEmptyList = new EmptyListLayout(Mobile.Core.Resources.Labels.NoCustomerWallItemsFound,"emptylist_alerts.png",imageSize:100);
 			lblEmptyList.SetBinding(ListView.IsVisibleProperty, new Binding {
 				Path = "WallItems",
 				Converter = new ValueConverter<bool>(value => 
@@ -141,13 +141,13 @@ namespace Mobile.Core.Views
             // handle infinite scroll cell appearing (add spinner to bottom of the list to indicate loading)
             MessagingCenter.Subscribe<AlertsListItemCell, int>(this, "CellAppearing", async (sender, id) =>
                 {
-                    // More items load only when the appearing cell's ID equals both LastID and
-                    // RowCount. Any other cell appearing is ignored.
-                    if(id == ViewModel.LastID && id == ViewModel.RowCount)
+                    // The next page loads when the last loaded row appears, unless the last page
+                    // came back short (the feed is exhausted) or a page is already loading.
+                    if(id == ViewModel.LastID && ViewModel.WallItems.Count % ViewModel.RowCount == 0 && !ViewModel.IsPaginationBusy)
                     try {
                         await ViewModel.GetCustomerWallItemsAsync(true);
                     } catch (Exception ex) {
-                        ExceptionExtensions.LogWithAlert (this, ex, Resources.Labels.Error_LoadingListFailed);
+                        ExceptionExtensions.LogWithAlert (this, ex, Mobile.Core.Resources.Labels.Error_LoadingListFailed);
                     }
                 });
         }

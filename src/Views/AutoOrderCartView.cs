@@ -47,7 +47,7 @@ namespace Mobile.Core.Views
         public AutoOrderCartView()
             : base()
         {
-            Title = Resources.Labels.YourCart;
+            Title = Mobile.Core.Resources.Labels.YourCart;
         }
 
         /// <summary>
@@ -169,13 +169,13 @@ namespace Mobile.Core.Views
                 Path = "CartItemsCount",
                 Converter = new ValueConverter<string>((value) =>
                 {
-                    var format = Resources.Labels.CartSummaryFormat;
+                    var format = Mobile.Core.Resources.Labels.CartSummaryFormat;
                     // A count of exactly 1 uses the singular unit. Zero and every other count use
                     // the plural. The format receives the count as {0} and the unit as {1}.
                     var count = (int)value;
                     var unit = count == 1 
-                        ? Resources.Labels.Item.ToLowerInvariant() 
-                        : Resources.Labels.Items.ToLowerInvariant();
+                        ? Mobile.Core.Resources.Labels.Item.ToLowerInvariant() 
+                        : Mobile.Core.Resources.Labels.Items.ToLowerInvariant();
                     return String.Format(format, count, unit); 
                 })
             });
@@ -195,7 +195,7 @@ namespace Mobile.Core.Views
             var checkoutButton = App.Controls.PrimaryButton()
                 .Bind(Button.IsEnabledProperty, "CartItemsCount", (value) => { return (int)value > 0; })
                 .Bind(Button.OpacityProperty, "CartItemsCount", (value) => { return (int)value > 0 ? 1.0 : 0.5; })
-                .Bind(Button.TextProperty, "CartItemsCount", (value) => { return ((int)value > 0 ? Resources.Labels.ProceedToCheckout : Resources.Labels.CartIsEmpty).ToUpperInvariant(); });
+                .Bind(Button.TextProperty, "CartItemsCount", (value) => { return ((int)value > 0 ? Mobile.Core.Resources.Labels.ProceedToCheckout : Mobile.Core.Resources.Labels.CartIsEmpty).ToUpperInvariant(); });
             checkoutButton.HorizontalOptions = LayoutOptions.FillAndExpand;
             // hasPaymentMethod is read at tap time, not when the page was built. Without a saved
             // method the user picks one first, and the flag sends them on to review afterwards.
@@ -205,7 +205,7 @@ namespace Mobile.Core.Views
                 if (ViewModel.hasPaymentMethod)
                     await App.Navigation.PushAsync(new ReviewAutoOrderView());
                 else
-                    await App.Navigation.PushAsync(new ChooseAutoOrderPaymentMethodView(goToReviewOrderPage: true));
+                    await App.Navigation.PushAsync(new ChooseAutoOrderPaymentMethodView(gotoCheckout: true));
             };
             content.Children.Add(checkoutButton);
 
@@ -265,7 +265,7 @@ namespace Mobile.Core.Views
             // The price uses the currency format of the market culture. The volume uses N0, which
             // means no decimals and group separators from the current culture. For example, 24.5
             // and 1200 in en-US give "$24.50 (1,200 BV)", with the label taken from the resource.
-            var itemPrice = App.Controls.SecondaryContentLabel(String.Format("{0} ({1:N0} {2})", item.Price.ToString("c", new CultureInfo(App.Identity.Market.CultureCode)), item.BusinessVolume, Resources.Labels.BV));
+            var itemPrice = App.Controls.SecondaryContentLabel(String.Format("{0} ({1:N0} {2})", item.Price.ToString("c", new CultureInfo(App.Identity.Market.CultureCode)), item.BusinessVolume, Mobile.Core.Resources.Labels.BV));
 
             var actions = new StackLayout()
             {
@@ -289,8 +289,8 @@ namespace Mobile.Core.Views
             };
             actions.Children.Add(quantity);
 
-            var quantityButton = App.Controls.TinySecondaryButton(Resources.Labels.Delete)
-                .Bind(Button.TextProperty, "Quantity", (value) => { return String.Format(Resources.Labels.ItemQuantityFormat, value); });
+            var quantityButton = App.Controls.TinySecondaryButton(Mobile.Core.Resources.Labels.Delete)
+                .Bind(Button.TextProperty, "Quantity", (value) => { return String.Format(Mobile.Core.Resources.Labels.ItemQuantityFormat, value); });
             // The Quantity binding on the button resolves against the item, not the page view
             // model.
             quantityButton.BindingContext = item;
@@ -300,7 +300,7 @@ namespace Mobile.Core.Views
             };
             actions.Children.Add(quantityButton);
 
-            var deleteButton = App.Controls.TinySecondaryButton(Resources.Labels.Delete);
+            var deleteButton = App.Controls.TinySecondaryButton(Mobile.Core.Resources.Labels.Delete);
             deleteButton.Clicked += async (sender, e) =>
             {
                 await ViewModel.RemoveItemFromCartAsync(item.ID);

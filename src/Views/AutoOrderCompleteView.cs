@@ -17,7 +17,7 @@ namespace Mobile.Core.Views
 		{
             // The order number label binds to AutoOrderID, so this value is what the page shows.
             ViewModel.AutoOrderID = orderID;
-            base.Title = Resources.Labels.OrderComplete;
+            base.Title = Mobile.Core.Resources.Labels.OrderComplete;
 		}
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace Mobile.Core.Views
                 FontSize             = App.Fonts.Heading6,
                 TextColor            = App.Colors.Muted,
                 HorizontalTextAlignment = TextAlignment.Center
-            }.Bind(Label.TextProperty, "AutoOrderID", (value) => (string.Format(Resources.Labels.Order + " " + Resources.Labels.OrderIDFormat, value)));
+            }.Bind(Label.TextProperty, "AutoOrderID", (value) => (string.Format(Mobile.Core.Resources.Labels.Order + " " + Mobile.Core.Resources.Labels.OrderIDFormat, value)));
 
             // Stacks directly under the thanks label with no gap and matches its width.
             layout.Children.Add(orderIDLabel,

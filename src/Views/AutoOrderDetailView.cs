@@ -126,7 +126,7 @@ namespace Mobile.Core.Views
                         case 9:
                             return Labels.Every6Weeks;
                         case 10:
-                            return Labels.Every6Weeks;
+                            return Labels.Every8Weeks;
                         case 11:
                             return Labels.Every12Weeks;
                         case 3:

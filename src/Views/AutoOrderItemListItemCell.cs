@@ -19,7 +19,7 @@ namespace Mobile.Core.Views
 		{
 			base.OnBindingContextChanged ();
 
-			var primaryContent = App.Controls.MultilineLabel (line: 1);
+			var primaryContent = App.Controls.MultilineLabel (lines: 1);
 			primaryContent.SetBinding (Label.TextProperty, "ItemDescription");
 			var primaryIcon = new Image {
 				Aspect = Aspect.AspectFit

@@ -14,7 +14,7 @@ namespace Mobile.Core.Views
     {
         public ChooseAutoOrderPaymentMethodView()
         {
-            Title = Resources.Labels.PaymentMethod;
+            Title = Mobile.Core.Resources.Labels.PaymentMethod;
             BackgroundColor = Color.White;
             // This is a placeholder until OnAuthenticatedAppearing calls BuildUI.
             Content = new LoadingLayout();
@@ -51,7 +51,7 @@ namespace Mobile.Core.Views
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
             };
-            content.Children.Add(App.Controls.Subheader(Resources.Labels.PaymentMethods));
+            content.Children.Add(App.Controls.Subheader(Mobile.Core.Resources.Labels.PaymentMethods));
 
             // Separators go only between items, never before the first one.
             for (var i = 0; i < ViewModel.PaymentMethods.Count; i++)
@@ -103,11 +103,11 @@ namespace Mobile.Core.Views
                     // AccountNumber has the same four-character rule as the card number above. The
                     // bank name goes first, so "Acme" with "987654" reads "Acme <AccountEndingIn>
                     // 7654".
-                    labels.Add(generateLabel(string.Format("{0} " + Resources.Labels.AccountEndingIn + " {1}", bankAccount.BankName, bankAccount.AccountNumber.Substring(bankAccount.AccountNumber.Length - 4))));
+                    labels.Add(generateLabel(string.Format("{0} " + Mobile.Core.Resources.Labels.AccountEndingIn + " {1}", bankAccount.BankName, bankAccount.AccountNumber.Substring(bankAccount.AccountNumber.Length - 4))));
                 }
                 var wallet = data as Models.Wallet;
                 if (wallet != null) {
-                    labels.Add(generateLabel(string.Format("{0} " + Resources.Labels.Wallet, wallet.WalletDescription)));
+                    labels.Add(generateLabel(string.Format("{0} " + Mobile.Core.Resources.Labels.Wallet, wallet.WalletDescription)));
                 }
                 return labels;
             };
@@ -115,7 +115,7 @@ namespace Mobile.Core.Views
             content.Children.Add(new ListItemLayout 
             {
                 PrimaryIcon = new Image()
-                    .Bind(Image.SourceProperty, "SelectedPaymentMethodType", paymentMethod, converter: (value, parameter) => {
+                    .Bind(Image.SourceProperty, "SelectedPaymentMethodType", paymentMethod, convert: (value, parameter) => {
                         var result = "icon_radiobutton_off.png";
                         var paymentMethodType = parameter as IPaymentMethod;
                         // The match is by PaymentMethodType, not by instance. Every saved method
@@ -148,12 +148,12 @@ namespace Mobile.Core.Views
                         var it = new StackLayout { Spacing = 0 };
                         it.Children.Add(() => App.Controls.PrimaryButton(Mobile.Core.Resources.Labels.ChoosePaymentMethod)
                             .Bind(Button.CommandProperty, "ChooseOptionCommand")
-                            .Bind(Button.CommandParameterProperty, "ChooseOptionCommand", paymentMethod.PaymentMethodType, converter: (view, parameter) => (PaymentMethodType)parameter));
+                            .Bind(Button.CommandParameterProperty, "ChooseOptionCommand", paymentMethod.PaymentMethodType, convert: (view, parameter) => (PaymentMethodType)parameter));
                         it.Children.Add(App.Controls.HorizontalSpacer());
                         return it;
                     }
                 }
-            }.Bind(VisualElement.IsVisibleProperty, "SelectedPaymentMethodType", paymentMethod, converter: (value, parameter) => {
+            }.Bind(VisualElement.IsVisibleProperty, "SelectedPaymentMethodType", paymentMethod, convert: (value, parameter) => {
                 var paymentMethodType = parameter as IPaymentMethod;
                 return paymentMethodType != null && (PaymentMethodType)value == paymentMethodType.PaymentMethodType;
             }));
@@ -177,7 +177,7 @@ namespace Mobile.Core.Views
             content.Children.Add(new ListItemLayout 
             {
                 PrimaryIcon = new Image()
-                    .Bind(Image.SourceProperty, "SelectedPaymentMethodType", converter: (value) => {
+                    .Bind(Image.SourceProperty, "SelectedPaymentMethodType", convert: (value) => {
                         var result = "icon_radiobutton_off.png";
                         if ((PaymentMethodType)value == PaymentMethodType.NewCreditCard)
                         {
@@ -220,7 +220,7 @@ namespace Mobile.Core.Views
                             horizontalPanel.Children.Add(() => {
                                 var picker = App.Controls
                                     .MonthsPicker(Mobile.Core.Resources.Labels.ExpirationMonth)
-                                        .Bind(FloatLabelEntry.TextProperty, "NewCreditCard.ExpirationMonth");
+                                        .Bind(FloatLabelPicker.SelectedValueProperty, "NewCreditCard.ExpirationMonth");
                                 // The month picker index is zero-based, so the current month maps
                                 // to Month - 1. March (3) selects index 2.
                                 picker.SelectedIndex = DateTime.Now.Month - 1;
@@ -229,7 +229,7 @@ namespace Mobile.Core.Views
                             });
                             horizontalPanel.Children.Add(() => {
                                 var picker = App.Controls.YearsPicker(null, DateTime.Now.Year)
-                                    .Bind(FloatLabelEntry.TextProperty, "NewCreditCard.ExpirationYear");
+                                    .Bind(FloatLabelPicker.SelectedValueProperty, "NewCreditCard.ExpirationYear");
                                 // The year keeps a fixed width of 80, and the month picker fills
                                 // the rest of the row.
                                 picker.WidthRequest = 80;
@@ -246,12 +246,12 @@ namespace Mobile.Core.Views
                         it.Children.Add(App.Controls.HorizontalSpacer());
                         it.Children.Add(() => App.Controls.PrimaryButton(Mobile.Core.Resources.Labels.ChoosePaymentMethod)
                             .Bind(Button.CommandProperty, "ChooseOptionCommand")
-                            .Bind(Button.CommandParameterProperty, "ChooseOptionCommand", PaymentMethodType.NewCreditCard, converter: (view, parameter) => (PaymentMethodType)parameter));
+                            .Bind(Button.CommandParameterProperty, "ChooseOptionCommand", PaymentMethodType.NewCreditCard, convert: (view, parameter) => (PaymentMethodType)parameter));
                         it.Children.Add(App.Controls.HorizontalSpacer());
                         return it;
                     }
                 }
-            }.Bind(VisualElement.IsVisibleProperty, "SelectedPaymentMethodType", converter: (value) => {
+            }.Bind(VisualElement.IsVisibleProperty, "SelectedPaymentMethodType", convert: (value) => {
                 // The card form, including its address and button, is shown only while
                 // NewCreditCard is selected.
                 return (PaymentMethodType)value == PaymentMethodType.NewCreditCard;
@@ -276,7 +276,7 @@ namespace Mobile.Core.Views
             content.Children.Add(new ListItemLayout 
             {
                 PrimaryIcon = new Image()
-                    .Bind(Image.SourceProperty, "SelectedPaymentMethodType", converter: (value) => {
+                    .Bind(Image.SourceProperty, "SelectedPaymentMethodType", convert: (value) => {
                         var result = "icon_radiobutton_off.png";
                         if ((PaymentMethodType)value == PaymentMethodType.NewBankAccount)
                         {
@@ -314,12 +314,12 @@ namespace Mobile.Core.Views
                         it.Children.Add(App.Controls.HorizontalSpacer());
                         it.Children.Add(() => App.Controls.PrimaryButton(Mobile.Core.Resources.Labels.ChoosePaymentMethod)
                             .Bind(Button.CommandProperty, "ChooseOptionCommand")
-                            .Bind(Button.CommandParameterProperty, "ChooseOptionCommand", PaymentMethodType.NewBankAccount, converter: (view, parameter) => (PaymentMethodType)parameter));
+                            .Bind(Button.CommandParameterProperty, "ChooseOptionCommand", PaymentMethodType.NewBankAccount, convert: (view, parameter) => (PaymentMethodType)parameter));
                         it.Children.Add(App.Controls.HorizontalSpacer());
                         return it;
                     }
                 }
-            }.Bind(VisualElement.IsVisibleProperty, "SelectedPaymentMethodType", converter: (value) => {
+            }.Bind(VisualElement.IsVisibleProperty, "SelectedPaymentMethodType", convert: (value) => {
                 // The bank form is shown only while NewBankAccount is selected.
                 return (PaymentMethodType)value == PaymentMethodType.NewBankAccount;
             }));

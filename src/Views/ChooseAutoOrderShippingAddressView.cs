@@ -20,7 +20,7 @@ namespace Mobile.Core.Views
 	{
 		public ChooseAutoOrderShippingAddressView ()
 		{
-            Title                   = Resources.Labels.ShippingAddress;
+            Title                   = Mobile.Core.Resources.Labels.ShippingAddress;
             Padding                 = 0;
             BackgroundColor         = Color.White;
             // Placeholder until OnAuthenticatedAppearing has the addresses and calls BuildUI.
@@ -87,12 +87,12 @@ namespace Mobile.Core.Views
                                 Children =
                                 {
                                     new Func<View>(() => {
-                                        var firstNameEntry = App.Controls.Entry(Resources.Labels.FirstName).Bind(FloatLabelEntry.TextProperty, "ShoppingContext.ShippingAddress.FirstName");
+                                        var firstNameEntry = App.Controls.Entry(Mobile.Core.Resources.Labels.FirstName).Bind(FloatLabelEntry.TextProperty, "ShoppingContext.ShippingAddress.FirstName");
                                         firstNameEntry.HorizontalOptions = LayoutOptions.FillAndExpand;
                                         return firstNameEntry;
                                     }),
                                     new Func<View>(() => {
-                                        var lastNameEntry = App.Controls.Entry(Resources.Labels.LastName).Bind(FloatLabelEntry.TextProperty, "ShoppingContext.ShippingAddress.LastName");
+                                        var lastNameEntry = App.Controls.Entry(Mobile.Core.Resources.Labels.LastName).Bind(FloatLabelEntry.TextProperty, "ShoppingContext.ShippingAddress.LastName");
                                         lastNameEntry.HorizontalOptions = LayoutOptions.FillAndExpand;
                                         return lastNameEntry;
                                     }),
@@ -113,7 +113,7 @@ namespace Mobile.Core.Views
                         }
                     },
                     App.Controls.Separator(App.Layouts.Margin / 2, 0),
-                    App.Controls.Subheader(Resources.Labels.ShippingAddress),
+                    App.Controls.Subheader(Mobile.Core.Resources.Labels.ShippingAddress),
                 }
             };
 
@@ -200,7 +200,7 @@ namespace Mobile.Core.Views
                                 Spacing = 0,
                                 Children =
                                 {
-                                    App.Controls.PrimaryButton(Resources.Labels.ShipToThisAddress).Bind(Button.CommandProperty, "ShipToAddressCommand").Bind(Button.CommandParameterProperty, "ShipToAddressCommand", address.Type, (view, parameter) => {
+                                    App.Controls.PrimaryButton(Mobile.Core.Resources.Labels.ShipToThisAddress).Bind(Button.CommandProperty, "ShipToAddressCommand").Bind(Button.CommandParameterProperty, "ShipToAddressCommand", address.Type, (view, parameter) => {
                                         return ((AddressType)parameter);
                                     }),
                                     App.Controls.HorizontalSpacer(),
@@ -248,7 +248,7 @@ namespace Mobile.Core.Views
                         PrimaryIconSize = IconSize.Half,
                         PrimaryContent = new List<View>
                         {
-                            generateSmallText(Resources.Labels.NewAddress + "...")
+                            generateSmallText(Mobile.Core.Resources.Labels.NewAddress + "...")
                         },
                         PrimaryGestures = new List<IGestureRecognizer>
                         {
@@ -268,7 +268,7 @@ namespace Mobile.Core.Views
                                 {
                                     new AddressEditor(ViewModel.NewAddress, ViewModel.ShoppingContext),
                                     App.Controls.HorizontalSpacer(),
-                                    App.Controls.PrimaryButton(Resources.Labels.ShipToThisAddress).Bind(Button.CommandProperty, "ShipToAddressCommand").Bind(Button.CommandParameterProperty, "ShipToAddressCommand", AddressType.New, (view, parameter) => {
+                                    App.Controls.PrimaryButton(Mobile.Core.Resources.Labels.ShipToThisAddress).Bind(Button.CommandProperty, "ShipToAddressCommand").Bind(Button.CommandParameterProperty, "ShipToAddressCommand", AddressType.New, (view, parameter) => {
                                         return ((AddressType)parameter);
                                     }),
                                     App.Controls.HorizontalSpacer(),

@@ -18,7 +18,7 @@ namespace Mobile.Core.Views
 	{
 		public ChoosePaymentMethodView()
 		{
-		    Title = Resources.Labels.PaymentMethod;
+		    Title = Mobile.Core.Resources.Labels.PaymentMethod;
 		    BackgroundColor = Color.White;
 		    // The loading layout is shown until OnAuthenticatedAppearing has the payment methods
 		    // and replaces Content with the real list.
@@ -48,7 +48,7 @@ namespace Mobile.Core.Views
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Spacing = 0,
             };
-            stack.Children.Add(App.Controls.Subheader(Resources.Labels.PaymentMethods));
+            stack.Children.Add(App.Controls.Subheader(Mobile.Core.Resources.Labels.PaymentMethods));
 
             // Separators go only between saved rows. With two saved methods, the order is: row,
             // separator, row, separator, new card, separator, new bank account.
@@ -154,7 +154,7 @@ namespace Mobile.Core.Views
                     // The command parameter binding uses the method's type as its source, and the
                     // converter returns that parameter. The command therefore always receives this
                     // row's type, not the bound value.
-                    primaryStackLayout.Children.Add(() => App.Controls.PrimaryButton(Resources.Labels.ChoosePaymentMethod).Bind(Button.CommandProperty, "ChooseOptionCommand").Bind(Button.CommandParameterProperty, "ChooseOptionCommand", paymentMethod.PaymentMethodType, convert: (view, parameter) => (PaymentMethodType)parameter));
+                    primaryStackLayout.Children.Add(() => App.Controls.PrimaryButton(Mobile.Core.Resources.Labels.ChoosePaymentMethod).Bind(Button.CommandProperty, "ChooseOptionCommand").Bind(Button.CommandParameterProperty, "ChooseOptionCommand", paymentMethod.PaymentMethodType, convert: (view, parameter) => (PaymentMethodType)parameter));
                     primaryStackLayout.Children.Add(App.Controls.HorizontalSpacer());
                     return primaryStackLayout;
                 });
@@ -198,7 +198,7 @@ namespace Mobile.Core.Views
                 PrimaryIconSize = IconSize.Half,
                 PrimaryContent =
                 {
-                    generateLabel(Resources.Labels.NewCreditCard + "..."),
+                    generateLabel(Mobile.Core.Resources.Labels.NewCreditCard + "..."),
                 },
                 PrimaryGestures =
                 {
@@ -225,7 +225,7 @@ namespace Mobile.Core.Views
                         Spacing = App.Layouts.Margin/2d,
                     };
 
-                    primaryStackLayout.Children.Add(App.Controls.Entry(Resources.Labels.CreditCardName).Bind(Controls.FloatLabelEntry.TextProperty, "NewCreditCard.NameOnCard"));
+                    primaryStackLayout.Children.Add(App.Controls.Entry(Mobile.Core.Resources.Labels.CreditCardName).Bind(Controls.FloatLabelEntry.TextProperty, "NewCreditCard.NameOnCard"));
                     primaryStackLayout.Children.Add(() =>
                     {
                         var stackLayout = new StackLayout
@@ -236,7 +236,7 @@ namespace Mobile.Core.Views
                         };
                         stackLayout.Children.Add(() =>
                         {
-                            View cardNumberEntry = App.Controls.Entry(Resources.Labels.CreditCardNumber).Bind(Controls.FloatLabelEntry.TextProperty, "NewCreditCard.CardNumber");
+                            View cardNumberEntry = App.Controls.Entry(Mobile.Core.Resources.Labels.CreditCardNumber).Bind(Controls.FloatLabelEntry.TextProperty, "NewCreditCard.CardNumber");
                             cardNumberEntry.HorizontalOptions = LayoutOptions.FillAndExpand;
                             return cardNumberEntry;
                         });
@@ -252,7 +252,7 @@ namespace Mobile.Core.Views
                         };
                         stackLayout.Children.Add(() =>
                         {
-                            View monthPicker = App.Controls.MonthsPicker(Resources.Labels.ExpirationMonth).Bind(Controls.FloatLabelEntry.TextProperty, "NewCreditCard.ExpirationMonth");
+                            View monthPicker = App.Controls.MonthsPicker(Mobile.Core.Resources.Labels.ExpirationMonth).Bind(Controls.FloatLabelPicker.SelectedValueProperty, "NewCreditCard.ExpirationMonth");
                             monthPicker.HorizontalOptions = LayoutOptions.FillAndExpand;
                             return monthPicker;
                         });
@@ -260,7 +260,7 @@ namespace Mobile.Core.Views
                         {
                             // The year picker is fixed at 80 units wide and offers 20 years after
                             // the current one. The month picker fills the rest of the row.
-                            var yearPicker = App.Controls.YearsPicker(yearsAfterCurrent: 20).Bind(Controls.FloatLabelEntry.TextProperty, "NewCreditCard.ExpirationYear");
+                            var yearPicker = App.Controls.YearsPicker(yearsAfterCurrent: 20).Bind(Controls.FloatLabelPicker.SelectedValueProperty, "NewCreditCard.ExpirationYear");
                             yearPicker.WidthRequest = 80d;
                             yearPicker.HorizontalOptions = LayoutOptions.Fill;
                             return yearPicker;
@@ -273,7 +273,7 @@ namespace Mobile.Core.Views
                     primaryStackLayout.Children.Add(new AddressEditor(ViewModel.NewCreditCard.BillingAddress, ViewModel.ShoppingContext));
                     primaryStackLayout.Children.Add(App.Controls.HorizontalSpacer());
                     // The same pattern as the saved-method button, fixed to NewCreditCard.
-                    primaryStackLayout.Children.Add(() => App.Controls.PrimaryButton(Resources.Labels.ChoosePaymentMethod).Bind(Button.CommandProperty, "ChooseOptionCommand").Bind(Button.CommandParameterProperty, "ChooseOptionCommand", PaymentMethodType.NewCreditCard, convert: (view, parameter) => (PaymentMethodType)parameter));
+                    primaryStackLayout.Children.Add(() => App.Controls.PrimaryButton(Mobile.Core.Resources.Labels.ChoosePaymentMethod).Bind(Button.CommandProperty, "ChooseOptionCommand").Bind(Button.CommandParameterProperty, "ChooseOptionCommand", PaymentMethodType.NewCreditCard, convert: (view, parameter) => (PaymentMethodType)parameter));
                     primaryStackLayout.Children.Add(App.Controls.HorizontalSpacer());
 
                     return primaryStackLayout;
@@ -316,7 +316,7 @@ namespace Mobile.Core.Views
                 PrimaryIconSize = IconSize.Half,
                 PrimaryContent =
                 {
-                    generateLabel(Resources.Labels.NewBankAccount + "..."),
+                    generateLabel(Mobile.Core.Resources.Labels.NewBankAccount + "..."),
                 },
                 PrimaryGestures =
                 {
@@ -341,16 +341,16 @@ namespace Mobile.Core.Views
                         Spacing = 0,
                     };
 
-                    primaryStackLayout.Children.Add(App.Controls.Entry(Resources.Labels.BankName).Bind(Controls.FloatLabelEntry.TextProperty, "NewBankAccount.BankName"));
-                    primaryStackLayout.Children.Add(App.Controls.Entry(Resources.Labels.NameOnBankAccount).Bind(Controls.FloatLabelEntry.TextProperty, "NewBankAccount.NameOnAccount"));
-                    primaryStackLayout.Children.Add(App.Controls.Entry(Resources.Labels.BankRoutingNumber).Bind(Controls.FloatLabelEntry.TextProperty, "NewBankAccount.RoutingNumber"));
-                    primaryStackLayout.Children.Add(App.Controls.Entry(Resources.Labels.BankAccountNumber).Bind(Controls.FloatLabelEntry.TextProperty, "NewBankAccount.AccountNumber"));
+                    primaryStackLayout.Children.Add(App.Controls.Entry(Mobile.Core.Resources.Labels.BankName).Bind(Controls.FloatLabelEntry.TextProperty, "NewBankAccount.BankName"));
+                    primaryStackLayout.Children.Add(App.Controls.Entry(Mobile.Core.Resources.Labels.NameOnBankAccount).Bind(Controls.FloatLabelEntry.TextProperty, "NewBankAccount.NameOnAccount"));
+                    primaryStackLayout.Children.Add(App.Controls.Entry(Mobile.Core.Resources.Labels.BankRoutingNumber).Bind(Controls.FloatLabelEntry.TextProperty, "NewBankAccount.RoutingNumber"));
+                    primaryStackLayout.Children.Add(App.Controls.Entry(Mobile.Core.Resources.Labels.BankAccountNumber).Bind(Controls.FloatLabelEntry.TextProperty, "NewBankAccount.AccountNumber"));
                     primaryStackLayout.Children.Add(App.Controls.HorizontalSpacer());
                     // Like the card form, this needs NewBankAccount.BillingAddress to exist before
                     // the UI is built.
                     primaryStackLayout.Children.Add(new AddressEditor(ViewModel.NewBankAccount.BillingAddress, ViewModel.ShoppingContext));
                     primaryStackLayout.Children.Add(App.Controls.HorizontalSpacer());
-                    primaryStackLayout.Children.Add(() => App.Controls.PrimaryButton(Resources.Labels.ChoosePaymentMethod).Bind(Button.CommandProperty, "ChooseOptionCommand").Bind(Button.CommandParameterProperty, "ChooseOptionCommand", PaymentMethodType.NewBankAccount, convert: (view, parameter) => (PaymentMethodType)parameter));
+                    primaryStackLayout.Children.Add(() => App.Controls.PrimaryButton(Mobile.Core.Resources.Labels.ChoosePaymentMethod).Bind(Button.CommandProperty, "ChooseOptionCommand").Bind(Button.CommandParameterProperty, "ChooseOptionCommand", PaymentMethodType.NewBankAccount, convert: (view, parameter) => (PaymentMethodType)parameter));
                     primaryStackLayout.Children.Add(App.Controls.HorizontalSpacer());
 
                     return primaryStackLayout;

@@ -15,7 +15,7 @@ namespace Mobile.Core.Views
         public ContactListView(HashSet<string> uniqueLeads)
         {
             _viewModel = new ContactListViewModel(uniqueLeads);
-            Title = Resources.Labels.Contacts;
+            Title = Mobile.Core.Resources.Labels.Contacts;
             Padding = 0;
             BackgroundColor = Color.White;
             BindingContext = ViewModel;
@@ -43,12 +43,12 @@ namespace Mobile.Core.Views
             }
             catch (AggregateException ex)
             {
-                this.LogWithAlert(ex, Resources.Labels.Error_LoadingListFailed);
+                this.LogWithAlert(ex, Mobile.Core.Resources.Labels.Error_LoadingListFailed);
             }
 
             var searchBar = new SearchBar
             {
-                Placeholder = Resources.Labels.SearchContacts,
+                Placeholder = Mobile.Core.Resources.Labels.SearchContacts,
                 HorizontalOptions = LayoutOptions.Fill
             };
 
@@ -74,10 +74,8 @@ namespace Mobile.Core.Views
                 // check.
                 if (contact.IsSelected)
                 {
-                    // Contact.Index is used as the position in Contacts, so Index must equal the
-                    // item's place in that list.
-                    ViewModel.Contacts[contact.Index].IsSelected = false;
-                    ViewModel.Contacts[contact.Index].ImageName = string.Empty;
+                    contact.IsSelected = false;
+                    contact.ImageName = string.Empty;
                     return;
                 }
 
@@ -85,7 +83,7 @@ namespace Mobile.Core.Views
                 // the contact unselected.
                 if (ViewModel.PossibleMatch(contact))
                 {
-                    var shouldCreateLeadAndFollowUp = await DisplayAlert(Resources.Labels.Alert_DuplicateLeadFoundTitle, Resources.Labels.Alert_DuplicateLeadFoundBody, Resources.Labels.Yes, Resources.Labels.No);
+                    var shouldCreateLeadAndFollowUp = await DisplayAlert(Mobile.Core.Resources.Labels.Alert_DuplicateLeadFoundTitle, Mobile.Core.Resources.Labels.Alert_DuplicateLeadFoundBody, Mobile.Core.Resources.Labels.Yes, Mobile.Core.Resources.Labels.No);
                     if (!shouldCreateLeadAndFollowUp)
                     {
                         return;
@@ -138,7 +136,7 @@ namespace Mobile.Core.Views
         {
             // Remove any existing Done item first, so running initialization again leaves only one
             // Done button.
-            var done = ToolbarItems.FirstOrDefault(c => c.Text == Resources.Labels.Done);
+            var done = ToolbarItems.FirstOrDefault(c => c.Text == Mobile.Core.Resources.Labels.Done);
             if (done != null)
             {
                 ToolbarItems.Remove(done);
@@ -146,7 +144,7 @@ namespace Mobile.Core.Views
 
             var btn = new ToolbarItem
             {
-                Text = Resources.Labels.Done,
+                Text = Mobile.Core.Resources.Labels.Done,
                 Order = ToolbarItemOrder.Primary,
                 Icon = "toolbar_check.png",
             };

@@ -52,9 +52,10 @@ namespace Mobile.Core.Views
 
             try
             {
+                await ViewModel.GetEventsAsync();
                 await OnInitializingSuccessAsync();
 			}
-            catch (AggregateException ex) { this.LogWithAlert(ex, "Unable to load your Events, please try again"); }
+            catch (Exception ex) { this.LogWithAlert(ex, "Unable to load your Events, please try again"); }
         }
 
         protected async override Task OnInitializingSuccessAsync()

@@ -11,7 +11,7 @@ namespace Mobile.Core.Views
     {
         public ItemCategoryListView()
         {
-            Title = Resources.Labels.Shop;
+            Title = Mobile.Core.Resources.Labels.Shop;
             Content = new LoadingLayout();
         }
 
@@ -68,7 +68,7 @@ namespace Mobile.Core.Views
                 Constraint.RelativeToParent((parent) => parent.Width),
                 Constraint.RelativeToParent((parent) => parent.Height));
 
-            var EmptyListLayout = new EmptyListLayout(Resources.Labels.NoItemCategoriesFound, "emptylist_orders.png");
+            var EmptyListLayout = new EmptyListLayout(Mobile.Core.Resources.Labels.NoItemCategoriesFound, "emptylist_orders.png");
             EmptyListLayout.SetBinding(IsVisibleProperty, new Binding()
             {
                 Path = "ListItems",

@@ -71,7 +71,7 @@ namespace Mobile.Core.Views
                 Constraint.RelativeToParent((parent) => parent.Width),
                 Constraint.RelativeToParent((parent) => parent.Height));
 
-            var EmptyListLayout = new EmptyListLayout(Resources.Labels.NoItemsFound, "emptylist_orders.png");
+            var EmptyListLayout = new EmptyListLayout(Mobile.Core.Resources.Labels.NoItemsFound, "emptylist_orders.png");
             EmptyListLayout.SetBinding(IsVisibleProperty, new Binding()
             {
                 Path = "ListItems",

@@ -285,7 +285,7 @@ namespace Mobile.Core.Views
             var result = new List<Layout<View>>();
 
             // An address row appears only when Address1 is non-empty. The navigation target comes
-            // from ToAddress(), not from the displayed lines.
+            // from ToModel(), not from the displayed lines.
             if (!string.IsNullOrEmpty(ViewModel.MainAddress.Address1))
             {
                 var listItem = new ListItemLayout()
@@ -301,7 +301,7 @@ namespace Mobile.Core.Views
                             {
                                 try
                                 {
-                                    App.Device.PhoneService.StartNavigation(ViewModel.MainAddress.ToAddress());
+                                    App.Device.PhoneService.StartNavigation(ViewModel.MainAddress.ToModel());
                                 }
                                 catch (Exception ex)
                                 {

@@ -45,7 +45,7 @@ namespace Mobile.Core.Views
 			var usernameEntry = new FloatLabelEntry
 			{ 
 				VerticalOptions = LayoutOptions.Start,
-				Placeholder = Resources.Labels.Username,
+				Placeholder = Mobile.Core.Resources.Labels.Username,
 				Keyboard = Keyboard.Create(KeyboardFlags.CapitalizeSentence | KeyboardFlags.Spellcheck)
 			}.Bind(FloatLabelEntry.TextProperty, "Username")
 			.Bind(IsEnabledProperty, "IsBusy", converter: new InvertedBooleanConverter());
@@ -53,7 +53,7 @@ namespace Mobile.Core.Views
 			var passwordEntry = new FloatLabelEntry
 			{
 				VerticalOptions = LayoutOptions.Start,
-				Placeholder = Resources.Labels.Password,
+				Placeholder = Mobile.Core.Resources.Labels.Password,
 				IsPassword = true,
 				Keyboard = Keyboard.Default
 			}.Bind(FloatLabelEntry.TextProperty, "Password")
@@ -64,13 +64,25 @@ namespace Mobile.Core.Views
 			_loginButton = new Button
 			{
 				VerticalOptions = LayoutOptions.Start,
-				Text = Resources.Labels.SignIn.ToUpper(),
+				Text = Mobile.Core.Resources.Labels.SignIn.ToUpper(),
 				BackgroundColor = App.Colors.Secondary,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				TextColor = Color.White,
 				BorderRadius = 5
 			}.Bind(IsVisibleProperty, "IsBusy", converter: new InvertedBooleanConverter());
+			// Enabled only while the view model can log in. CanLogin is read again when the
+			// credentials change rather than bound: reading it raises its own change notice, so a
+			// binding would read it over and over.
 			_loginButton.IsEnabled = false;
+			ViewModel.PropertyChanged += (sender, e) =>
+			{
+				if (e.PropertyName == "Username" || e.PropertyName == "Password")
+					_loginButton.IsEnabled = ViewModel.CanLogin;
+			};
+
+			// A tap on the button, or the return key in the password entry, signs in.
+			_loginButton.Clicked += async (sender, e) => await EntryCompleted();
+			passwordEntry.Completed += async (sender, e) => await EntryCompleted();
 
 			var loginActivity = new ActivityIndicator
 			{
@@ -239,16 +251,16 @@ namespace Mobile.Core.Views
 								customMessage = response.Result.Error;
 								break;
 							case AuthenticationStatus.InvalidCredentials:
-								customMessage = Resources.Labels.Error_InvalidLoginCredentials;
+								customMessage = Mobile.Core.Resources.Labels.Error_InvalidLoginCredentials;
 								break;
 							case AuthenticationStatus.Forbidden:
-								customMessage = Resources.Labels.Error_ForbiddenLogin;
+								customMessage = Mobile.Core.Resources.Labels.Error_ForbiddenLogin;
 								break;
 							case AuthenticationStatus.RequestTimeout:
-								customMessage = Resources.Labels.Error_RequestTimeoutLogin;
+								customMessage = Mobile.Core.Resources.Labels.Error_RequestTimeoutLogin;
 								break;
 						}
-						await DisplayAlert(Resources.Labels.Error_GenericLoginFailure, customMessage, Resources.Labels.OK);
+						await DisplayAlert(Mobile.Core.Resources.Labels.Error_GenericLoginFailure, customMessage, Mobile.Core.Resources.Labels.OK);
 					}
 					else 
 					{
@@ -311,13 +323,13 @@ namespace Mobile.Core.Views
 				{
 					// When CanLogin is false, only the validation text is shown and no request is
 					// made.
-					await DisplayAlert(Resources.Labels.Alert_GenericErrorTitle, ViewModel.ValidationErrors, Resources.Labels.OK);
+					await DisplayAlert(Mobile.Core.Resources.Labels.Alert_GenericErrorTitle, ViewModel.ValidationErrors, Mobile.Core.Resources.Labels.OK);
 				}
 			}
 			catch (Exception ex)
 			{
                 // Shows the innermost exception's message.
-                DisplayAlert(Resources.Labels.Alert_GenericErrorTitle, ex.GetBaseException().Message, Resources.Labels.OK);
+                DisplayAlert(Mobile.Core.Resources.Labels.Alert_GenericErrorTitle, ex.GetBaseException().Message, Mobile.Core.Resources.Labels.OK);
 			}
 		}
 	}

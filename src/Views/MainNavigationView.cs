@@ -14,9 +14,6 @@ using Mobile.Core.ViewModels;
 
 using System.Threading;
 using System.Threading.Tasks;
-using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace Mobile.Core.Views
 {

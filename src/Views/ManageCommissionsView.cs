@@ -24,7 +24,7 @@ namespace Mobile.Core.Views
 
 		public ManageCommissionsView()
 		{
-			Title = Resources.Labels.Commissions;
+			Title = Mobile.Core.Resources.Labels.Commissions;
 		    BindingContext = ViewModel;
 
             // This placeholder stays until OnInitializingSuccessAsync replaces it with the form.
@@ -52,7 +52,7 @@ namespace Mobile.Core.Views
 		    }
 		    catch (AggregateException ex)
 		    {
-		        this.LogWithAlert(ex, String.Format(Resources.Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
+		        this.LogWithAlert(ex, String.Format(Mobile.Core.Resources.Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
 		    }
 		}
 
@@ -69,7 +69,7 @@ namespace Mobile.Core.Views
 		            Padding = new Thickness(App.Layouts.Margin),
 		            Children =
 		            {
-		                App.Controls.PrimaryContentLabel(Resources.Labels.ChooseCommissionType),
+		                App.Controls.PrimaryContentLabel(Mobile.Core.Resources.Labels.ChooseCommissionType),
 		                PayableTypeListPicker(),
 		                EnterPayableName(),
 		                DirectDepositEntryFields()
@@ -230,7 +230,7 @@ namespace Mobile.Core.Views
 		{
 		    // Any existing Done item is removed first, so running initialization again does not
 		    // add a second Done button.
-		    var doneItem = ToolbarItems.FirstOrDefault(c => c.Text == Resources.Labels.Done);
+		    var doneItem = ToolbarItems.FirstOrDefault(c => c.Text == Mobile.Core.Resources.Labels.Done);
 		    if (doneItem != null)
 		    {
 		        ToolbarItems.Remove(doneItem);
@@ -238,7 +238,7 @@ namespace Mobile.Core.Views
 
 		    var scanButton = new ToolbarItem
 		    {
-		        Text = Resources.Labels.Done,
+		        Text = Mobile.Core.Resources.Labels.Done,
 		        Order = ToolbarItemOrder.Primary,
 		        Icon = "toolbar_check.png",
 		        CommandParameter = this

@@ -17,7 +17,7 @@ namespace Mobile.Core.Views
 
         public ManagePrivacyView()
         {
-            Title = Resources.Labels.Privacy;
+            Title = Mobile.Core.Resources.Labels.Privacy;
 
             BindingContext = ViewModel;
         }
@@ -34,7 +34,7 @@ namespace Mobile.Core.Views
             }
             catch (AggregateException ex)
             {
-                this.LogWithAlert(ex, String.Format(Resources.Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
+                this.LogWithAlert(ex, String.Format(Mobile.Core.Resources.Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
             }
         }
 
@@ -65,8 +65,8 @@ namespace Mobile.Core.Views
 						            HorizontalOptions = LayoutOptions.FillAndExpand,
                                     Children = {
                                         //Title
-							            App.Controls.PrimaryContentLabel(Resources.Labels.AppImprovementProgram),
-							            App.Controls.SecondaryContentLabel(Resources.Labels.AppImprovementProgram_Description, textAlignment: TextAlignment.Center, multiLine: true),							
+							            App.Controls.PrimaryContentLabel(Mobile.Core.Resources.Labels.AppImprovementProgram),
+							            App.Controls.SecondaryContentLabel(Mobile.Core.Resources.Labels.AppImprovementProgram_Description, textAlignment: TextAlignment.Center, allowMultilines: true),							
                                     }
 						        },
 

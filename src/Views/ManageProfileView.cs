@@ -15,7 +15,7 @@ namespace Mobile.Core.Views
 
         public ManageProfileView()
         {
-            Title = Resources.Labels.Profile;
+            Title = Mobile.Core.Resources.Labels.Profile;
 
             BindingContext = ViewModel;
 
@@ -45,7 +45,7 @@ namespace Mobile.Core.Views
             {
                 // Any exception from loading or building lands here. The loading layout stays in
                 // place and the list-loading error is shown.
-                this.LogWithAlert(ex, Resources.Labels.Error_LoadingListFailed);
+                this.LogWithAlert(ex, Mobile.Core.Resources.Labels.Error_LoadingListFailed);
             }
         }
 
@@ -75,19 +75,19 @@ namespace Mobile.Core.Views
 				            Padding = new Thickness(0.0),
 				            Spacing = App.Layouts.Margin,
 				            Children = {
-					            App.Controls.Entry(Resources.Labels.FirstName).Bind(Controls.FloatLabelEntry.TextProperty, "FirstName").With(c => c.HorizontalOptions = LayoutOptions.FillAndExpand),
-					            App.Controls.Entry(Resources.Labels.LastName).Bind(Controls.FloatLabelEntry.TextProperty, "LastName").With(c => c.HorizontalOptions = LayoutOptions.FillAndExpand),
+					            App.Controls.Entry(Mobile.Core.Resources.Labels.FirstName).Bind(Controls.FloatLabelEntry.TextProperty, "FirstName").With(c => c.HorizontalOptions = LayoutOptions.FillAndExpand),
+					            App.Controls.Entry(Mobile.Core.Resources.Labels.LastName).Bind(Controls.FloatLabelEntry.TextProperty, "LastName").With(c => c.HorizontalOptions = LayoutOptions.FillAndExpand),
 				            }
 			            },
 
                         // Company
-                        App.Controls.Entry(Resources.Labels.Company).Bind(Controls.FloatLabelEntry.TextProperty, "Company"),
+                        App.Controls.Entry(Mobile.Core.Resources.Labels.Company).Bind(Controls.FloatLabelEntry.TextProperty, "Company"),
 
                         // Email
                         App.Controls.EmailEntry().Bind(Controls.FloatLabelEntry.TextProperty, "Email"),
 
                         // Phone
-                        App.Controls.PhoneEntry(Resources.Labels.PhoneNumber).Bind(Controls.FloatLabelEntry.TextProperty, "Phone"),
+                        App.Controls.PhoneEntry(Mobile.Core.Resources.Labels.PhoneNumber).Bind(Controls.FloatLabelEntry.TextProperty, "Phone"),
 		            }
 		        }
             };
@@ -99,7 +99,7 @@ namespace Mobile.Core.Views
         {
             // A leftover Done item is removed before adding one, so appearing twice without
             // disappearing still leaves one Done button.
-            var doneItem = ToolbarItems.FirstOrDefault(c => c.Text == Resources.Labels.Done);
+            var doneItem = ToolbarItems.FirstOrDefault(c => c.Text == Mobile.Core.Resources.Labels.Done);
             if (doneItem != null)
             {
                 ToolbarItems.Remove(doneItem);
@@ -107,7 +107,7 @@ namespace Mobile.Core.Views
 
             var scanButton = new ToolbarItem
             {
-                Text = Resources.Labels.Done,
+                Text = Mobile.Core.Resources.Labels.Done,
                 Order = ToolbarItemOrder.Primary,
                 Icon = "toolbar_check.png",
                 CommandParameter = this

@@ -12,17 +12,19 @@ namespace Mobile.Core.Views
     {
         public MasterView()
         {
-            Master = new MainNavigationView();
             MasterBehavior = MasterBehavior.Default;
 
             // The login page is not wrapped in a NavigationPage, so OnAppearing applies no bar
-            // theme and leaves App.Navigation unchanged.
+            // theme and leaves App.Navigation unchanged. The menu reads the identity as it is
+            // built, so without one the master is a plain, empty page.
             if (App.Identity == null)
             {
+                Master = new ContentPage { Title = Labels.Menu };
                 Detail = new LoginView();
             }
             else
             {
+                Master = new MainNavigationView();
                 Detail = new NavigationPage(new DashboardView());
                 // This fires only when an identity already exists while the shell is built.
                 MessagingCenter.Send(App.Identity, "Authenticated");

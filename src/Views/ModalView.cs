@@ -222,7 +222,7 @@ namespace Mobile.Core.Views
             return ItemListLayout;
         }
 
-        protected Layout<View> Item(Item item)
+        protected Layout<View> Item(ViewModels.CartItemViewModel item)
         {
             // ClassId holds the item ID as a string and is the key the delete handler searches
             // for. If two rows share an ID, the first one in the list is removed.

@@ -17,7 +17,7 @@ namespace Mobile.Core.Views
         {
             ViewModel.OrderID = orderID;
 
-            Title = Resources.Labels.OrderComplete;
+            Title = Mobile.Core.Resources.Labels.OrderComplete;
         }
 
         protected override async void OnInitializing()
@@ -68,7 +68,7 @@ namespace Mobile.Core.Views
 
             var YourOrderIsCompleteLabel = new Label()
             {
-                Text = Resources.Labels.OrderIsComplete,
+                Text = Mobile.Core.Resources.Labels.OrderIsComplete,
                 FontSize = App.Fonts.Heading5,
                 HorizontalTextAlignment = TextAlignment.Center
             };
@@ -87,14 +87,14 @@ namespace Mobile.Core.Views
                 FontSize = App.Fonts.Heading6,
                 TextColor = App.Colors.Muted,
                 HorizontalTextAlignment = TextAlignment.Center
-            }.Bind(Label.TextProperty, "OrderID", (value) => string.Format(Resources.Labels.Order + " " + Resources.Labels.OrderIDFormat, value));
+            }.Bind(Label.TextProperty, "OrderID", (value) => string.Format(Mobile.Core.Resources.Labels.Order + " " + Mobile.Core.Resources.Labels.OrderIDFormat, value));
             relativeLayout.Children.Add(OrderIDLabel,
                 Constraint.RelativeToView(YourOrderIsCompleteLabel, (parent, sibling) => sibling.X),
                 Constraint.RelativeToView(YourOrderIsCompleteLabel,
                     (parent, sibling) => sibling.Y + sibling.Height),
                 Constraint.RelativeToView(YourOrderIsCompleteLabel, (parent, sibling) => sibling.Width));
 
-            var CreateNewOrderButton = App.Controls.PrimaryButton(Resources.Labels.CreateNewOrder).Bind(Button.CommandProperty, "CreateNewItemClicked");
+            var CreateNewOrderButton = App.Controls.PrimaryButton(Mobile.Core.Resources.Labels.CreateNewOrder).Bind(Button.CommandProperty, "CreateNewItemClicked");
             CreateNewOrderButton.VerticalOptions = LayoutOptions.End;
             // The y constraint subtracts the fixed 48 height so the button's bottom edge meets the
             // bottom of the hit box.

@@ -319,7 +319,7 @@ namespace Mobile.Core.Views
                 // Add items
                 foreach (var detail in orderDetails)
                 {
-                    var itemDescription = App.Controls.SecondaryContentLabel(detail.ItemDescription, toggle: false);
+                    var itemDescription = App.Controls.SecondaryContentLabel(detail.ItemDescription, allowMultilines: false);
                     itemDescription.TextColor = App.Colors.Text;
 
                     layout.Children.Add(() =>
@@ -338,10 +338,10 @@ namespace Mobile.Core.Views
                             PrimaryContent = new List<View>()
                             {
                                 itemDescription,
-                                App.Controls.SecondaryContentLabel(string.Format(Labels.ItemQuantityFormat, detail.Quantity), toggle: false),
+                                App.Controls.SecondaryContentLabel(string.Format(Labels.ItemQuantityFormat, detail.Quantity), allowMultilines: false),
                             },
                             SecondaryContent = App.Controls.SecondaryContentLabel(string.Format("{0}",
-                                detail.PriceTotal.ToString("c", new CultureInfo(App.Identity.Market.CultureCode))), toggle: false),
+                                detail.PriceTotal.ToString("c", new CultureInfo(App.Identity.Market.CultureCode))), allowMultilines: false),
                             SecondaryContentWidth = 80,
                         };
 

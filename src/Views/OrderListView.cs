@@ -102,7 +102,7 @@ namespace Mobile.Core.Views {
 
 		    // Secondary, hidden layout for empty messages
 		    var emptyListLayout = new EmptyListLayout (
-				Labels.NoOrdersFound, image: "emptylist_orders.png"
+				Labels.NoOrdersFound, imageSource: "emptylist_orders.png"
 		    );
 
 		    emptyListLayout.BindingContext = ViewModel;

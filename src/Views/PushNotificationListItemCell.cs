@@ -65,7 +65,7 @@ namespace Mobile.Core.Views {
                 TextColor = App.Colors.Primary
             };
 
-            actionIndicator.SetBinding (IsVisibleProperty, "showActionIndicator");
+            actionIndicator.SetBinding (VisualElement.IsVisibleProperty, "showActionIndicator");
 
             // CreatedDate is shown as a difference from DateTime.Now at bind time and does not
             // update while visible.
@@ -73,7 +73,7 @@ namespace Mobile.Core.Views {
 				PrimaryContent = new List<View> {
 					App.Controls.PrimaryContentLabel ().Bind (Label.TextProperty, "Title"),
 					App.Controls.SecondaryContentLabel ().Bind (Label.TextProperty, "Message"),
-					App.Controls.SecondaryContentLabel ().Bind<Label, string> (Label.TextProperty, "CreatedDate", value => GlobalUtilities.GetFormattedTimeDifference (Convert.ToDateTime (value), DateTime.Now)),
+					App.Controls.SecondaryContentLabel ().Bind (Label.TextProperty, "CreatedDate", value => GlobalUtilities.GetFormattedTimeDifference (Convert.ToDateTime (value), DateTime.Now)),
 				},
                 SecondaryContent = actionIndicator
             };

@@ -180,7 +180,7 @@ namespace Mobile.Core.Views
 		    // Secondary, hidden layout for empty messages
 		    var emptyListLayout = new EmptyListLayout (
 				Labels.NoNotificationsFound,
-				image: "emptylist_alerts.png"
+				imageSource: "emptylist_alerts.png"
 		    );
 
 		    // Shown only for a non-null, empty list. When Messages is null, both this and the list

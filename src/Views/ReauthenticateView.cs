@@ -28,7 +28,7 @@ namespace Mobile.Core.Views
 			};
 
 			var lblAttemptingAuth = new Label {
-				Text = Resources.Labels.AuthenticatingMessage,
+				Text = Mobile.Core.Resources.Labels.AuthenticatingMessage,
 				HorizontalOptions = LayoutOptions.CenterAndExpand,
 				TextColor = App.Colors.Muted
 			};

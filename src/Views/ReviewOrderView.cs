@@ -329,7 +329,7 @@ namespace Mobile.Core.Views
 					PrimaryContent = new List<View>
 					{
 						generateTitle(Labels.PaymentMethod),
-						generateLabel(ViewModel.ShoppingContext.PaymentMethod.ToString())
+						generateLabel(ViewModel.ShoppingContext.PaymentMethod?.ToString() ?? Labels.ChoosePaymentMethod)
 					},
 					PrimaryGestures = new List<IGestureRecognizer>
 					{

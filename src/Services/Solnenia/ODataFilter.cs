@@ -106,7 +106,7 @@ namespace Mobile.Core.Services.Solnenia
 
     public class ODataResponse
     {
-        public Mobile.Core.ResultStatus Status { get; set; }
+        public ResultStatus Status { get; set; }
         public string[] Errors { get; set; }
         public Newtonsoft.Json.Linq.JArray Json { get; set; }
         public string RawJson { get; set; }

@@ -11,6 +11,7 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Mobile.Core.Helpers;
+using Mobile.Core.Services.Solnenia;
 
 #endregion
 
@@ -323,9 +324,10 @@ namespace TeltaLor.WebService
         public ICompanyApiCredentials ApiCredentials { get; set; }
 
         /// <summary>
-        /// The base URL of the Solnenia instance you're running
+        /// The base URL of the Solnenia instance you're running, taken from SolneniaApi.BaseUrl when
+        /// the client is created
         /// </summary>
-        public string BaseUrl = "https://api.solnenia.com";
+        public string BaseUrl = SolneniaApi.BaseUrl;
         #endregion
 
         #region Constructors
@@ -477,7 +479,9 @@ namespace TeltaLor.WebService
             // with its actual header and body types.
             var serializer = new XmlSerializer(obj.GetType());
             var writer = new StringWriter();
-            var xmlWriter = XmlWriter.Create(writer);
+            // The text is sent as UTF-8, so the declaration a StringWriter would give (utf-16) is
+            // left out rather than sent wrong.
+            var xmlWriter = XmlWriter.Create(writer, new XmlWriterSettings { OmitXmlDeclaration = true });
 
             serializer.Serialize(xmlWriter, obj, ns);
             // Removing Environment.NewLine also removes line breaks inside serialized string

@@ -286,7 +286,7 @@ namespace Mobile.Core.ViewModels.Account
         /// region reload. The task is not awaited, so Regions and BillingState update after this
         /// method has returned.
         /// </summary>
-        protected override void OnPropertyChanged(string name)
+        protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string name = null)
         {
             base.OnPropertyChanged(name);
 
@@ -308,7 +308,7 @@ namespace Mobile.Core.ViewModels.Account
             // Stays true across both awaited requests below.
             IsBusy = true;
             //credit card
-            if (PaymentMethodType == PaymentMethodType.PrimaryCreditCard || PaymentMethodType == PaymentMethodType.SecondaryCreditCard)
+            if (PaymentMethodType == PaymentMethodType.PrimaryCreditCard || PaymentMethodType == PaymentMethodType.SecondaryCreditCard || PaymentMethodType == PaymentMethodType.NewCreditCard)
             {
                 // Tokenize the credit card				
                 {
@@ -317,12 +317,12 @@ namespace Mobile.Core.ViewModels.Account
                     // number and the CVV are never sent.
                     var token = paymentService.GenerateCreditCardToken(CardNumber, ExpirationMonth, ExpirationYear);
 
-                    // The PaymentMethodType value is cast straight to AccountCreditCardType, so
-                    // the two enums must share numeric values for the primary and secondary cards.
+                    // The secondary card keeps its slot; a primary or a new card is saved as the
+                    // primary card.
                     var request = new TeltaLor.WebService.SetAccountCreditCardTokenRequest()
                     {
                         CustomerID = App.Identity.CustomerID,
-                        CreditCardAccountType = (TeltaLor.WebService.AccountCreditCardType)PaymentMethodType,
+                        CreditCardAccountType = PaymentMethodType == PaymentMethodType.SecondaryCreditCard ? TeltaLor.WebService.AccountCreditCardType.Secondary : TeltaLor.WebService.AccountCreditCardType.Primary,
                         CreditCardToken = token,
                         ExpirationMonth = ExpirationMonth,
                         ExpirationYear = ExpirationYear,
@@ -340,10 +340,10 @@ namespace Mobile.Core.ViewModels.Account
             }
 
             // Check if using bank account
-            if (PaymentMethodType == PaymentMethodType.PrimaryBankAccount)
+            if (PaymentMethodType == PaymentMethodType.PrimaryBankAccount || PaymentMethodType == PaymentMethodType.NewBankAccount)
             {
-                // Sent only for PrimaryBankAccount. The account type sent is always
-                // CheckingPersonal.
+                // A new bank account becomes the account on file. The account type sent is
+                // always CheckingPersonal.
                 var request = new TeltaLor.WebService.SetAccountCheckingRequest()
                 {
                     CustomerID = App.Identity.CustomerID,

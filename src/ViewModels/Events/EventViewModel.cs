@@ -376,14 +376,13 @@ namespace Mobile.Core.ViewModels.Events
 				TimeZoneOffset = calendarItem.TimeZoneOffset;
 				TimeZoneID = calendarItem.TimeZoneID;
 
-				// These run last because they come from StartDate and EndDate. Each assignment
-				// triggers the consistency rules in OnPropertyChanged against the values still
-				// held from before.
-				StartTime = StartDate.TimeOfDay;
-				EndTime = EndDate.TimeOfDay;
-
+				// These run last because they come from StartDate and EndDate. The days go first,
+				// so the time rules in OnPropertyChanged compare against this event's days.
 				StartDay = StartDate.Date;
 				EndDay = EndDate.Date;
+
+				StartTime = StartDate.TimeOfDay;
+				EndTime = EndDate.TimeOfDay;
 			}
 			IsBusy = false;
 		}
@@ -395,15 +394,15 @@ namespace Mobile.Core.ViewModels.Events
 			// signed-in customer's ID.
 			if (calendarEvent.CalendarItemID > 0)
 			{
-				await App.DataService.UpdateCalendarItemAsync(calendarEvent);
+				calendarEvent = await App.DataService.UpdateCalendarItemAsync(calendarEvent) ?? calendarEvent;
 			}
 			else
 			{
 				calendarEvent.CustomerID = App.Identity.CustomerID;
-				await App.DataService.InsertCalendarEventAsync(calendarEvent);
+				calendarEvent = await App.DataService.InsertCalendarEventAsync(calendarEvent) ?? calendarEvent;
 			}
-			// The ID is copied back from the saved item, so a later save updates it if the insert
-			// filled the ID in.
+			// The ID is copied back from the saved item the service returns, so a later save
+			// updates the inserted item instead of inserting it again.
 			CalendarItemID = calendarEvent.CalendarItemID;
 		}
 
@@ -413,8 +412,8 @@ namespace Mobile.Core.ViewModels.Events
 			// 00:00.
 			if (eventViewModel.AllDay)
 			{
-				StartTime = DateTime.Now.BeginningOfDay().TimeOfDay;
-				EndTime = DateTime.Now.BeginningOfDay().TimeOfDay;
+				eventViewModel.StartTime = DateTime.Now.BeginningOfDay().TimeOfDay;
+				eventViewModel.EndTime = DateTime.Now.BeginningOfDay().TimeOfDay;
 			}
 
 			// An unset repeat type defaults to 1. The default is written back onto the view model,
@@ -432,8 +431,8 @@ namespace Mobile.Core.ViewModels.Events
 				Title = eventViewModel.Title,
 				Description = eventViewModel.Description,
 				CalendarItemTypeID = eventViewModel.CalendarItemTypeID,
-				StartDate = eventViewModel.StartDay.Add(StartTime),
-				EndDate = eventViewModel.EndDay.Add(EndTime),
+				StartDate = eventViewModel.StartDay.Add(eventViewModel.StartTime),
+				EndDate = eventViewModel.EndDay.Add(eventViewModel.EndTime),
 				CalendarItemStatusID = eventViewModel.CalendarItemStatusID,
 				CalendarItemRepeatTypeID = eventViewModel.CalendarItemRepeatTypeID,
 				Location = eventViewModel.Location,

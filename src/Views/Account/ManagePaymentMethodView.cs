@@ -25,7 +25,7 @@ namespace Mobile.Core.Views.Account
         {
             // The chained constructor runs first and sets the edit title, so this line replaces it
             // for a new payment method.
-            Title = Resources.Labels.NewPaymentMethod;
+            Title = Mobile.Core.Resources.Labels.NewPaymentMethod;
         }
 
         public ManagePaymentMethodView(ManagePaymentMethodViewModel viewModel)
@@ -36,7 +36,7 @@ namespace Mobile.Core.Views.Account
             // Every string binding path on this page ("DoneCommand", "BillingCountry", "IsBusy",
             // …) resolves against this view model.
             BindingContext = ViewModel;
-            Title = Resources.Labels.EditPaymentMethod;
+            Title = Mobile.Core.Resources.Labels.EditPaymentMethod;
 
             // Placeholder shown until the countries are loaded and BuildUi replaces the content.
             Content = new LoadingLayout();
@@ -61,7 +61,7 @@ namespace Mobile.Core.Views.Account
         {
             // Appearing can repeat, so an earlier Done item is removed first to keep only one on
             // the toolbar.
-            var existing = ToolbarItems.FirstOrDefault(c => c.Text == Resources.Labels.Done);
+            var existing = ToolbarItems.FirstOrDefault(c => c.Text == Mobile.Core.Resources.Labels.Done);
             if (existing != null)
             {
                 ToolbarItems.Remove(existing);
@@ -70,7 +70,7 @@ namespace Mobile.Core.Views.Account
             // CommandParameter passes this page itself to DoneCommand.
             var doneAction = new ToolbarItem
                              {
-                                 Text = Resources.Labels.Done,
+                                 Text = Mobile.Core.Resources.Labels.Done,
                                  Order = ToolbarItemOrder.Primary,
                                  Icon = "toolbar_check.png",
                                  CommandParameter = this
@@ -148,11 +148,11 @@ namespace Mobile.Core.Views.Account
                              Orientation = StackOrientation.Vertical
                          };
 
-            var label = App.Controls.PrimaryContentLabel(Resources.Labels.BillingAddress);
+            var label = App.Controls.PrimaryContentLabel(Mobile.Core.Resources.Labels.BillingAddress);
 
             var address1Entry = new FloatLabelEntry
                                 {
-                                    Placeholder = Resources.Labels.StreetAddress,
+                                    Placeholder = Mobile.Core.Resources.Labels.StreetAddress,
                                     Keyboard = Keyboard.Chat
                                 };
 
@@ -160,7 +160,7 @@ namespace Mobile.Core.Views.Account
 
             var address2Entry = new FloatLabelEntry
                                 {
-                                    Placeholder = Resources.Labels.Address2,
+                                    Placeholder = Mobile.Core.Resources.Labels.Address2,
                                     Keyboard = Keyboard.Chat
                                 };
 
@@ -186,7 +186,7 @@ namespace Mobile.Core.Views.Account
 
             var zipCodeEntry = new FloatLabelEntry
                                {
-                                   Placeholder = Resources.Labels.Zip
+                                   Placeholder = Mobile.Core.Resources.Labels.Zip
                                };
 
             zipCodeEntry.SetBinding(FloatLabelEntry.TextProperty, "BillingZip");
@@ -199,7 +199,7 @@ namespace Mobile.Core.Views.Account
 
             var cityEntry = new FloatLabelEntry
                             {
-                                Placeholder = Resources.Labels.City
+                                Placeholder = Mobile.Core.Resources.Labels.City
                             };
 
             cityEntry.SetBinding(FloatLabelEntry.TextProperty, "BillingCity");
@@ -222,7 +222,7 @@ namespace Mobile.Core.Views.Account
             // the string itself.
             var statePicker = new FloatLabelPicker<string>
                               {
-                                  Placeholder = Resources.Labels.State,
+                                  Placeholder = Mobile.Core.Resources.Labels.State,
                                   HorizontalOptions = LayoutOptions.FillAndExpand
                               };
 
@@ -234,7 +234,7 @@ namespace Mobile.Core.Views.Account
 
             var countryPicker = new FloatLabelPicker<string>
                                 {
-                                    Placeholder = Resources.Labels.Country,
+                                    Placeholder = Mobile.Core.Resources.Labels.Country,
                                     HorizontalOptions = LayoutOptions.FillAndExpand
                                 };
 
@@ -253,12 +253,12 @@ namespace Mobile.Core.Views.Account
 
         private View NameOnAccountEntry()
         {
-            return App.Controls.Entry(Resources.Labels.NameOnBankAccount).Bind(FloatLabelEntry.TextProperty, "NameOnAccount");
+            return App.Controls.Entry(Mobile.Core.Resources.Labels.NameOnBankAccount).Bind(FloatLabelEntry.TextProperty, "NameOnAccount");
         }
 
         private View CardNumberEntry()
         {
-            return App.Controls.PhoneEntry(Resources.Labels.CreditCardNumber).Bind(FloatLabelEntry.TextProperty, "CardNumber");
+            return App.Controls.PhoneEntry(Mobile.Core.Resources.Labels.CreditCardNumber).Bind(FloatLabelEntry.TextProperty, "CardNumber");
         }
 
         private View ExpirationAndCvvEntry()
@@ -268,7 +268,7 @@ namespace Mobile.Core.Views.Account
                              Orientation = StackOrientation.Horizontal
                          };
 
-            var cvvEntry = App.Controls.PhoneEntry(Resources.Labels.CardCVV).Bind(FloatLabelEntry.TextProperty, "CVV");
+            var cvvEntry = App.Controls.PhoneEntry(Mobile.Core.Resources.Labels.CardCVV).Bind(FloatLabelEntry.TextProperty, "CVV");
             // The CVV and year widths are fixed, and the month picker expands to fill the
             // remaining row width.
             cvvEntry.WidthRequest = 80;
@@ -287,7 +287,7 @@ namespace Mobile.Core.Views.Account
             var expirationYear = new FloatLabelPicker
                                  {
                                      WidthRequest = 100,
-                                     Placeholder = Resources.Labels.ExpirationYear
+                                     Placeholder = Mobile.Core.Resources.Labels.ExpirationYear
                                  };
 
             expirationYear.SetBinding(FloatLabelPicker.SelectedValueProperty, new Binding("ExpirationYear", BindingMode.TwoWay));
@@ -315,7 +315,7 @@ namespace Mobile.Core.Views.Account
             var expirationMonth = new FloatLabelPicker
                                   {
                                       HorizontalOptions = LayoutOptions.FillAndExpand,
-                                      Placeholder = Resources.Labels.ExpirationMonth
+                                      Placeholder = Mobile.Core.Resources.Labels.ExpirationMonth
                                   };
 
             expirationMonth.SetBinding(FloatLabelPicker.SelectedValueProperty, new Binding("ExpirationMonth", BindingMode.TwoWay));
@@ -329,18 +329,18 @@ namespace Mobile.Core.Views.Account
             // receives, with a localized name for display.
             var monthPickerSource = new List<ListPickerItem>
                                     {
-                                        new ListPickerItem(1, Resources.Labels.January),
-                                        new ListPickerItem(2, Resources.Labels.February),
-                                        new ListPickerItem(3, Resources.Labels.March),
-                                        new ListPickerItem(4, Resources.Labels.April),
-                                        new ListPickerItem(5, Resources.Labels.May),
-                                        new ListPickerItem(6, Resources.Labels.June),
-                                        new ListPickerItem(7, Resources.Labels.July),
-                                        new ListPickerItem(8, Resources.Labels.August),
-                                        new ListPickerItem(9, Resources.Labels.September),
-                                        new ListPickerItem(10, Resources.Labels.October),
-                                        new ListPickerItem(11, Resources.Labels.November),
-                                        new ListPickerItem(12, Resources.Labels.December),
+                                        new ListPickerItem(1, Mobile.Core.Resources.Labels.January),
+                                        new ListPickerItem(2, Mobile.Core.Resources.Labels.February),
+                                        new ListPickerItem(3, Mobile.Core.Resources.Labels.March),
+                                        new ListPickerItem(4, Mobile.Core.Resources.Labels.April),
+                                        new ListPickerItem(5, Mobile.Core.Resources.Labels.May),
+                                        new ListPickerItem(6, Mobile.Core.Resources.Labels.June),
+                                        new ListPickerItem(7, Mobile.Core.Resources.Labels.July),
+                                        new ListPickerItem(8, Mobile.Core.Resources.Labels.August),
+                                        new ListPickerItem(9, Mobile.Core.Resources.Labels.September),
+                                        new ListPickerItem(10, Mobile.Core.Resources.Labels.October),
+                                        new ListPickerItem(11, Mobile.Core.Resources.Labels.November),
+                                        new ListPickerItem(12, Mobile.Core.Resources.Labels.December),
                                     };
 
             expirationMonth.ItemsSource = monthPickerSource;
@@ -351,7 +351,7 @@ namespace Mobile.Core.Views.Account
         {
             var bankNameEntry = new FloatLabelEntry
                                 {
-                                    Placeholder = Resources.Labels.BankName
+                                    Placeholder = Mobile.Core.Resources.Labels.BankName
                                 };
 
             bankNameEntry.SetBinding(FloatLabelEntry.TextProperty, "BankName");
@@ -362,7 +362,7 @@ namespace Mobile.Core.Views.Account
         {
             var accountNumberEntry = new FloatLabelEntry
                                      {
-                                         Placeholder = Resources.Labels.BankAccountNumber
+                                         Placeholder = Mobile.Core.Resources.Labels.BankAccountNumber
                                      };
 
             accountNumberEntry.SetBinding(FloatLabelEntry.TextProperty, "AccountNumber");
@@ -373,7 +373,7 @@ namespace Mobile.Core.Views.Account
         {
             var routingNumberEntry = new FloatLabelEntry
                                      {
-                                         Placeholder = Resources.Labels.BankRoutingNumber
+                                         Placeholder = Mobile.Core.Resources.Labels.BankRoutingNumber
                                      };
 
             routingNumberEntry.SetBinding(FloatLabelEntry.TextProperty, "RoutingNumber");

@@ -40,7 +40,7 @@ namespace Mobile.Core.Views.Events
 
             // Bound rather than assigned, so the title follows the view model after the event
             // loads.
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             Content = new LoadingLayout();
         }

@@ -42,7 +42,7 @@ namespace Mobile.Core.Views.Account.Cells
                         App.Controls.SecondaryContentLabel()
                            .Bind(Label.TextProperty, new Binding
                                                      {
-                                                         Path = "Type",
+                                                         Path = "PaymentMethodType",
                                                          Converter = new ValueConverter<string>(value => FormatPaymentType((PaymentMethodType)value))
                                                      }));
                 }
@@ -53,7 +53,7 @@ namespace Mobile.Core.Views.Account.Cells
                         App.Controls.SecondaryContentLabel()
                            .Bind(Label.TextProperty, new Binding
                                                      {
-                                                         Path = "Type",
+                                                         Path = "PaymentMethodType",
                                                          Converter = new ValueConverter<string>(value => FormatPaymentType((PaymentMethodType)value))
                                                      }));
                 }
@@ -74,7 +74,7 @@ namespace Mobile.Core.Views.Account.Cells
                         App.Controls.SecondaryContentLabel()
                            .Bind(Label.TextProperty, new Binding
                                                      {
-                                                         Path = "Type",
+                                                         Path = "PaymentMethodType",
                                                          Converter = new ValueConverter<string>(value => FormatPaymentType((PaymentMethodType)value))
                                                      }));
                 }
@@ -85,7 +85,7 @@ namespace Mobile.Core.Views.Account.Cells
                         App.Controls.SecondaryContentLabel()
                            .Bind(Label.TextProperty, new Binding
                                                      {
-                                                         Path = "Type",
+                                                         Path = "PaymentMethodType",
                                                          Converter = new ValueConverter<string>(value => FormatPaymentType((PaymentMethodType)value))
                                                      }));
                 }
