@@ -143,6 +143,10 @@ namespace Mobile.Core.Controls
             var parent = _picker;
             var element = _label;
 
+            // Setting Padding in the constructor lays the frame out before the caption exists.
+            if (parent == null || element == null)
+                return;
+
             // -1 is the default index and means nothing is chosen.
             if (SelectedIndex != -1)
             {

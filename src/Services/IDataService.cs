@@ -5,16 +5,9 @@ using TeltaLor;
 using TeltaLor.WebService;
 using Xamarin.Forms;
 using Mobile.Core.Models;
-using Mobile.Core.Payments;
-using Mobile.Core.Extensions;
 using Mobile.Core.Markets;
-using Mobile.Core.Sessions;
 using Mobile.Core.Services.Solnenia;
 using Mobile.Core.ViewModels.Reports;
-using Mobile.Core.Services.API;
-using TeltaLor.Utilities;
-using TeltaLor.WebService.API;
-using Mobile.Core.ViewModels.Base;
 
 namespace Mobile.Core.Services
 {

@@ -1,4 +1,3 @@
-using Mobile.Core.Factories;
 using Mobile.Core.Models;
 using System;
 using System.Collections.Generic;

@@ -254,8 +254,8 @@ namespace Mobile.Core.Services
         }
 
         /// <summary>
-        /// A page of the customer's orders, newest first (OData Orders with OrderStatus and
-        /// Details): count orders placed on or before startDate, or the newest ones without it.
+        /// A page of the customer's orders, newest first (OData Orders with OrderStatus): count
+        /// orders placed on or before startDate, or the newest ones without it.
         /// Cached for fifteen minutes under OrderSummaries_{customer}_{count}_{startDate}.
         /// </summary>
         public async Task<OrderSummary[]> GetCustomerOrderSummariesAsync(int customerID, int count = 20, DateTime? startDate = null)
@@ -266,7 +266,7 @@ namespace Mobile.Core.Services
                 var request = new ODataRequest(page: 1, rowcount: count)
                 {
                     Entity = "Orders",
-                    Expand = "OrderStatus,Details",
+                    Expand = "OrderStatus",
                     Where = startDate.HasValue
                         ? new ODataFilter("CustomerID == {0} && OrderDate <= {1}", customerID, startDate.Value)
                         : new ODataFilter("CustomerID == {0}", customerID),
@@ -281,7 +281,7 @@ namespace Mobile.Core.Services
                     OrderStatusID = (int)c["OrderStatusID"],
                     OrderStatus = As<OrderStatus>(c["OrderStatus"]),
                     Total = (decimal)c["Total"],
-                    DetailCount = Many(c["Details"]).Count(),
+                    DetailCount = (int?)c["DetailCount"] ?? 0,
                 }).ToArray();
             });
         }
@@ -354,8 +354,8 @@ namespace Mobile.Core.Services
         #region Auto orders
 
         /// <summary>
-        /// The customer's auto orders that are not deleted (OData AutoOrders with FrequencyType
-        /// and Details), cached for an hour under AutoOrderSummaries_{customer}.
+        /// The customer's auto orders that are not deleted (OData AutoOrders with FrequencyType),
+        /// cached for an hour under AutoOrderSummaries_{customer}.
         /// </summary>
         public async Task<AutoOrderSummary[]> GetCustomerAutoOrderSummariesAsync(int customerID)
         {
@@ -364,7 +364,7 @@ namespace Mobile.Core.Services
                 var request = new ODataRequest(rowcount: 0)
                 {
                     Entity = "AutoOrders",
-                    Expand = "FrequencyType,Details",
+                    Expand = "FrequencyType",
                     Where = new ODataFilter("CustomerID == {0} && AutoOrderStatusID != {1}", customerID, DeletedAutoOrderStatusID),
                     OrderBy = "NextRunDate",
                 };
@@ -378,7 +378,7 @@ namespace Mobile.Core.Services
                     FrequencyType = As<AutoOrderFrequencyType>(c["FrequencyType"]),
                     NextRunDate = (DateTime?)c["NextRunDate"],
                     Total = (decimal)c["Total"],
-                    DetailCount = Many(c["Details"]).Count(),
+                    DetailCount = (int?)c["DetailCount"] ?? 0,
                 }).ToArray();
             });
         }

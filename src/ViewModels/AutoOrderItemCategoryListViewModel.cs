@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Mobile.Core.Controls;
 using Mobile.Core.Models;
-using Mobile.Core.Services.DataTemplates;
 using Mobile.Core.Views;
 using Xamarin.Forms;
 

@@ -1,4 +1,3 @@
-using Mobile.Core.Extensions;
 using Mobile.Core.Helpers;
 using Mobile.Core.Models;
 using PCLCrypto;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using Mobile.Core.Models;
 using Mobile.Core.Repositories;
 using Mobile.Core.Resources;
-using Mobile.Core.ViewModels.ShoppingCart;
 using Mobile.Core.Views;
 using Xamarin.Forms;
 

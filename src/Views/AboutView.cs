@@ -26,7 +26,7 @@ namespace Mobile.Core.Views
             {
                 await this.OnInitializingSuccessAsync();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 this.LogWithAlert(ex, String.Format(Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
             }

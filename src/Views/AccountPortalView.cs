@@ -21,8 +21,7 @@ namespace Mobile.Core.Views
 			Title = Mobile.Core.Resources.Labels.Settings;
 		}
 		/// <summary>
-		/// Only AggregateException is caught here, and its message is put into the generic error
-		/// alert.
+		/// A failure is caught here, and its message is put into the generic error alert.
 		/// </summary>
 		protected override async void OnInitializing()
 		{
@@ -32,7 +31,7 @@ namespace Mobile.Core.Views
 			{
 				await OnInitializingSuccessAsync();
 			}
-			catch (System.AggregateException ex)
+			catch (Exception ex)
 			{
 				//If something goes wrong here, its probably a connection issue.
 				this.LogWithAlert(ex, string.Format(Mobile.Core.Resources.Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
@@ -148,6 +147,7 @@ namespace Mobile.Core.Views
 				}
 				catch (Exception ex)
 				{
+					IsBusy = false;
 					this.LogWithAlert(ex, "Unable to upload new avatar photo, please try again.");
 				}
 			}

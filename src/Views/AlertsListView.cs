@@ -35,7 +35,7 @@ namespace Mobile.Core.Views
                 // last loaded row appears.
                 await ViewModel.GetCustomerWallItemsAsync (false);
                 await OnInitializingSuccessAsync ();
-			} catch (AggregateException ex) {
+			} catch (Exception ex) {
 				ExceptionExtensions.LogWithAlert (this, ex, Mobile.Core.Resources.Labels.Error_LoadingListFailed);
 			}
 		}
@@ -72,9 +72,10 @@ namespace Mobile.Core.Views
 							await App.Navigation.PushAsync(new CustomerView(custID));
 						break;
 					case "rank":
+						// Field2 is the customer who advanced; their ranks are shown.
 						int badgeID = 0;
 						if(int.TryParse(msg.Field2,out badgeID))
-							await App.Navigation.PushAsync(new RankListView(msg.CustomerID,""));
+							await App.Navigation.PushAsync(new RankListView(badgeID,""));
 						break;
 					}
 				}

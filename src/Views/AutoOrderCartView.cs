@@ -53,7 +53,7 @@ namespace Mobile.Core.Views
         /// <summary>
         /// The cart must be loaded before the layout is built, because ItemList() reads
         /// ViewModel.Items once. Payment methods are fetched after the page content is set, so they
-        /// do not delay showing the cart. Only AggregateException is routed to OnInitializingError.
+        /// do not delay showing the cart. A failure is routed to OnInitializingError.
         /// </summary>
         protected override async void OnInitializing()
         {
@@ -65,7 +65,7 @@ namespace Mobile.Core.Views
                 await OnInitializingSuccessAsync();
                 await ViewModel.GetCustomerPaymentMethodsAsync();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 OnInitializingError(ex);
             }

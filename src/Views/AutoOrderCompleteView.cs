@@ -21,8 +21,7 @@ namespace Mobile.Core.Views
 		}
 
         /// <summary>
-        /// Being async void, nothing can await this, so build failures wrapped in an
-        /// AggregateException are routed to OnInitializingError here.
+        /// Being async void, nothing can await this, so build failures are routed to OnInitializingError here.
         /// </summary>
         protected override async void OnInitializing()
         {
@@ -33,7 +32,7 @@ namespace Mobile.Core.Views
                 await OnInitializingSuccessAsync();
             }
 
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 this.OnInitializingError(ex);
             }

@@ -29,8 +29,7 @@ namespace Mobile.Core.Views
         }
 
         /// <summary>
-        /// Loads the order, then builds the page. Only an AggregateException is routed to
-        /// OnInitializingError.
+        /// Loads the order, then builds the page. A failure is routed to OnInitializingError.
         /// </summary>
         protected async override void OnInitializing()
         {
@@ -44,7 +43,7 @@ namespace Mobile.Core.Views
 
                 await OnInitializingSuccessAsync();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 OnInitializingError(ex);
             }

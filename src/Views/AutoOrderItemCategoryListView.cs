@@ -32,7 +32,7 @@ namespace Mobile.Core.Views
 
                 await this.OnInitializingSuccessAsync();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 this.OnInitializingError(ex);
             }

@@ -34,9 +34,9 @@ namespace Mobile.Core.Views
 				await ViewModel.GetListItemsAsync();
 				await OnInitializingSuccessAsync();
 			}
-			catch (AggregateException ex)
+			catch (Exception ex)
 			{
-				OnInitializingError<AggregateException>(ex);
+				OnInitializingError(ex);
 			}
 		}
 

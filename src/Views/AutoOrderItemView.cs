@@ -38,9 +38,9 @@ namespace Mobile.Core.Views
 				await ViewModel.GetItemAsync();
 				await OnInitializingSuccessAsync();
 			}
-			catch (AggregateException ex)
+			catch (Exception ex)
 			{
-				OnInitializingError<AggregateException>(ex);
+				OnInitializingError(ex);
 			}
 		}
 

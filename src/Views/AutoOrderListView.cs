@@ -28,7 +28,7 @@ namespace Mobile.Core.Views
 				await ViewModel.GetAutoOrdersAsync(false);
 				await OnInitializingSuccessAsync();
 			}
-			catch (AggregateException e)
+			catch (Exception e)
 			{
 				OnInitializingError(e);
 			}

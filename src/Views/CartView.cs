@@ -104,7 +104,7 @@ namespace Mobile.Core.Views
             var culture = MarketCulture();
             var image = new Image
             {
-                Source = !string.IsNullOrEmpty(item.ImageUrl) ? ImageSource.FromUri(new Uri(item.ImageUrl)) : ImageSource.FromFile("icon_missingimage.png")
+                Source = ItemImage(item.ImageUrl)
             };
 
             var quantity = App.Controls.ItemQuantityPicker();
@@ -169,6 +169,15 @@ namespace Mobile.Core.Views
             _summary.Text = string.Format(Labels.CartSummaryFormat, count, unit) + "  " + subtotal.ToString("c", MarketCulture());
             _checkout.Text = (count > 0 ? Labels.ProceedToCheckout : Labels.CartIsEmpty).ToUpperInvariant();
             _checkout.IsEnabled = count > 0;
+        }
+
+        /// <summary>
+        /// The item's picture, or the bundled placeholder when it has no valid address.
+        /// </summary>
+        static ImageSource ItemImage(string url)
+        {
+            Uri uri;
+            return Uri.TryCreate(url, UriKind.Absolute, out uri) ? ImageSource.FromUri(uri) : ImageSource.FromFile("icon_missingimage.png");
         }
 
         static CultureInfo MarketCulture()

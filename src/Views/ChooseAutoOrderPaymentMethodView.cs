@@ -5,7 +5,6 @@ using Mobile.Core.Controls;
 using Mobile.Core.Models;
 using System.Linq;
 using Mobile.Core.Gestures;
-using Mobile.Core.Xaml;
 using Mobile.Core.ViewModels;
 
 namespace Mobile.Core.Views

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Mobile.Core.Controls;
 using Mobile.Core.Gestures;
 using Mobile.Core.Models;
-using Mobile.Core.Validations;
 using Mobile.Core.ViewModels;
 
 namespace Mobile.Core.Views

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Mobile.Core.Gestures;
 using Mobile.Core.Models;
-using Mobile.Core.ServiceInterfaces;
 using Mobile.Core.ViewModels;
 using Xamarin.Forms;
 using Mobile.Core.Controls;

@@ -41,7 +41,7 @@ namespace Mobile.Core.Views
             {
                 await ViewModel.GetContactsAsync();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 this.LogWithAlert(ex, Mobile.Core.Resources.Labels.Error_LoadingListFailed);
             }

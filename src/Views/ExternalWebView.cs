@@ -14,7 +14,6 @@ namespace Mobile.Core.Views
     public class ExternalWebView : AuthenticatedContentPage
     {
         private readonly WebView _webView;
-        private readonly ActivityIndicator _loading;
 
         public ExternalWebView(WebViewContent content)
             : this(content?.Title, content?.Url, content != null && content.ShowNavigationControls, content != null && content.IsModal)
@@ -37,28 +36,13 @@ namespace Mobile.Core.Views
             if (!string.IsNullOrEmpty(url))
                 _webView.Source = new UrlWebViewSource { Url = url };
 
-            _loading = new ActivityIndicator
-            {
-                Color = App.Colors.Primary,
-                IsRunning = true,
-                IsVisible = true
-            };
-
-            _webView.Navigating += (sender, e) =>
-            {
-                _loading.IsRunning = _loading.IsVisible = true;
-            };
             _webView.Navigated += (sender, e) =>
             {
-                _loading.IsRunning = _loading.IsVisible = false;
                 if (e.Result != WebNavigationResult.Success)
                     App.Logger.Log("Web page failed to load: " + e.Url);
             };
 
-            var layout = new Grid { RowSpacing = 0, ColumnSpacing = 0 };
-            layout.Children.Add(_webView);
-            layout.Children.Add(_loading);
-            Content = layout;
+            Content = _webView;
 
             if (ShowNavigationControls)
             {

@@ -29,7 +29,7 @@ namespace Mobile.Core.Views
 
                 await OnInitializingSuccessAsync();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 OnInitializingError(ex);
             }

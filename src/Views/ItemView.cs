@@ -31,7 +31,7 @@ namespace Mobile.Core.Views
 				await this.ViewModel.GetItemAsync();
 				await this.OnInitializingSuccessAsync();
 			}
-			catch (AggregateException e)
+			catch (Exception e)
 			{
 				this.OnInitializingError(e);
 			}

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Mobile.Core.Controls;
 using Mobile.Core.Converters;
-using Mobile.Core.Exceptions;
-using Mobile.Core.Extensions;
 using Mobile.Core.Gestures;
 using Mobile.Core.Models;
 using Mobile.Core.ViewModels;

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Mobile.Core.Resources;
 using Mobile.Core.Controls;
 using Mobile.Core.Gestures;
-using Mobile.Core.Data.Model;
 using Mobile.Core.Views.Reports;
 using Mobile.Core.Styles.Fonts;
 using Mobile.Core.ViewModels;

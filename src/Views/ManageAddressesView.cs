@@ -40,7 +40,7 @@ namespace Mobile.Core.Views
                         await this.ViewModel.GetCustomerAddresses();
                         await this.OnInitializingSuccessAsync();
                     }
-                    catch (AggregateException ex)
+                    catch (Exception ex)
                     {
                         this.LogWithAlert(ex, String.Format(Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
                     }
@@ -63,7 +63,7 @@ namespace Mobile.Core.Views
                 await this.ViewModel.GetCustomerAddresses();
                 await this.OnInitializingSuccessAsync();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 this.LogWithAlert(ex, String.Format(Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
             }

@@ -42,7 +42,7 @@ namespace Mobile.Core.Views
 		    try
 		    {
 		        // Countries load before the customer, and the form is built only after both
-		        // finish. If a load throws an AggregateException, the loading layout stays and the
+		        // finish. If a load throws, the loading layout stays and the
 		        // error appears in an alert.
 		        await ViewModel.GetCountriesAsync();
 
@@ -50,7 +50,7 @@ namespace Mobile.Core.Views
 
 		        await OnInitializingSuccessAsync();
 		    }
-		    catch (AggregateException ex)
+		    catch (Exception ex)
 		    {
 		        this.LogWithAlert(ex, String.Format(Mobile.Core.Resources.Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
 		    }

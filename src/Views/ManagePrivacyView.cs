@@ -28,11 +28,10 @@ namespace Mobile.Core.Views
 
             try
             {
-                // This only builds the layout. If building throws an AggregateException, an alert
-                // shows the error.
+                // This only builds the layout. If building throws, an alert shows the error.
                 await OnInitializingSuccessAsync();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 this.LogWithAlert(ex, String.Format(Mobile.Core.Resources.Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
             }

@@ -39,7 +39,7 @@ namespace Mobile.Core.Views
 		{
 			base.OnInitializing ();
 
-			// Only AggregateException is handled. When it is, Content stays the loading layout.
+			// On a failure Content stays the loading layout.
 			try
 			{
 				await ViewModel.GetNewsItemAsync ();
@@ -48,7 +48,7 @@ namespace Mobile.Core.Views
 				// loaded.
 				await OnInitializingSuccessAsync ();
 			}
-			catch (System.AggregateException ex)
+			catch (Exception ex)
 			{
 				this.LogWithAlert (ex, Labels.Error_LoadingListFailed);
 			}

@@ -37,7 +37,7 @@ namespace Mobile.Core.Views
 				// bindings follow later changes to NewsItems.
 				await OnInitializingSuccessAsync ();
 			}
-			catch (System.AggregateException ex)
+			catch (System.Exception ex)
 			{
 				this.LogWithAlert (ex, Labels.Error_LoadingListFailed);
 			}

@@ -42,7 +42,7 @@ namespace Mobile.Core.Views
         {
             base.OnInitializing();
 
-            // Only an AggregateException raised here is passed to OnInitializingError.
+            // A failure here is passed to OnInitializingError.
             try
             {
                 // Get the order
@@ -52,7 +52,7 @@ namespace Mobile.Core.Views
                 await OnInitializingSuccessAsync();
 
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 OnInitializingError(ex);
             }

@@ -6,12 +6,9 @@ namespace Mobile.Core.Views {
 	using Mobile.Core;
 	using Mobile.Core.Converters;
 	using Mobile.Core.Helpers;
-	using Mobile.Core.Config;
 	using Mobile.Core.Models;
 	using Mobile.Core.Resources;
 	using Mobile.Core.Services;
-	using Mobile.Core.Services.Authentication;
-	using Mobile.Core.Services.Backends;
 	using Mobile.Core.ViewModels;
 
     /// <summary>
@@ -37,7 +34,7 @@ namespace Mobile.Core.Views {
 		        // next page.
 		        await ViewModel.GetOrdersAsync (false);
 		        await OnInitializingSuccessAsync ();
-	        } catch (AggregateException exception) {
+	        } catch (Exception exception) {
 		        OnInitializingError (exception);
 	        }
         }

@@ -4,12 +4,10 @@ using System.Threading.Tasks;
 using Mobile.Core;
 using Mobile.Core.Converters;
 using Mobile.Core.Helpers;
-using Mobile.Core.Config;
 using Mobile.Core.Models;
 using Mobile.Core.Resources;
 using Mobile.Core.Services;
 using Xamarin.Forms;
-using Mobile.Core.Services.Backends;
 using Mobile.Core.ViewModels.PushNotification;
 
 namespace Mobile.Core.Views
@@ -95,7 +93,7 @@ namespace Mobile.Core.Views
                 ViewModel.LoadMessages();
                 await OnInitializingSuccessAsync();
             }
-            catch (AggregateException exception)
+            catch (Exception exception)
             {
 				ExceptionExtensions.LogWithAlert (this, exception, Labels.Error_LoadingListFailed);
             }

@@ -197,7 +197,7 @@ namespace Mobile.Core.Views
                 {
                     PrimaryIcon = new Image
                     {
-                        Source = !string.IsNullOrEmpty(item.ImageUrl) ? ImageSource.FromUri(new Uri(item.ImageUrl)) : ImageSource.FromFile("icon_missingimage.png")
+                        Source = ItemImage(item.ImageUrl)
                     },
                     PrimaryContent = new List<View>
                     {
@@ -232,6 +232,15 @@ namespace Mobile.Core.Views
                 case FrequencyTypes.EveryTwelveWeeks: return Labels.Every12Weeks;
                 default: return Labels.Unknown;
             }
+        }
+
+        /// <summary>
+        /// The item's picture, or the bundled placeholder when it has no valid address.
+        /// </summary>
+        static ImageSource ItemImage(string url)
+        {
+            Uri uri;
+            return Uri.TryCreate(url, UriKind.Absolute, out uri) ? ImageSource.FromUri(uri) : ImageSource.FromFile("icon_missingimage.png");
         }
 
         static CultureInfo MarketCulture()

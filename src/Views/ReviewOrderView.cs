@@ -5,7 +5,6 @@ using Mobile.Core.Gestures;
 using Mobile.Core.Models;
 using System;
 using Mobile.Core.Resources;
-using Mobile.Core.Extensions;
 using System.Collections.Generic;
 using Mobile.Core.Controls;
 using Mobile.Core.Converters;

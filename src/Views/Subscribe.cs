@@ -1,6 +1,5 @@
 using System;
 using Mobile.Core.Cryptography;
-using Mobile.Core.Framework;
 using Mobile.Core.Gestures;
 using Mobile.Core.Resources;
 using Xamarin.Forms;

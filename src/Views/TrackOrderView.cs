@@ -1,7 +1,6 @@
 namespace Mobile.Core.Views {
 	using System;
 	using System.Threading.Tasks;
-	using Mobile.Core.Controls.Map;
 	using Mobile.Core.Converters;
 	using Mobile.Core.Helpers;
 	using Mobile.Core.Models;

@@ -31,8 +31,7 @@ namespace Mobile.Core.Views.Account
                     ViewModel.IsBusy = true;
                     App.Logger.Log("Message center Refresh message received");
 
-                    // Only AggregateException is handled here. Other exceptions reach the outer
-                    // catch and skip the IsBusy reset.
+                    // A failed load is handled here, so IsBusy is reset.
                     try
                     {
 
@@ -42,7 +41,7 @@ namespace Mobile.Core.Views.Account
                         // existing list.
                         await OnInitializingSuccessAsync();
                     }
-                    catch (AggregateException ex)
+                    catch (Exception ex)
                     {
                         ex.LogWithAlert(this, string.Format(Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
                     }
@@ -69,7 +68,7 @@ namespace Mobile.Core.Views.Account
 
                 await OnInitializingSuccessAsync();
             }
-            catch (AggregateException ex)
+            catch (Exception ex)
             {
                 ex.LogWithAlert(this, string.Format(Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
             }

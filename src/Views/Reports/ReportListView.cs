@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Mobile.Core.Controls;
 using Mobile.Core.Converters;
 using Mobile.Core.Cryptography;
-using Mobile.Core.Framework;
 using Mobile.Core.Models;
 using Mobile.Core.Services;
 using Mobile.Core.Resources;
