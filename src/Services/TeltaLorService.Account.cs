@@ -172,7 +172,6 @@ namespace Mobile.Core.Services
                 "CustomerSubscriptions_{0}",
                 "HistoricalCommissions_{0}",
                 "RealTimeCommissions_{0}",
-                "DownlineRankScores_{0}",
                 "CustomerRanksProgress_{0}",
                 "PaymentMethods_{0}",
                 "PaymentMethodsUsedInCustomerAutoOrders_{0}",
@@ -190,6 +189,7 @@ namespace Mobile.Core.Services
             var keyPrefixes = new[]
             {
                 "HistoricalCommissions_{0}_",
+                "DownlineRankScores_{0}_",
                 "Volumes_{0}_",
                 "CustomerWall_{0}_",
                 "OrderSummaries_{0}_",

@@ -27,7 +27,7 @@ namespace Mobile.Core.Services
         public async Task<CustomerRankScore[]> GetDownlineRankScores(int customerID, int page = 1, int rowcount = 50)
         {
             // Create the cache key
-            var cachekey = $"DownlineRankScores_{customerID}";
+            var cachekey = $"DownlineRankScores_{customerID}_{page}_{rowcount}";
             // A non-OK status gives an empty array, and that array is handed back to the cache
             // like a normal result.
             var response = await App.Cache.GetAsync<CustomerRankScore[]>(cachekey, CacheInterval.Days(1), async () =>

@@ -358,7 +358,7 @@ namespace Mobile.Core.ViewModels
             await App.Cache.InvalidateAsync("HistoricalCommissions_{0}", identity.CustomerID);
             await App.Cache.InvalidateAsync("RealTimeCommissions_{0}", identity.CustomerID);
             await App.Cache.InvalidateMatchingAsync("Volumes_{0}", identity.CustomerID);
-            await App.Cache.InvalidateAsync("DownlineRankScores_{0}", identity.CustomerID);
+            await App.Cache.InvalidateMatchingAsync("DownlineRankScores_{0}_", identity.CustomerID);
             await App.Cache.InvalidateAsync("CompanyNewsSummaries_{0}", identity.CustomerID);
 
             await GetDashboardDataAsync(token);

@@ -1,6 +1,7 @@
+extern alias backoffice;
 using System;
 using System.IO;
-using BackOfficeServer = BackOffice.BackOfficeServer;
+using BackOfficeServer = backoffice::BackOffice.BackOfficeServer;
 using Program = Mobile.Stubs.Phone.Program;
 using Mobile.Core;
 using Mobile.Stubs.Phone;
