@@ -112,7 +112,7 @@ namespace Mobile.Core.Services
         Task<Period> GetCurrentPeriodAsync(int periodTypeID);
 
         // reports
-        Task<List<ReportDefinition>> GetReportsAsync(int customerId);
+        Task<List<ReportDefinition>> GetReportsAsync(int reportTypeID);
 
         //customer personalization
         Task SetDefaultCustomerAvatar(int customerID);
