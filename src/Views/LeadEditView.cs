@@ -170,25 +170,9 @@ namespace Mobile.Core.Views
 			address2Label.SetBinding(Controls.FloatLabelEntry.TextProperty, "Address2");
 			stackLayout.Children.Add(address2Label);
 
-			var countryPicker = new Controls.FloatLabelPicker<string>
-			{
-				Placeholder = Labels.Country,
-				BindingContext = ViewModel.MainAddress,
-				HorizontalOptions = LayoutOptions.FillAndExpand
-			};
-			countryPicker.SetBinding(Controls.FloatLabelPicker<string>.ItemsSourceProperty, "Countries");
-			countryPicker.SetBinding(Controls.FloatLabelPicker<string>.SelectedValueProperty, new Binding("Country", BindingMode.TwoWay));
-			stackLayout.Children.Add(countryPicker);
-
-			var statePicker = new Controls.FloatLabelPicker<string>
-			{
-				Placeholder = Labels.State,
-				BindingContext = ViewModel.MainAddress,
-				HorizontalOptions = LayoutOptions.FillAndExpand
-			};
-			statePicker.SetBinding(Controls.FloatLabelPicker<string>.ItemsSourceProperty, "Regions");
-			statePicker.SetBinding(Controls.FloatLabelPicker<string>.SelectedValueProperty, new Binding("State", BindingMode.TwoWay));
-			stackLayout.Children.Add(statePicker);
+			var regionsPickers = RegionsPickers();
+			regionsPickers.BindingContext = ViewModel.MainAddress;
+			stackLayout.Children.Add(regionsPickers);
 
 			var cityEntry = new Controls.FloatLabelEntry
 			{

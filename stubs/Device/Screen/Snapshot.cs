@@ -401,10 +401,12 @@ namespace Mobile.Stubs.Phone
                 Emit(ctx, line);
                 Add(new Target { Kind = "tap", Names = names, Label = line, Enabled = view.IsEnabled, Tap = tap }, ctx);
 
-                // Controls inside the region still take their own touches.
+                // Controls inside the region still take their own touches, and so does a further hit
+                // box beside the region's own (a row's secondary icon).
                 var inner = new Context { InTappable = true, RowParts = ctx.RowParts, Row = ctx.Row };
+                var region = Taps(view).Count > 0 ? null : ChildViews(view).FirstOrDefault(c => c is BoxView && IsShown(c) && Taps(c).Count > 0);
                 foreach (var child in ChildViews(view))
-                    RenderView(child, inner);
+                    RenderView(child, child != region && child is BoxView && Taps(child).Count > 0 ? ctx : inner);
                 return;
             }
 
