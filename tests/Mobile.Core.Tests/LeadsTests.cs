@@ -52,6 +52,7 @@ namespace Mobile.Core.Tests
                 Assert.Equal("UT", (string)lead["State"]);
 
                 // A new list reads the leads again from the back office.
+                app.Menu("News");
                 Assert.Contains("- Ada Byron", app.Menu("Leads"));
             }
         }
