@@ -96,9 +96,9 @@ namespace Mobile.Core.Services
         #region Ranks & Scores
 
         /// <summary>
-        /// Progress is Score divided by the customer's QualificationVolume. For example, a score of
-        /// 450 against a volume of 1000 gives 0.45. A zero QualificationVolume throws
-        /// DivideByZeroException inside the cache factory.
+        /// Progress toward each rank is Score divided by that rank's QualificationVolume. For
+        /// example, a score of 450 against a volume of 1000 gives 0.45. A zero QualificationVolume
+        /// throws DivideByZeroException inside the cache factory.
         /// </summary>
         public async Task<CustomerRankProgress[]> GetCustomerRanksProgress(int customerID)
         {
@@ -108,9 +108,6 @@ namespace Mobile.Core.Services
             // more often.
             var response = await App.Cache.GetAsync<CustomerRankProgress[]>(cachekey, CacheInterval.Minutes(5), async () =>
             {
-                // Get our customer ranks
-                var customer = await App.DataService.GetCustomerAsync(customerID: customerID);
-
                 // Get our LS date
                 var period = await GetCurrentPeriodAsync(PeriodType.QualificationPeriod);
 
@@ -120,7 +117,7 @@ namespace Mobile.Core.Services
                     Entity = "PeriodRankScores",
                     Expand = "PaidRank",
                     Where = new ODataFilter("CustomerID == {0} && PeriodTypeID == {1} && PeriodID == {2}", customerID, period.PeriodTypeID, period.PeriodID),
-                    Select = "CustomerID, PaidRankID, PaidRank.RankDescription, Score",
+                    Select = "CustomerID, PaidRankID, PaidRank.RankDescription, PaidRank.QualificationVolume, Score",
                 };
 
                 // Get the response
@@ -138,7 +135,7 @@ namespace Mobile.Core.Services
                         CustomerID = (int)data["CustomerID"],
                         RankID = (int)data["PaidRankID"],
                         RankDescription = (string)data["PaidRank"]["RankDescription"],
-                        Progress = (decimal)data["Score"] / customer.Rank.QualificationVolume,
+                        Progress = (decimal)data["Score"] / (decimal)data["PaidRank"]["QualificationVolume"],
                     }));
                 }
 

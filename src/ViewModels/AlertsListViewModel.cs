@@ -121,10 +121,10 @@ namespace Mobile.Core.ViewModels
 			var walList = isPagination ? WallItems.Concat(items).ToList() : items.ToList();
 			WallItems = walList;
 
-			// A short page means the feed is exhausted. Unsubscribing from CellAppearing stops
-			// scrolling from asking for more.
+			// A short page means the feed is exhausted. Unsubscribing the page (the subscriber)
+			// from CellAppearing stops scrolling from asking for more.
 			if (items.Count != RowCount)
-				MessagingCenter.Unsubscribe<Views.AlertsListItemCell, int>(this, "CellAppearing");
+				MessagingCenter.Unsubscribe<Views.AlertsListItemCell, int>(Page, "CellAppearing");
 
 			if (itemsSize == RowCount)
 				App.DataService.GetCustomerWallItemsAsync(App.Identity.CustomerID, RowCount, StartDate);

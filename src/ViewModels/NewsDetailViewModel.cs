@@ -38,7 +38,11 @@ namespace Mobile.Core.ViewModels
             IsBusy = true;
             try
             {
-                NewsItem = await App.DataService.GetCompanyNewsItemAsync(App.Identity.CustomerID, NewsItemID);
+                var newsItem = await App.DataService.GetCompanyNewsItemAsync(App.Identity.CustomerID, NewsItemID);
+                // The back office sends the body as HTML; the page shows it as plain text.
+                if (newsItem != null)
+                    newsItem.Body = newsItem.Body.StripHtmlTags();
+                NewsItem = newsItem;
             }
             finally
             {

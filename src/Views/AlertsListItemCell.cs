@@ -11,9 +11,12 @@ namespace Mobile.Core.Views
 		{
 			base.OnBindingContextChanged ();
 
-			// BindingContext must be a CustomerWallItem or this cast throws. The whole view is
-			// rebuilt on every context change.
+			// BindingContext must be a CustomerWallItem or this cast throws; a cell the list lets
+			// go of (a new page replaces WallItems) gets null and is left as it is. The whole view
+			// is rebuilt on every context change.
 			var item = (Models.CustomerWallItem)BindingContext;
+			if (item == null)
+				return;
 
 			// primary content cell
 			var primaryContentLayout = App.Controls.PrimaryContentLabel (item.Text, lines: 1);

@@ -142,9 +142,9 @@ namespace Mobile.Core.Views
             // handle infinite scroll cell appearing (add spinner to bottom of the list to indicate loading)
             MessagingCenter.Subscribe<AlertsListItemCell, int>(this, "CellAppearing", async (sender, id) =>
                 {
-                    // The next page loads when the last loaded row appears, unless the last page
-                    // came back short (the feed is exhausted) or a page is already loading.
-                    if(id == ViewModel.LastID && ViewModel.WallItems.Count % ViewModel.RowCount == 0 && !ViewModel.IsPaginationBusy)
+                    // The next page loads when the last loaded row appears; once a page comes
+                    // back short the view model unsubscribes this page.
+                    if(id == ViewModel.LastID)
                     try {
                         await ViewModel.GetCustomerWallItemsAsync(true);
                     } catch (Exception ex) {

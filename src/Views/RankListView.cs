@@ -12,9 +12,9 @@ using Xamarin.Forms;
 namespace Mobile.Core.Views
 {
     /// <summary>
-    /// The company's ranks in order, with a customer's current rank marked: the signed-in
-    /// customer's from the menu, another customer's from the wall. Tapping a rank shows what the
-    /// customer has and still needs to qualify for it.
+    /// The company's ranks in order, with a customer's current rank marked and their progress
+    /// toward each rank: the signed-in customer's from the menu, another customer's from the wall.
+    /// Tapping a rank shows what the customer has and still needs to qualify for it.
     /// </summary>
     public class RankListView : AuthenticatedContentPage
     {
@@ -45,10 +45,11 @@ namespace Mobile.Core.Views
                 var ranks = await App.DataService.GetRanksAsync() ?? new Rank[0];
                 var customer = await App.DataService.GetCustomerAsync(_customerID);
                 var currentRankID = customer?.Rank?.RankID ?? customer?.RankID ?? 0;
+                var progress = await App.DataService.GetCustomerRanksProgress(_customerID) ?? new CustomerRankProgress[0];
 
                 var rows = ranks
                     .OrderBy(r => r.RankID)
-                    .Select(r => new RankRow(r, r.RankID == currentRankID, r.RankID < currentRankID))
+                    .Select(r => new RankRow(r, r.RankID == currentRankID, r.RankID < currentRankID, progress.FirstOrDefault(p => p.RankID == r.RankID)?.Progress ?? 0m))
                     .ToList();
 
                 BuildUI(rows);
@@ -117,21 +118,23 @@ namespace Mobile.Core.Views
         }
 
         /// <summary>
-        /// A rank as listed: the customer's current rank is marked, and ranks below it count as
-        /// reached.
+        /// A rank as listed: the customer's current rank is marked, ranks below it count as
+        /// reached, and Progress is the fraction of the rank's qualification score (0.72 = 72%).
         /// </summary>
         public class RankRow
         {
-            public RankRow(Rank rank, bool isCurrent, bool isReached)
+            public RankRow(Rank rank, bool isCurrent, bool isReached, decimal progress)
             {
                 Rank = rank;
                 IsCurrent = isCurrent;
                 IsReached = isReached;
+                Progress = progress;
             }
 
             public Rank Rank { get; }
             public bool IsCurrent { get; }
             public bool IsReached { get; }
+            public decimal Progress { get; }
 
             public string RankDescription
             {
@@ -140,7 +143,7 @@ namespace Mobile.Core.Views
 
             public string Status
             {
-                get { return IsCurrent ? "\u2605 " + Labels.Rank : IsReached ? "\u2713" : string.Empty; }
+                get { return (IsCurrent ? "\u2605 " : IsReached ? "\u2713 " : string.Empty) + Progress.ToString("P0"); }
             }
         }
 

@@ -229,7 +229,7 @@ namespace BackOffice.Soap
             var batch = r.BatchSize > 0 ? r.BatchSize : 50;
             var until = r.StartDate ?? DateTime.Now;
             var items = _store.Rows("CustomerWallItems")
-                .Where(w => Int(w["CustomerID"]) == r.CustomerID && Date(w["EntryDate"]) <= until)
+                .Where(w => Int(w["CustomerID"]) == r.CustomerID && Date(w["EntryDate"]) < until)
                 .OrderByDescending(w => Date(w["EntryDate"]))
                 .ThenByDescending(w => Int(w["CustomerWallItemID"]))
                 .Take(batch)
