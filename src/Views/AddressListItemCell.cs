@@ -19,6 +19,9 @@ namespace Mobile.Core.Views
             base.OnBindingContextChanged();
 
             var binding = (Address)this.BindingContext;
+            // The list sets a null context on the cells it lets go when the addresses reload.
+            if (binding == null)
+                return;
 
             var layout = new ListItemLayout();
             if (!String.IsNullOrEmpty(binding.AddressDisplay))
@@ -97,7 +100,7 @@ namespace Mobile.Core.Views
                     await SolneniaApi.WebService().UpdateCustomerAsync(request);
 
                     await App.Cache.InvalidateAsync("Customer_" + customer.CustomerID);
-                    await App.Navigation.PopAsync();
+                    await ((ManageAddressesViewModel)((ListView)this.Parent).BindingContext).GetCustomerAddresses();
                 }
             };
 

@@ -131,6 +131,7 @@ namespace Mobile.Core.Views
 	        // it.
 	        var template = new DataTemplate (typeof(PushNotificationListItemCell));
 	        template.SetBinding (PushNotificationListItemCell.MessageIDProperty, "Id");
+	        template.SetBinding (PushNotificationListItemCell.MessageActionTypeProperty, "MessageActionType");
 
 		    // Primary content view
 		    var list = new ListView {
