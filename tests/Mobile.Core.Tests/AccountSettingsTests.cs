@@ -151,7 +151,7 @@ namespace Mobile.Core.Tests
                 app.Run("type \"Bank routing number\" 011000015");
                 list = app.Run("tap Done");
 
-                Assert.Contains("Harbor Credit Union", list);
+                Assert.Contains("Harbor Credit Union | ******1234 | Ben Carter | Primary bank account", list);
                 var bank = Stored(app, s => s.Extras["Billing"]["10"]["BankAccount"]);
                 Assert.Equal("5550001234", (string)bank["BankAccountNumber"]);
                 Assert.Equal("011000015", (string)bank["BankRoutingNumber"]);
@@ -168,7 +168,7 @@ namespace Mobile.Core.Tests
                 Assert.Contains("== < Settings ==", app.Run("tap Done"));
                 Assert.Equal("Lindqvist Wellness", CustomerField(app, 1, "PayableToName"));
 
-                app.Run("tap Commissions");
+                Assert.Contains("Pay to the order of: Lindqvist Wellness", app.Run("tap Commissions"));
                 // The page's picker offers checks only; direct deposit is chosen on its view model.
                 Platform.Invoke(() => ((ManageCommissionsViewModel)Platform.DisplayedPages(Application.Current).Last().BindingContext).SelectedPayableType = ManageCommissionsViewModel.DirectDepositPayableType);
                 Assert.Contains("Method missing account number", app.Run("tap Done"));
