@@ -1,3 +1,4 @@
+extern alias backoffice;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -17,7 +18,7 @@ namespace Mobile.Core.Tests
     /// <summary>Settings (AccountPortalView) and the pages it opens, from sign-in on the text screen.</summary>
     public class AccountSettingsTests
     {
-        static JToken Stored(AppHarness app, System.Func<BackOffice.Data.DataStore, JToken> read)
+        static JToken Stored(AppHarness app, System.Func<backoffice::BackOffice.Data.DataStore, JToken> read)
         {
             lock (app.BackOffice.Store.Sync) return read(app.BackOffice.Store)?.DeepClone();
         }
