@@ -161,6 +161,10 @@ namespace Mobile.Core.Views
 					Page = () => { return new NavigationPage (new ExternalWebView(App.DataService.GetAutoOrdersContent(App.Identity.CustomerID))); }
 				},
 				new NavigationListItem {
+                    Name = Labels.Calendar,
+					Page = () => { return new NavigationPage (new EventListView ()); }
+				},
+				new NavigationListItem {
                     Name = Labels.PointAccounts,
 					Page = () => { return new NavigationPage (new ExternalWebView(App.DataService.GetPointAccountsContent(App.Identity.CustomerID))); }
 				},

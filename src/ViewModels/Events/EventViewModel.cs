@@ -401,9 +401,10 @@ namespace Mobile.Core.ViewModels.Events
 				calendarEvent.CustomerID = App.Identity.CustomerID;
 				calendarEvent = await App.DataService.InsertCalendarEventAsync(calendarEvent) ?? calendarEvent;
 			}
-			// The ID is copied back from the saved item the service returns, so a later save
-			// updates the inserted item instead of inserting it again.
+			// The ID and owner are copied back from the saved item the service returns, so a later
+			// save updates the inserted item instead of inserting it again.
 			CalendarItemID = calendarEvent.CalendarItemID;
+			CustomerId = calendarEvent.CustomerID;
 		}
 
 		public CalendarItem ToCalendarItem(EventViewModel eventViewModel)

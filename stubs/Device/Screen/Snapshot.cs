@@ -357,6 +357,9 @@ namespace Mobile.Stubs.Phone
                 case DatePicker datePicker:
                     RenderDatePicker(datePicker, ctx);
                     return;
+                case TimePicker timePicker:
+                    RenderTimePicker(timePicker, ctx);
+                    return;
                 case Switch toggle:
                     RenderSwitch(toggle, ctx);
                     return;
@@ -563,6 +566,27 @@ namespace Mobile.Stubs.Phone
                     if (!DateTime.TryParse(wanted, out date))
                         return false;
                     picker.Date = date.Date;
+                    return true;
+                }
+            }, ctx);
+        }
+
+        void RenderTimePicker(TimePicker picker, Context ctx)
+        {
+            var name = "time " + (++_unnamed);
+            Emit(ctx, name + ": " + picker.Time.ToString(@"hh\:mm"));
+            Add(new Target
+            {
+                Kind = "picker",
+                Names = { name },
+                Label = name,
+                Enabled = picker.IsEnabled,
+                Pick = wanted =>
+                {
+                    TimeSpan time;
+                    if (!TimeSpan.TryParse(wanted, out time))
+                        return false;
+                    picker.Time = time;
                     return true;
                 }
             }, ctx);
