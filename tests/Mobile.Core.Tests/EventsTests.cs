@@ -148,7 +148,7 @@ namespace Mobile.Core.Tests
                 var screen = app.Run("tap Done");
 
                 Assert.Contains("== < Own review ==", screen);
-                Assert.Contains(Today.ToString("D"), screen);
+                Assert.Contains("All day " + Today.ToString("D"), screen);
                 Assert.Empty(Stored(app, "Own planning"));
                 var stored = Assert.Single(Stored(app, "Own review"));
                 Assert.True((bool)stored["AllDay"]);
