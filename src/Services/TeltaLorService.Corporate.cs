@@ -30,6 +30,7 @@ namespace Mobile.Core.Services
             {
                 var response = EnsureSuccess(await SolneniaApi.WebService().GetCompanyNewsAsync(new GetCompanyNewsRequest
                 {
+                    CustomerID = customerID,
                     DepartmentType = 0
                 }));
 
@@ -40,6 +41,7 @@ namespace Mobile.Core.Services
                         CompanyNewsItemID = c.NewsID,
                         Title = c.Description,
                         CreatedDate = c.CreatedDate,
+                        IsRead = c.IsRead,
                     })
                     .ToArray();
             });
@@ -47,16 +49,19 @@ namespace Mobile.Core.Services
 
         /// <summary>
         /// One news item with its HTML body (SOAP GetCompanyNewsItem), cached for six hours under
-        /// CompanyNewsItem_{id}.
+        /// CompanyNewsItem_{customer}_{id}. The back office counts it as read from then on, so the
+        /// customer's headlines are read again.
         /// </summary>
         public async Task<CompanyNewsItem> GetCompanyNewsItemAsync(int customerID, int companyNewsItemID)
         {
-            return await App.Cache.GetAsync(string.Format("CompanyNewsItem_{0}", companyNewsItemID), CacheInterval.Hours(6), async () =>
+            return await App.Cache.GetAsync(string.Format("CompanyNewsItem_{0}_{1}", customerID, companyNewsItemID), CacheInterval.Hours(6), async () =>
             {
                 var response = EnsureSuccess(await SolneniaApi.WebService().GetCompanyNewsItemAsync(new GetCompanyNewsItemRequest
                 {
+                    CustomerID = customerID,
                     NewsID = companyNewsItemID
                 }));
+                await App.Cache.InvalidateAsync("CompanyNewsSummaries_{0}", customerID);
 
                 return new CompanyNewsItem
                 {

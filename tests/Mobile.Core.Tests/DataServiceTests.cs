@@ -168,7 +168,12 @@ namespace Mobile.Core.Tests
             {
                 var news = await App.DataService.GetCompanyNewsSummariesAsync(1);
                 var first = await App.DataService.GetCompanyNewsItemAsync(1, news[0].CompanyNewsItemID);
+                var read = await App.DataService.GetCompanyNewsSummariesAsync(1);
                 var wall = await App.DataService.GetCustomerWallItemsAsync(1, 2);
+
+                // An item opened once reads as read from then on, the others stay unread.
+                Assert.All(news, c => Assert.False(c.IsRead));
+                Assert.Equal(new[] { true, false }, read.Take(2).Select(c => c.IsRead));
 
                 Assert.Equal("Hydra Renew Serum is here", news[0].Title);
                 Assert.Equal(news[0].Title, first.Title);

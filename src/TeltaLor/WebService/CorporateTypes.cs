@@ -12,6 +12,7 @@ namespace TeltaLor.WebService
     [XmlType(Namespace = XmlNamespaces.SolneniaApi)]
     public class GetCompanyNewsRequest : ApiRequest
     {
+        public int CustomerID { get; set; }
         public int DepartmentType { get; set; }
         public DateTime? StartDate { get; set; }
         public DateTime? EndDate { get; set; }
@@ -34,11 +35,15 @@ namespace TeltaLor.WebService
         public int NewsID { get; set; }
         public string Description { get; set; }
         public DateTime CreatedDate { get; set; }
+        /// <summary>Whether the request's customer has opened the item.</summary>
+        public bool IsRead { get; set; }
     }
 
     [XmlType(Namespace = XmlNamespaces.SolneniaApi)]
     public class GetCompanyNewsItemRequest : ApiRequest
     {
+        /// <summary>The customer reading the item; it counts as read for them from then on.</summary>
+        public int CustomerID { get; set; }
         public int NewsID { get; set; }
     }
 

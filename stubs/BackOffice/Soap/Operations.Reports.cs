@@ -25,7 +25,8 @@ namespace BackOffice.Soap
                 {
                     NewsID = (int)n["CompanyNewsItemID"],
                     Description = Str(n["Title"]),
-                    CreatedDate = Date(n["CreatedDate"]) ?? DateTime.MinValue
+                    CreatedDate = Date(n["CreatedDate"]) ?? DateTime.MinValue,
+                    IsRead = NewsRead(r.CustomerID).Any(id => (int)id == (int)n["CompanyNewsItemID"])
                 }).ToArray();
             return new GetCompanyNewsResponse { CompanyNews = news };
         }
@@ -34,6 +35,8 @@ namespace BackOffice.Soap
         {
             var n = _store.Find("CompanyNewsItems", r.NewsID);
             if (n == null) throw new ApiFault("News item " + r.NewsID + " was not found.");
+            var read = NewsRead(r.CustomerID);
+            if (r.CustomerID > 0 && !read.Any(id => (int)id == r.NewsID)) read.Add(r.NewsID);
             return new GetCompanyNewsItemResponse
             {
                 NewsID = r.NewsID,
@@ -41,6 +44,13 @@ namespace BackOffice.Soap
                 Content = Str(n["Body"]),
                 CreatedDate = Date(n["CreatedDate"]) ?? DateTime.MinValue
             };
+        }
+
+        /// <summary>The news items a customer has opened, kept with the store's extras.</summary>
+        JArray NewsRead(int customerID)
+        {
+            var all = (JObject)(_store.Extras["NewsRead"] ?? (_store.Extras["NewsRead"] = new JObject()));
+            return (JArray)(all[customerID.ToString()] ?? (all[customerID.ToString()] = new JArray()));
         }
 
         GetVolumesResponse GetVolumes(GetVolumesRequest r)
