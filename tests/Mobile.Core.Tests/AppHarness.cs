@@ -76,6 +76,19 @@ namespace Mobile.Core.Tests
             return harness;
         }
 
+        /// <summary>
+        /// Starts a second App on the same phone with its local store kept, as when the app is
+        /// opened again; answers the name of the first page it shows.
+        /// </summary>
+        public string Restart()
+        {
+            ResetPhoneState(keepStore: true);
+            Program.CreateApp();
+            var first = Platform.Invoke(() => Application.Current.MainPage.GetType().Name);
+            Screen.Settle();
+            return first;
+        }
+
         public string Run(string command)
         {
             return Screen.Run(command);
@@ -98,7 +111,7 @@ namespace Mobile.Core.Tests
             }
         }
 
-        private static void ResetPhoneState()
+        private static void ResetPhoneState(bool keepStore = false)
         {
             Platform.Invoke(() =>
             {
@@ -107,7 +120,8 @@ namespace Mobile.Core.Tests
                 App.MasterPage = null;
                 App.QueuedPushIntentMessage = null;
             });
-            File.Delete(Program.Services.Sqlite.DatabasePath);
+            if (!keepStore)
+                File.Delete(Program.Services.Sqlite.DatabasePath);
             Platform.Reset();
         }
 
