@@ -45,7 +45,6 @@ namespace Mobile.Core.Tests
                 app.Run("type Password Sunrise-2025");
                 var screen = app.Run("tap SIGN IN");
 
-                System.Console.WriteLine(screen);
                 Assert.Contains("-- alert: Unable to sign in --", screen);
                 Assert.Contains("The username or password is incorrect.", screen);
                 Assert.Contains("== LoginView ==", app.Run("answer OK"));
@@ -195,6 +194,11 @@ namespace Mobile.Core.Tests
                 };
                 foreach (var (entry, page) in expected)
                     Assert.Contains(page, app.Menu(entry));
+                Assert.Contains("toolbar: [Back] [Next]", app.Menu("Enroll"));
+                app.Menu("Commissions");
+                Assert.Contains("web: https://subscriptions.example/", app.Run("tap image 1"));
+                app.Menu("Dashboard");
+                Assert.Contains("== < Subscription Required ==", app.Run("tap Next rank"));
                 Assert.Empty(Platform.Errors);
             }
         }
@@ -208,6 +212,8 @@ namespace Mobile.Core.Tests
                 Assert.Contains("== Rank ==", app.Menu("Rank"));
                 Assert.Contains("== Leads ==", app.Menu("Leads"));
                 Assert.Contains("== Reports ==", app.Menu("Reports"));
+                app.Menu("Dashboard");
+                Assert.Contains("== < Commissions ==", app.Run("tap Current earnings"));
                 Assert.Empty(Platform.Errors);
             }
         }
@@ -253,6 +259,21 @@ namespace Mobile.Core.Tests
                     Assert.Equal(((decimal)volumes[volume]).ToString("N0", CultureInfo.InvariantCulture), lines[System.Array.IndexOf(lines, label) + 1]);
                 Assert.Equal(promotions, lines.Where(l => l.Contains(" (") && l.EndsWith(")")).Select(l => l.Substring(0, l.IndexOf(" | ") + 3)));
                 Assert.Equal(news.Take(5), lines.Where(l => news.Any(n => l.StartsWith(n))).Select(l => l.Substring(0, l.IndexOf(" | ") + 3)));
+            }
+        }
+
+        [Fact]
+        public void ADashboardThatCannotLoadSaysSo()
+        {
+            using (var app = AppHarness.SignedIn())
+            {
+                app.Menu("News");
+                App.Cache.InvalidateAsync("Volumes_1_10_current").Wait();
+                app.BackOffice.Stop();
+                var screen = app.Menu("Dashboard");
+
+                Assert.Contains("== Dashboard ==", screen);
+                Assert.Contains("-- alert: Error --", screen);
             }
         }
     }
