@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using System.Linq;
 using System.Net;
@@ -63,7 +64,7 @@ namespace Mobile.Core.Tests
                 app.Run("type Username anna");
                 app.Run("type Password Sunrise-2024");
                 app.Run("tap SIGN IN");
-                var screen = app.Screen.WaitFor("-- alert:", System.TimeSpan.FromSeconds(40));
+                var screen = app.Screen.WaitFor("-- alert:", TimeSpan.FromSeconds(40));
                 silent.Stop();
 
                 Assert.Contains("-- alert: Unable to sign in --", screen);
@@ -168,12 +169,11 @@ namespace Mobile.Core.Tests
             using (var app = AppHarness.SignedIn())
             {
                 var screen = app.Run("menu");
-                var menu = screen.Substring(screen.IndexOf("== Menu =="));
+                var entries = new[] { "Anna Lindqvist", "Gold", "ID# 1", "Dashboard", "Customer wall", "Commissions", "Rank", "Leads", "Reports", "News",
+                    "Events", "Enroll", "Shop", "Auto orders", "Point accounts", "Settings", "Sign out" };
 
-                Assert.Contains("> Anna Lindqvist\n> Gold\n> ID# 1\n".Replace("\n", System.Environment.NewLine), menu);
-                var entries = new[] { "Dashboard", "Customer wall", "Commissions", "Rank", "Leads", "Reports", "News", "Events", "Enroll", "Shop", "Auto orders", "Point accounts", "Settings", "Sign out" };
-                Assert.Equal(string.Join(System.Environment.NewLine, entries.Select(e => "> " + e)) + System.Environment.NewLine + "-- end of menu --",
-                    menu.Substring(menu.IndexOf("> Dashboard"), menu.IndexOf("-- end of menu --") + "-- end of menu --".Length - menu.IndexOf("> Dashboard")));
+                Assert.Contains("== Menu ==" + Environment.NewLine + "(image 1)" + Environment.NewLine
+                    + string.Join(Environment.NewLine, entries.Select(e => "> " + e)) + Environment.NewLine + "-- end of menu --", screen);
             }
         }
 
@@ -248,15 +248,15 @@ namespace Mobile.Core.Tests
                 var promotions = seed.Rows("DownlinePeriodRankScores")
                     .Where(s => (int)s["TopCustomerID"] == 1 && (int)s["CustomerID"] != 1 && (int)s["PeriodTypeID"] == 10 && (int)s["PeriodID"] == (int)period["PeriodID"])
                     .OrderByDescending(s => (decimal)s["TotalScore"]).Take(10).Select(s => "> " + s["FirstName"] + " " + s["LastName"] + " | ");
-                var news = seed.Rows("CompanyNewsItems").OrderByDescending(n => (System.DateTime)n["CreatedDate"]).Select(n => "> " + n["Title"] + " | ");
-                var lines = screen.Split(System.Environment.NewLine);
+                var news = seed.Rows("CompanyNewsItems").OrderByDescending(n => (DateTime)n["CreatedDate"]).Select(n => "> " + n["Title"] + " | ");
+                var lines = screen.Split(Environment.NewLine);
 
                 Assert.Contains("Welcome back, Anna", lines);
                 Assert.Contains(seed.Extras["Messages"].Where(m => (int)m["LanguageID"] == 0).Select(m => (string)m["Content"]), lines.Contains);
                 Assert.Contains("> " + nextRank["RankDescription"] + " | Next rank", lines);
                 Assert.Contains("> $" + earnings.ToString("#,0.00", CultureInfo.InvariantCulture) + " | Current earnings", lines);
                 foreach (var (label, volume) in new[] { ("RCV", "Volume8"), ("PQV", "Volume5"), ("PCV", "Volume7"), ("Active", "Volume1") })
-                    Assert.Equal(((decimal)volumes[volume]).ToString("N0", CultureInfo.InvariantCulture), lines[System.Array.IndexOf(lines, label) + 1]);
+                    Assert.Equal(((decimal)volumes[volume]).ToString("N0", CultureInfo.InvariantCulture), lines[Array.IndexOf(lines, label) + 1]);
                 Assert.Equal(promotions, lines.Where(l => l.Contains(" (") && l.EndsWith(")")).Select(l => l.Substring(0, l.IndexOf(" | ") + 3)));
                 Assert.Equal(news.Take(5), lines.Where(l => news.Any(n => l.StartsWith(n))).Select(l => l.Substring(0, l.IndexOf(" | ") + 3)));
             }
