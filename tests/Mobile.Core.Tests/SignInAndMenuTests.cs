@@ -1,10 +1,10 @@
+extern alias backoffice;
 using System;
 using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using BackOffice.Data;
 using Mobile.Core.Cryptography;
 using Mobile.Core.Services.Solnenia;
 using Mobile.Stubs.Phone;
@@ -240,19 +240,19 @@ namespace Mobile.Core.Tests
             using (var app = AppHarness.SignedIn())
             {
                 var screen = app.Screen.Show();
-                var seed = new DataStore(app.BackOffice.Settings.SeedPath);
-                var period = seed.Rows("Periods").Single(p => (int)p["PeriodTypeID"] == 10 && (bool)p["IsCurrentPeriod"]);
-                var volumes = seed.Find("PeriodVolumes", 1, 10, (int)period["PeriodID"]);
-                var nextRank = seed.Rows("Ranks").Where(r => (int)r["RankID"] > (int)seed.Customer(1)["RankID"]).OrderBy(r => (int)r["RankID"]).First();
+                var store = app.BackOffice.Store;
+                var period = store.Rows("Periods").Single(p => (int)p["PeriodTypeID"] == 10 && (bool)p["IsCurrentPeriod"]);
+                var volumes = store.Find("PeriodVolumes", 1, 10, (int)period["PeriodID"]);
+                var nextRank = store.Rows("Ranks").Where(r => (int)r["RankID"] > (int)store.Customer(1)["RankID"]).OrderBy(r => (int)r["RankID"]).First();
                 var earnings = App.DataService.GetCustomerRealTimeCommissionsAsync(1).GetAwaiter().GetResult().Sum(c => c.Total);
-                var promotions = seed.Rows("DownlinePeriodRankScores")
+                var promotions = store.Rows("DownlinePeriodRankScores")
                     .Where(s => (int)s["TopCustomerID"] == 1 && (int)s["CustomerID"] != 1 && (int)s["PeriodTypeID"] == 10 && (int)s["PeriodID"] == (int)period["PeriodID"])
                     .OrderByDescending(s => (decimal)s["TotalScore"]).Take(10).Select(s => "> " + s["FirstName"] + " " + s["LastName"] + " | ");
-                var news = seed.Rows("CompanyNewsItems").OrderByDescending(n => (DateTime)n["CreatedDate"]).Select(n => "> " + n["Title"] + " | ");
+                var news = store.Rows("CompanyNewsItems").OrderByDescending(n => (DateTime)n["CreatedDate"]).Select(n => "> " + n["Title"] + " | ");
                 var lines = screen.Split(Environment.NewLine);
 
                 Assert.Contains("Welcome back, Anna", lines);
-                Assert.Contains(seed.Extras["Messages"].Where(m => (int)m["LanguageID"] == 0).Select(m => (string)m["Content"]), lines.Contains);
+                Assert.Contains(store.Extras["Messages"].Where(m => (int)m["LanguageID"] == 0).Select(m => (string)m["Content"]), lines.Contains);
                 Assert.Contains("> " + nextRank["RankDescription"] + " | Next rank", lines);
                 Assert.Contains("> $" + earnings.ToString("#,0.00", CultureInfo.InvariantCulture) + " | Current earnings", lines);
                 foreach (var (label, volume) in new[] { ("RCV", "Volume8"), ("PQV", "Volume5"), ("PCV", "Volume7"), ("Active", "Volume1") })
