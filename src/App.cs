@@ -37,7 +37,9 @@ namespace Mobile.Core
 
         public App()
         {
-            // An identity kept from the last run is checked again before the app opens.
+            // The identity of a member who entered the app is kept for the next run, where it is
+            // checked again before the app opens.
+            MessagingCenter.Subscribe<Identity>(this, "Authenticated", identity => Sqlite.SaveIdentity(identity));
             Identity = Sqlite.GetIdentity();
             MainPage = Identity != null ? (Page)new ReauthenticateView() : new LoginView();
         }

@@ -103,8 +103,8 @@ namespace Mobile.Core.Services
                 }
                 cancellationToken.ThrowIfCancellationRequested();
 
+                // Kept on the phone only once the member enters the app ("Authenticated", App).
                 App.Identity = identity;
-                App.Sqlite.SaveIdentity(identity);
                 App.Logger.SetIdentity();
 
                 response.Identity = identity;

@@ -32,7 +32,6 @@ namespace Mobile.Core.Tests
                 Assert.Equal(1, App.Identity.CustomerID);
                 Assert.Equal(1, App.Identity.CustomerTypeID);
                 Assert.Equal("en-US", App.Identity.Market.CultureCode);
-                Assert.Equal(1, App.Sqlite.GetIdentity().CustomerID);
                 Assert.True(await App.DataService.IsAuthenticatedAsync());
 
                 await App.DataService.LogoutAsync(CancellationToken.None);

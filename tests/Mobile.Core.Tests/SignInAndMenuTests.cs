@@ -88,7 +88,11 @@ namespace Mobile.Core.Tests
 
                 Assert.Contains(expected, app.Screen.WaitFor(expected));
                 if (!expected.StartsWith("=="))
+                {
                     Assert.Contains("== LoginView ==", app.Run("answer OK"));
+                    // Turned away, so not kept for the next start either.
+                    Assert.Equal("LoginView", app.Restart());
+                }
             }
         }
 
