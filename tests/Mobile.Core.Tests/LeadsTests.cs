@@ -65,7 +65,8 @@ namespace Mobile.Core.Tests
                 app.Run("tap Add");
                 app.Run("answer New");
                 app.Run("type Mobile 801-555-0301");
-                var screen = app.Run("tap Done");
+                app.Run("tap Done");
+                var screen = app.Screen.WaitFor("a lead needs");
 
                 Assert.Contains("== < New lead ==", screen);
                 Assert.Contains("a lead needs a first name, a last name or a company", screen);
