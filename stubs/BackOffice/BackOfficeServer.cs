@@ -36,6 +36,8 @@ namespace BackOffice
         /// <summary>Where the public certificate (PEM) was written.</summary>
         public string CertificatePath { get; }
         public BackOfficeSettings Settings { get; }
+        /// <summary>Test-only: the store, to read what the app wrote (lock Store.Sync).</summary>
+        public DataStore Store => _store;
 
         BackOfficeServer(WebApplication app, DataStore store, BackOfficeSettings settings, X509Certificate2 certificate, string certificatePath, int port)
         {

@@ -426,6 +426,20 @@ namespace Mobile.Stubs.Phone
             var visual = (VisualElement)sender;
             visual.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, args.Focus);
             args.Result = true;
+            // As a phone's picker does, a picker the app focuses (often a hidden one) opens its
+            // list of choices: here an action sheet whose answer picks the item.
+            if (visual is Picker picker && args.Focus)
+            {
+                var sheet = new ActionSheetArguments(picker.Title, "Cancel", null, picker.Items.ToList());
+                sheet.Result.Task.ContinueWith(answer =>
+                {
+                    var index = picker.Items.IndexOf(answer.Result);
+                    if (index >= 0)
+                        picker.SelectedIndex = index;
+                    SetFocus(picker, false);
+                }, System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
+                lock (Gate) Dialogs.Add(new PendingDialog { Sheet = sheet });
+            }
         }
 
         /// <summary>Gives the element the focus, as a touch in it would, or takes it away.</summary>
