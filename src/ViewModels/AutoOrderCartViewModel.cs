@@ -23,7 +23,7 @@ namespace Mobile.Core.ViewModels
             // takes an item ID.
             this.RemoveItemFromCartCommand = new Xamarin.Forms.Command<Guid>(async (Guid id) => await this.RemoveItemFromCartAsync(id));
             this.UpdateItemQuantityCommand = new Xamarin.Forms.Command<Guid>(async (Guid id) => await this.UpdateItemQuantityAsync(id));
-            this.ViewProductCommand = new Xamarin.Forms.Command<int>(async (int id) => await App.Navigation.PushAsync(new ItemView(id)));
+            this.ViewProductCommand = new Xamarin.Forms.Command<int>(async (int id) => await App.Navigation.PushAsync(new AutoOrderItemView(id)));
         }
 
         protected override void OnPageChanged()

@@ -32,10 +32,10 @@ namespace Mobile.Core.ViewModels
         #region Constructor
         public AutoOrderCompleteViewModel()
         {
-            // Drops cached order summaries for this customer, matched by key prefix with the
+            // Drops cached auto order summaries for this customer, matched by key prefix with the
             // customer ID filled in. The call is not awaited, so the constructor goes on before
             // invalidation finishes.
-            App.Cache.InvalidateMatchingAsync("OrderSummaries_{0}_", new object[]
+            App.Cache.InvalidateMatchingAsync("AutoOrderSummaries_{0}", new object[]
 			{
 				this.ShoppingContext.CustomerID
 			});

@@ -157,6 +157,7 @@ namespace Mobile.Core.Views
             // This list has no icon
             var secondary_sections = new List<NavigationListItem> {
 				new NavigationListItem { Name = Labels.Orders, Page = () => new NavigationPage (new OrderListView ()) },
+				new NavigationListItem { Name = Labels.Autoships, Page = () => new NavigationPage (new AutoOrderListView ()) },
 				new NavigationListItem {
                     Name = Labels.AutoOrders,
 					Page = () => { return new NavigationPage (new ExternalWebView(App.DataService.GetAutoOrdersContent(App.Identity.CustomerID))); }
