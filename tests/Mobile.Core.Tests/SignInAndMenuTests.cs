@@ -174,7 +174,7 @@ namespace Mobile.Core.Tests
             {
                 var screen = app.Run("menu");
                 var entries = new[] { "Anna Lindqvist", "Gold", "ID# 1", "Dashboard", "Customer wall", "Commissions", "Rank", "Leads", "Reports", "News",
-                    "Events", "Enroll", "Shop", "Auto orders", "Point accounts", "Settings", "Sign out" };
+                    "Events", "Enroll", "Shop", "Orders", "Autoships", "Auto orders", "Calendar", "Point accounts", "Settings", "Sign out" };
 
                 Assert.Contains("== Menu ==" + Environment.NewLine + "(image 1)" + Environment.NewLine
                     + string.Join(Environment.NewLine, entries.Select(e => "> " + e)) + Environment.NewLine + "-- end of menu --", screen);
