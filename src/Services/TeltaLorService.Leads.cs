@@ -73,7 +73,7 @@ namespace Mobile.Core.Services
             if (lead.CustomerID == 0 && App.Identity != null)
                 lead.CustomerID = App.Identity.CustomerID;
 
-            var saved = await WriteODataAsync(SolneniaApi.OData2(), "POST", "Leads", lead);
+            var saved = await SolneniaApi.OData2().WriteAsync("POST", "Leads", lead);
             await InvalidateLeadAsync(lead);
 
             return saved != null ? saved.ToObject<Lead>() : lead;
@@ -85,7 +85,7 @@ namespace Mobile.Core.Services
         /// </summary>
         public async Task<Lead> UpdateLeadAsync(Lead lead)
         {
-            await WriteODataAsync(SolneniaApi.OData2(), "MERGE", LeadResource(lead.LeadID), lead);
+            await SolneniaApi.OData2().WriteAsync("MERGE", LeadResource(lead.LeadID), lead);
             await InvalidateLeadAsync(lead);
 
             return await GetLeadAsync(lead.LeadID) ?? lead;
@@ -96,7 +96,7 @@ namespace Mobile.Core.Services
         /// </summary>
         public async Task DeleteLeadAsync(Lead lead)
         {
-            await WriteODataAsync(SolneniaApi.OData2(), "DELETE", LeadResource(lead.LeadID), null);
+            await SolneniaApi.OData2().WriteAsync("DELETE", LeadResource(lead.LeadID), null);
             await InvalidateLeadAsync(lead);
         }
 
@@ -207,7 +207,7 @@ namespace Mobile.Core.Services
             var entry = JObject.FromObject(calendarEvent);
             entry.Remove("CalendarItemID");
 
-            var saved = await WriteODataAsync(SolneniaApi.OData2(), "POST", "CalendarItems", entry);
+            var saved = await SolneniaApi.OData2().WriteAsync("POST", "CalendarItems", entry);
             await InvalidateCalendarItemsAsync(calendarEvent.CalendarItemID);
 
             return saved != null ? saved.ToObject<CalendarItem>() : calendarEvent;
@@ -219,7 +219,7 @@ namespace Mobile.Core.Services
         /// </summary>
         public async Task<CalendarItem> UpdateCalendarItemAsync(CalendarItem calendarEvent)
         {
-            await WriteODataAsync(SolneniaApi.OData2(), "MERGE", CalendarItemResource(calendarEvent.CalendarItemID), calendarEvent);
+            await SolneniaApi.OData2().WriteAsync("MERGE", CalendarItemResource(calendarEvent.CalendarItemID), calendarEvent);
             await InvalidateCalendarItemsAsync(calendarEvent.CalendarItemID);
 
             return await GetCalendarItemAsync(calendarEvent.CalendarItemID) ?? calendarEvent;
@@ -230,7 +230,7 @@ namespace Mobile.Core.Services
         /// </summary>
         public async Task DeleteEventAsync(CalendarItem calendarItem)
         {
-            await WriteODataAsync(SolneniaApi.OData2(), "DELETE", CalendarItemResource(calendarItem.CalendarItemID), null);
+            await SolneniaApi.OData2().WriteAsync("DELETE", CalendarItemResource(calendarItem.CalendarItemID), null);
             await InvalidateCalendarItemsAsync(calendarItem.CalendarItemID);
         }
 

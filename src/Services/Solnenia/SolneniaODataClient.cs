@@ -173,6 +173,56 @@ namespace Mobile.Core.Services.Solnenia
         }
 
         /// <summary>
+        /// Writes one entry of an entity set the back office lets the app write: POST {Set}
+        /// inserts, MERGE {Set}(key) changes the properties sent, DELETE {Set}(key) removes.
+        /// Answers the entry the back office sent back (an insert), or null when it sent none; a
+        /// refusal throws with the back office's message.
+        /// </summary>
+        public async Task<JToken> WriteAsync(string method, string resource, object entry)
+        {
+            var webRequest = (HttpWebRequest)WebRequest.Create(BuildUrl(new ODataRequest(rowcount: 0) { Entity = resource }));
+            webRequest.Method = method;
+            webRequest.Accept = "application/json";
+            webRequest.UseDefaultCredentials = false;
+            webRequest.Headers[HttpRequestHeader.Authorization] = BasicAuthorization(ApiCredentials);
+            if (entry != null)
+            {
+                // Dates go as written on the device, without a zone, as the back office keeps them.
+                var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(entry, new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Unspecified }));
+                webRequest.ContentType = "application/json; charset=utf-8";
+                using (var requestStream = await webRequest.GetRequestStreamAsync())
+                {
+                    await requestStream.WriteAsync(bytes, 0, bytes.Length);
+                }
+            }
+
+            HttpWebResponse httpResponse;
+            try
+            {
+                httpResponse = (HttpWebResponse)await webRequest.GetResponseAsync();
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                httpResponse = (HttpWebResponse)ex.Response;
+            }
+
+            string body;
+            using (httpResponse)
+            using (var reader = new StreamReader(httpResponse.GetResponseStream(), Encoding.UTF8))
+            {
+                body = await reader.ReadToEndAsync();
+                var statusCode = (int)httpResponse.StatusCode;
+                if (statusCode < 200 || statusCode > 299)
+                    throw new InvalidOperationException(ReadError(body) ?? string.Format("HTTP {0} {1}", statusCode, httpResponse.StatusDescription));
+            }
+
+            if (string.IsNullOrWhiteSpace(body))
+                return null;
+            var root = JToken.Parse(body);
+            return root.Type == JTokenType.Object && root["d"] != null ? root["d"] : root;
+        }
+
+        /// <summary>
         /// "Basic " + base64("LoginName@Company:Password") in UTF-8.
         /// </summary>
         private static string BasicAuthorization(ICompanyApiCredentials credentials)
