@@ -200,26 +200,7 @@ namespace BackOffice.Soap
             row["DetailCount"] = o.Lines.Count;
             _store.Insert("Orders", row);
             var orderID = (int)row["OrderID"];
-            int line = 1;
-            foreach (var l in o.Lines)
-            {
-                _store.Rows("OrderDetails").Add(new JObject
-                {
-                    ["OrderID"] = orderID,
-                    ["OrderLine"] = line++,
-                    ["ItemID"] = l.Item["ItemID"],
-                    ["ItemCode"] = l.Item["ItemCode"],
-                    ["ItemDescription"] = l.Item["ItemDescription"],
-                    ["ImageUrl"] = l.Item["ImageUrl"],
-                    ["Quantity"] = l.Quantity,
-                    ["PriceEach"] = l.PriceEach,
-                    ["PriceTotal"] = l.PriceTotal,
-                    ["BusinessVolumeEach"] = l.BusinessVolumeEach,
-                    ["BusinessVolumeTotal"] = l.BusinessVolumeTotal,
-                    ["CommissionableVolumeEach"] = l.CommissionableVolumeEach,
-                    ["CommissionableVolumeTotal"] = l.CommissionableVolumeTotal
-                });
-            }
+            AddDetails("OrderDetails", "OrderID", orderID, "OrderLine", o);
             SyncVolumes(row);
             if (_transaction != null) { _transaction.LastOrderID = orderID; _transaction.LastCreated = "order"; }
             return new CreateOrderResponse
@@ -276,26 +257,7 @@ namespace BackOffice.Soap
             row["DetailCount"] = o.Lines.Count;
             _store.Insert("AutoOrders", row);
             var autoOrderID = (int)row["AutoOrderID"];
-            int line = 1;
-            foreach (var l in o.Lines)
-            {
-                _store.Rows("AutoOrderDetails").Add(new JObject
-                {
-                    ["AutoOrderID"] = autoOrderID,
-                    ["AutoOrderDetailID"] = line++,
-                    ["ItemID"] = l.Item["ItemID"],
-                    ["ItemCode"] = l.Item["ItemCode"],
-                    ["ItemDescription"] = l.Item["ItemDescription"],
-                    ["ImageUrl"] = l.Item["ImageUrl"],
-                    ["Quantity"] = l.Quantity,
-                    ["PriceEach"] = l.PriceEach,
-                    ["PriceTotal"] = l.PriceTotal,
-                    ["BusinessVolumeEach"] = l.BusinessVolumeEach,
-                    ["BusinessVolumeTotal"] = l.BusinessVolumeTotal,
-                    ["CommissionableVolumeEach"] = l.CommissionableVolumeEach,
-                    ["CommissionableVolumeTotal"] = l.CommissionableVolumeTotal
-                });
-            }
+            AddDetails("AutoOrderDetails", "AutoOrderID", autoOrderID, "AutoOrderDetailID", o);
             if (_transaction != null) { _transaction.LastAutoOrderID = autoOrderID; _transaction.LastCreated = "autoorder"; }
             return new CreateAutoOrderResponse
             {
@@ -397,5 +359,31 @@ namespace BackOffice.Soap
             _store.Rows("PeriodVolumes").Add(row);
             return row;
         }
-    }
+    
+
+        /// <summary>Stores the priced lines of an order or autoship under its ID, numbered from 1.</summary>
+        void AddDetails(string setName, string idName, int id, string lineName, PricedOrder o)
+        {
+            int line = 1;
+            foreach (var l in o.Lines)
+            {
+                _store.Rows(setName).Add(new JObject
+                {
+                    [idName] = id,
+                    [lineName] = line++,
+                    ["ItemID"] = l.Item["ItemID"],
+                    ["ItemCode"] = l.Item["ItemCode"],
+                    ["ItemDescription"] = l.Item["ItemDescription"],
+                    ["ImageUrl"] = l.Item["ImageUrl"],
+                    ["Quantity"] = l.Quantity,
+                    ["PriceEach"] = l.PriceEach,
+                    ["PriceTotal"] = l.PriceTotal,
+                    ["BusinessVolumeEach"] = l.BusinessVolumeEach,
+                    ["BusinessVolumeTotal"] = l.BusinessVolumeTotal,
+                    ["CommissionableVolumeEach"] = l.CommissionableVolumeEach,
+                    ["CommissionableVolumeTotal"] = l.CommissionableVolumeTotal
+                });
+            }
+        }
+}
 }
