@@ -216,7 +216,9 @@ namespace Mobile.Core.Tests
                 Assert.Single(Stored(app, "Own planning"));
 
                 app.Run("tap Delete");
-                var screen = app.Run("answer Yes");
+                app.Run("answer Yes");
+                // The detail page closes only once the back office has deleted the event.
+                var screen = app.Screen.WaitFor("== Events ==");
 
                 Assert.Empty(Stored(app, "Own planning"));
                 Assert.Contains("== Events ==", screen);
