@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -153,6 +154,11 @@ namespace Mobile.Stubs.Phone
                 Loop = loop;
             }
             HttpActivity.Start();
+            // An answered request comes back to the UI thread through the thread pool. The screen
+            // reads a quiet UI thread as settled, so the pool must not wait to add a thread first.
+            int workers, ports;
+            ThreadPool.GetMinThreads(out workers, out ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 16), ports);
 
             Loop.Invoke(() =>
             {
