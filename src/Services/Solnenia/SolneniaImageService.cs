@@ -1,10 +1,8 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Text;
 using System.Threading.Tasks;
 using TeltaLor;
-using TeltaLor.WebService;
 
 namespace Mobile.Core.Services.Solnenia
 {
@@ -39,12 +37,7 @@ namespace Mobile.Core.Services.Solnenia
 
         private string AvatarUrl(int customerID)
         {
-            var baseUrl = (BaseUrl ?? string.Empty).TrimEnd('/');
-            if (baseUrl.Contains("http:"))
-            {
-                baseUrl = baseUrl.Replace("http:", "https:");
-            }
-            return baseUrl + "/customerimages/" + customerID + "/avatar";
+            return SolneniaODataClient.HttpsBaseUrl(BaseUrl) + "/customerimages/" + customerID + "/avatar";
         }
 
         /// <summary>
@@ -82,8 +75,7 @@ namespace Mobile.Core.Services.Solnenia
             var webRequest = (HttpWebRequest)WebRequest.Create(AvatarUrl(customerID));
             webRequest.Method = method;
             webRequest.UseDefaultCredentials = false;
-            var auth = new ApiAuthentication(ApiCredentials);
-            webRequest.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(auth.LoginName + "@" + auth.Company + ":" + auth.Password));
+            webRequest.Headers[HttpRequestHeader.Authorization] = SolneniaODataClient.BasicAuthorization(ApiCredentials);
 
             if (body != null)
             {

@@ -49,11 +49,7 @@ namespace Mobile.Core.Services.Solnenia
         /// </summary>
         public string BuildUrl(ODataRequest request)
         {
-            var baseUrl = (BaseUrl ?? string.Empty).TrimEnd('/');
-            if (baseUrl.Contains("http:"))
-            {
-                baseUrl = baseUrl.Replace("http:", "https:");
-            }
+            var baseUrl = HttpsBaseUrl(BaseUrl);
 
             var options = new List<string>();
             if (!string.IsNullOrWhiteSpace(request.Where))
@@ -102,36 +98,11 @@ namespace Mobile.Core.Services.Solnenia
 
             try
             {
-                var webRequest = (HttpWebRequest)WebRequest.Create(response.RequestUrl);
-                webRequest.Method = "GET";
-                webRequest.Accept = "application/json";
-                webRequest.UseDefaultCredentials = false;
-                webRequest.Headers[HttpRequestHeader.Authorization] = BasicAuthorization(ApiCredentials);
-
-                HttpWebResponse httpResponse;
-                try
+                var answer = await SendAsync("GET", response.RequestUrl, null);
+                response.RawJson = answer.Body;
+                if (answer.Error != null)
                 {
-                    httpResponse = (HttpWebResponse)await webRequest.GetResponseAsync();
-                }
-                catch (WebException ex) when (ex.Response != null)
-                {
-                    // An HTTP error status still carries a body, which may explain the error.
-                    httpResponse = (HttpWebResponse)ex.Response;
-                }
-
-                int statusCode;
-                string statusDescription;
-                using (httpResponse)
-                using (var reader = new StreamReader(httpResponse.GetResponseStream(), Encoding.UTF8))
-                {
-                    statusCode = (int)httpResponse.StatusCode;
-                    statusDescription = httpResponse.StatusDescription;
-                    response.RawJson = await reader.ReadToEndAsync();
-                }
-
-                if (statusCode < 200 || statusCode > 299)
-                {
-                    response.Errors = new[] { ReadError(response.RawJson) ?? string.Format("HTTP {0} {1}", statusCode, statusDescription) };
+                    response.Errors = new[] { answer.Error };
                     return response;
                 }
 
@@ -180,19 +151,36 @@ namespace Mobile.Core.Services.Solnenia
         /// </summary>
         public async Task<JToken> WriteAsync(string method, string resource, object entry)
         {
-            var webRequest = (HttpWebRequest)WebRequest.Create(BuildUrl(new ODataRequest(rowcount: 0) { Entity = resource }));
+            // Dates go as written on the device, without a zone, as the back office keeps them.
+            var json = entry == null ? null : Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(entry, new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Unspecified }));
+            var answer = await SendAsync(method, BuildUrl(new ODataRequest(rowcount: 0) { Entity = resource }), json);
+            if (answer.Error != null)
+                throw new InvalidOperationException(answer.Error);
+
+            if (string.IsNullOrWhiteSpace(answer.Body))
+                return null;
+            var root = JToken.Parse(answer.Body);
+            return root.Type == JTokenType.Object && root["d"] != null ? root["d"] : root;
+        }
+
+        /// <summary>
+        /// Sends one request (with the JSON body, when there is one) and answers the body, and the
+        /// error when the status is not a success: the back office's message, or the status. An
+        /// HTTP error status still carries a body, which may explain the error.
+        /// </summary>
+        private async Task<(string Body, string Error)> SendAsync(string method, string url, byte[] json)
+        {
+            var webRequest = (HttpWebRequest)WebRequest.Create(url);
             webRequest.Method = method;
             webRequest.Accept = "application/json";
             webRequest.UseDefaultCredentials = false;
             webRequest.Headers[HttpRequestHeader.Authorization] = BasicAuthorization(ApiCredentials);
-            if (entry != null)
+            if (json != null)
             {
-                // Dates go as written on the device, without a zone, as the back office keeps them.
-                var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(entry, new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Unspecified }));
                 webRequest.ContentType = "application/json; charset=utf-8";
                 using (var requestStream = await webRequest.GetRequestStreamAsync())
                 {
-                    await requestStream.WriteAsync(bytes, 0, bytes.Length);
+                    await requestStream.WriteAsync(json, 0, json.Length);
                 }
             }
 
@@ -206,26 +194,30 @@ namespace Mobile.Core.Services.Solnenia
                 httpResponse = (HttpWebResponse)ex.Response;
             }
 
-            string body;
             using (httpResponse)
             using (var reader = new StreamReader(httpResponse.GetResponseStream(), Encoding.UTF8))
             {
-                body = await reader.ReadToEndAsync();
+                var body = await reader.ReadToEndAsync();
                 var statusCode = (int)httpResponse.StatusCode;
                 if (statusCode < 200 || statusCode > 299)
-                    throw new InvalidOperationException(ReadError(body) ?? string.Format("HTTP {0} {1}", statusCode, httpResponse.StatusDescription));
+                    return (body, ReadError(body) ?? string.Format("HTTP {0} {1}", statusCode, httpResponse.StatusDescription));
+                return (body, null);
             }
+        }
 
-            if (string.IsNullOrWhiteSpace(body))
-                return null;
-            var root = JToken.Parse(body);
-            return root.Type == JTokenType.Object && root["d"] != null ? root["d"] : root;
+        /// <summary>
+        /// The base address without a trailing '/', an http: address upgraded to https:.
+        /// </summary>
+        internal static string HttpsBaseUrl(string baseUrl)
+        {
+            baseUrl = (baseUrl ?? string.Empty).TrimEnd('/');
+            return baseUrl.Contains("http:") ? baseUrl.Replace("http:", "https:") : baseUrl;
         }
 
         /// <summary>
         /// "Basic " + base64("LoginName@Company:Password") in UTF-8.
         /// </summary>
-        private static string BasicAuthorization(ICompanyApiCredentials credentials)
+        internal static string BasicAuthorization(ICompanyApiCredentials credentials)
         {
             var auth = new ApiAuthentication(credentials);
             var user = auth.LoginName + "@" + auth.Company;
