@@ -30,17 +30,6 @@ namespace Mobile.Core.Models
     {
         public int SubscriptionID { get; set; }
         public string SubscriptionDescription { get; set; }
-        public int SubscriptionStatusID { get; set; }
-        public DateTime StartDate { get; set; }
-        public DateTime? ExpireDate { get; set; }
-
-        /// <summary>
-        /// Active status (0) and not expired.
-        /// </summary>
-        public bool IsActive
-        {
-            get { return SubscriptionStatusID == 0 && (ExpireDate == null || ExpireDate.Value >= DateTime.Now); }
-        }
     }
 
     /// <summary>

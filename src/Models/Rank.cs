@@ -6,11 +6,6 @@ namespace Mobile.Core.Models
         public string RankDescription { get; set; }
 
         /// <summary>
-        /// The volume a customer needs to qualify for this rank.
-        /// </summary>
-        public decimal QualificationVolume { get; set; }
-
-        /// <summary>
         /// A fresh "no rank" (ID 0) each time, so callers may change it.
         /// </summary>
         public static Rank Default

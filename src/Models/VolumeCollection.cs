@@ -71,46 +71,6 @@ namespace Mobile.Core.Models
         public decimal Volume58 { get; set; }
         public decimal Volume59 { get; set; }
         public decimal Volume60 { get; set; }
-        public decimal Volume61 { get; set; }
-        public decimal Volume62 { get; set; }
-        public decimal Volume63 { get; set; }
-        public decimal Volume64 { get; set; }
-        public decimal Volume65 { get; set; }
-        public decimal Volume66 { get; set; }
-        public decimal Volume67 { get; set; }
-        public decimal Volume68 { get; set; }
-        public decimal Volume69 { get; set; }
-        public decimal Volume70 { get; set; }
-        public decimal Volume71 { get; set; }
-        public decimal Volume72 { get; set; }
-        public decimal Volume73 { get; set; }
-        public decimal Volume74 { get; set; }
-        public decimal Volume75 { get; set; }
-        public decimal Volume76 { get; set; }
-        public decimal Volume77 { get; set; }
-        public decimal Volume78 { get; set; }
-        public decimal Volume79 { get; set; }
-        public decimal Volume80 { get; set; }
-        public decimal Volume81 { get; set; }
-        public decimal Volume82 { get; set; }
-        public decimal Volume83 { get; set; }
-        public decimal Volume84 { get; set; }
-        public decimal Volume85 { get; set; }
-        public decimal Volume86 { get; set; }
-        public decimal Volume87 { get; set; }
-        public decimal Volume88 { get; set; }
-        public decimal Volume89 { get; set; }
-        public decimal Volume90 { get; set; }
-        public decimal Volume91 { get; set; }
-        public decimal Volume92 { get; set; }
-        public decimal Volume93 { get; set; }
-        public decimal Volume94 { get; set; }
-        public decimal Volume95 { get; set; }
-        public decimal Volume96 { get; set; }
-        public decimal Volume97 { get; set; }
-        public decimal Volume98 { get; set; }
-        public decimal Volume99 { get; set; }
-        public decimal Volume100 { get; set; }
 
         /// <summary>
         /// A fresh collection with every volume 0.

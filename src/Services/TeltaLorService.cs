@@ -439,11 +439,6 @@ namespace Mobile.Core.Services
                         {
                             SubscriptionID = (int)data["SubscriptionID"],
                             SubscriptionDescription = (string)data["Subscription"]["SubscriptionDescription"],
-                            // With the status and dates, Subscription.IsActive tells active from
-                            // expired or canceled.
-                            SubscriptionStatusID = (int)data["SubscriptionStatusID"],
-                            StartDate = (DateTime)data["StartDate"],
-                            ExpireDate = (DateTime?)data["ExpireDate"],
                         }));
                     }
 
