@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 
 
 namespace Mobile.Core.Services
@@ -109,14 +110,7 @@ namespace Mobile.Core.Services
                     Where = String.Join(" or ", wanted.Select(c => new ODataFilter("(PeriodTypeID == {0} && PeriodID == {1})", c.PeriodTypeID, c.PeriodID).Build()))
                 };
                 var response = await SolneniaApi.OData2().GetAsync(dataRequest);
-                return EnsureSuccess(response).Select(periodData => new Period {
-                    PeriodID = (int)periodData["PeriodID"],
-                    PeriodTypeID = (int)periodData["PeriodTypeID"],
-                    PeriodDescription = (string)periodData["PeriodDescription"],
-                    StartDate = (DateTime)periodData["StartDate"],
-                    EndDate = (DateTime)periodData["EndDate"],
-                    IsCurrentPeriod = (bool)periodData["IsCurrentPeriod"]
-                }).ToArray();
+                return EnsureSuccess(response).Select(ToPeriod).ToArray();
             });
 
             foreach (var item in result) {
@@ -142,18 +136,23 @@ namespace Mobile.Core.Services
                 if (response.Status == ResultStatus.Success) {
                     var periodData = response.Json.FirstOrDefault();
                     if (periodData == null) return Period.Empty;
-                    period = new Period {
-                        PeriodID = (int)periodData["PeriodID"],
-                        PeriodTypeID = (int)periodData["PeriodTypeID"],
-                        PeriodDescription = (string)periodData["PeriodDescription"],
-                        StartDate = (DateTime)periodData["StartDate"],
-                        EndDate = (DateTime)periodData["EndDate"],
-                        IsCurrentPeriod = (bool)periodData["IsCurrentPeriod"]
-                    };
+                    period = ToPeriod(periodData);
                 }
                 return period;
             });
             return result;
+        }
+
+        private static Period ToPeriod(JToken periodData)
+        {
+            return new Period {
+                PeriodID = (int)periodData["PeriodID"],
+                PeriodTypeID = (int)periodData["PeriodTypeID"],
+                PeriodDescription = (string)periodData["PeriodDescription"],
+                StartDate = (DateTime)periodData["StartDate"],
+                EndDate = (DateTime)periodData["EndDate"],
+                IsCurrentPeriod = (bool)periodData["IsCurrentPeriod"]
+            };
         }
 
         public async Task<List<ReportDefinition>> GetReportsAsync(int ReportTypeID)
