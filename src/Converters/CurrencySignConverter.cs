@@ -39,7 +39,7 @@ namespace Mobile.Core.Converters
             return Binding.DoNothing;
         }
 
-        static CultureInfo MarketCulture()
+        internal static CultureInfo MarketCulture()
         {
             var cultureCode = App.Identity?.Market?.CultureCode;
             if (string.IsNullOrEmpty(cultureCode))

@@ -63,6 +63,23 @@ namespace Mobile.Core.Models
         {
             return Join(", ", AddressDisplay, CityStateZip, Country);
         }
+
+        /// <summary>
+        /// Copies the address lines and type of address; the recipient is kept.
+        /// </summary>
+        public void SetAddress(Address address)
+        {
+            if (address == null)
+                return;
+
+            Type = address.Type;
+            Address1 = address.Address1;
+            Address2 = address.Address2;
+            City = address.City;
+            State = address.State;
+            Zip = address.Zip;
+            Country = address.Country;
+        }
     }
 
     /// <summary>
@@ -95,23 +112,6 @@ namespace Mobile.Core.Models
         public ShippingAddress(Address address)
         {
             SetAddress(address);
-        }
-
-        /// <summary>
-        /// Copies the address lines and type of address; the recipient is kept.
-        /// </summary>
-        public void SetAddress(Address address)
-        {
-            if (address == null)
-                return;
-
-            Type = address.Type;
-            Address1 = address.Address1;
-            Address2 = address.Address2;
-            City = address.City;
-            State = address.State;
-            Zip = address.Zip;
-            Country = address.Country;
         }
 
         public override bool IsComplete

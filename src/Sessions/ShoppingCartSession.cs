@@ -104,8 +104,6 @@ namespace Mobile.Core.Models
             {
                 App.Logger.Error(ex);
             }
-
-            Cart.Load();
         }
 
         /// <summary>

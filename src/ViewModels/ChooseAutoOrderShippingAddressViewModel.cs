@@ -34,14 +34,7 @@ namespace Mobile.Core.ViewModels
             // own until the member ships to it.
             NewAddress = new Address { Type = AddressType.New, Country = App.Identity.Country };
             if (shippingAddress.Type == AddressType.New)
-            {
-                NewAddress.Address1 = shippingAddress.Address1;
-                NewAddress.Address2 = shippingAddress.Address2;
-                NewAddress.City = shippingAddress.City;
-                NewAddress.State = shippingAddress.State;
-                NewAddress.Zip = shippingAddress.Zip;
-                NewAddress.Country = shippingAddress.Country;
-            }
+                NewAddress.SetAddress(shippingAddress);
         }
 
         public AddressType SelectedAddressType

@@ -110,42 +110,7 @@ namespace Mobile.Core.Views
 
                 // Maps the numeric frequency type to its label. Case order does not matter, and
                 // any ID not listed shows Labels.Unknown.
-                frequency.Value.Bind(Label.TextProperty, "AutoOrder.FrequencyTypeID", id =>
-                {
-                    switch ((int)id)
-                    {
-                        case 1:
-                            // Weekly
-                            return Labels.Weekly;
-                        case 2:
-                            // Every 2 weeks
-                            return Labels.EveryTwoWeeks;
-                        case 8:
-                            return Labels.Every4Weeks;
-                        case 9:
-                            return Labels.Every6Weeks;
-                        case 10:
-                            return Labels.Every8Weeks;
-                        case 11:
-                            return Labels.Every12Weeks;
-                        case 3:
-                            // Monthly
-                            return Labels.Monthly;
-                        case 7:
-                            // Bi-Monthly
-                            return Labels.BiMonthly;
-                        case 4:
-                            // Quarterly
-                            return Labels.Quarterly;
-                        case 5:
-                            // Semi-Annually
-                            return Labels.SemiAnnually;
-                        case 6:
-                            return Labels.Yearly;
-                        default:
-                            return Labels.Unknown;
-                    }
-                });
+                frequency.Value.Bind(Label.TextProperty, "AutoOrder.FrequencyTypeID", id => FrequencyLabel((int)id));
 
                 return frequency;
             });
@@ -488,6 +453,46 @@ namespace Mobile.Core.Views
             });
 
             return orderTotals;
+        }
+
+        /// <summary>
+        /// The label of an autoship frequency type ID; the autoship review page offers the same.
+        /// </summary>
+        internal static string FrequencyLabel(int id)
+        {
+            switch (id)
+            {
+                case 1:
+                    // Weekly
+                    return Labels.Weekly;
+                case 2:
+                    // Every 2 weeks
+                    return Labels.EveryTwoWeeks;
+                case 8:
+                    return Labels.Every4Weeks;
+                case 9:
+                    return Labels.Every6Weeks;
+                case 10:
+                    return Labels.Every8Weeks;
+                case 11:
+                    return Labels.Every12Weeks;
+                case 3:
+                    // Monthly
+                    return Labels.Monthly;
+                case 7:
+                    // Bi-Monthly
+                    return Labels.BiMonthly;
+                case 4:
+                    // Quarterly
+                    return Labels.Quarterly;
+                case 5:
+                    // Semi-Annually
+                    return Labels.SemiAnnually;
+                case 6:
+                    return Labels.Yearly;
+                default:
+                    return Labels.Unknown;
+            }
         }
     }
 }

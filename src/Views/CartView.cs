@@ -52,7 +52,6 @@ namespace Mobile.Core.Views
         async Task LoadAsync()
         {
             _session = await new ShoppingCartSessionRepository().GetCurrentSessionAsync<OrderSession>();
-            _session.Cart.Load();
 
             var lines = _session.Cart.Items;
             var items = new List<CartItemViewModel>();
@@ -101,11 +100,9 @@ namespace Mobile.Core.Views
 
         View Line(CartItemViewModel item)
         {
-            var culture = MarketCulture();
-            var image = new Image
-            {
-                Source = ItemImage(item.ImageUrl)
-            };
+            var culture = CurrencySignConverter.MarketCulture() ?? CultureInfo.CurrentCulture;
+            // The item's picture, or the bundled placeholder when it has no valid address.
+            var image = new WebImage { Aspect = Aspect.AspectFit, DefaultImage = "icon_missingimage.png", ImageUrl = item.ImageUrl };
 
             var quantity = App.Controls.ItemQuantityPicker();
             quantity.Title = item.ItemDescription;
@@ -166,24 +163,9 @@ namespace Mobile.Core.Views
 
             // "3 items $45.00": the count with its unit, then the subtotal.
             var unit = count == 1 ? Labels.Item.ToLowerInvariant() : Labels.Items.ToLowerInvariant();
-            _summary.Text = string.Format(Labels.CartSummaryFormat, count, unit) + "  " + subtotal.ToString("c", MarketCulture());
+            _summary.Text = string.Format(Labels.CartSummaryFormat, count, unit) + "  " + subtotal.ToString("c", CurrencySignConverter.MarketCulture() ?? CultureInfo.CurrentCulture);
             _checkout.Text = (count > 0 ? Labels.ProceedToCheckout : Labels.CartIsEmpty).ToUpperInvariant();
             _checkout.IsEnabled = count > 0;
-        }
-
-        /// <summary>
-        /// The item's picture, or the bundled placeholder when it has no valid address.
-        /// </summary>
-        static ImageSource ItemImage(string url)
-        {
-            Uri uri;
-            return Uri.TryCreate(url, UriKind.Absolute, out uri) ? ImageSource.FromUri(uri) : ImageSource.FromFile("icon_missingimage.png");
-        }
-
-        static CultureInfo MarketCulture()
-        {
-            var cultureCode = App.Identity?.Market?.CultureCode;
-            return string.IsNullOrEmpty(cultureCode) ? CultureInfo.CurrentCulture : new CultureInfo(cultureCode);
         }
     }
 }

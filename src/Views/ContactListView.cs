@@ -62,38 +62,7 @@ namespace Mobile.Core.Views
             };
 
             listview.SetBinding(ItemsView<Cell>.ItemsSourceProperty, "Contacts");
-            listview.ItemTapped += async (sender, e) =>
-            {
-                var contact = e.Item as ContactViewModel;
-                if (contact == null)
-                {
-                    return;
-                }
-
-                // Tapping a contact that is already selected only deselects it, with no duplicate
-                // check.
-                if (contact.IsSelected)
-                {
-                    contact.IsSelected = false;
-                    contact.ImageName = string.Empty;
-                    return;
-                }
-
-                // Only a possible match with an existing lead asks the user; answering No leaves
-                // the contact unselected.
-                if (ViewModel.PossibleMatch(contact))
-                {
-                    var shouldCreateLeadAndFollowUp = await DisplayAlert(Mobile.Core.Resources.Labels.Alert_DuplicateLeadFoundTitle, Mobile.Core.Resources.Labels.Alert_DuplicateLeadFoundBody, Mobile.Core.Resources.Labels.Yes, Mobile.Core.Resources.Labels.No);
-                    if (!shouldCreateLeadAndFollowUp)
-                    {
-                        return;
-                    }
-                }
-
-                // Selection sets IsSelected and the check image together; deselecting clears both.
-                ViewModel.Contacts.Where(c => c.Index == contact.Index).FirstOrDefault().IsSelected = true;
-                ViewModel.Contacts.Where(c => c.Index == contact.Index).FirstOrDefault().ImageName = "button_check.png";
-            };
+            listview.ItemTapped += (sender, e) => ViewModel.TapCommand.Execute(e.Item);
 
             var searchContainer = new StackLayout 
             {

@@ -63,7 +63,7 @@ namespace Mobile.Core.Views
             {
                 Placeholder = Labels.Frequency,
                 ItemsSource = Enum.GetValues(typeof(FrequencyTypes)).Cast<FrequencyTypes>()
-                    .Select(f => new ListPickerItem(f, FrequencyLabel(f)))
+                    .Select(f => new ListPickerItem(f, AutoOrderDetailView.FrequencyLabel((int)f)))
                     .ToList()
             }.Bind(FloatLabelPicker.SelectedValueProperty, nameof(ReviewAutoOrderViewModel.Frequency));
             layout.Children.Add(new ListItemLayout
@@ -186,7 +186,7 @@ namespace Mobile.Core.Views
         {
             _items.Children.Clear();
 
-            var culture = MarketCulture();
+            var culture = CurrencySignConverter.MarketCulture() ?? CultureInfo.CurrentCulture;
             for (var i = 0; i < items.Count; i++)
             {
                 var item = items[i];
@@ -195,10 +195,8 @@ namespace Mobile.Core.Views
 
                 _items.Children.Add(new ListItemLayout
                 {
-                    PrimaryIcon = new Image
-                    {
-                        Source = ItemImage(item.ImageUrl)
-                    },
+                    // The item's picture, or the bundled placeholder when it has no valid address.
+                    PrimaryIcon = new WebImage { Aspect = Aspect.AspectFit, DefaultImage = "icon_missingimage.png", ImageUrl = item.ImageUrl },
                     PrimaryContent = new List<View>
                     {
                         App.Controls.MultilineLabel(item.ItemDescription),
@@ -210,43 +208,6 @@ namespace Mobile.Core.Views
 
             if (items.Count == 0)
                 _items.Children.Add(new ContentView { Padding = new Thickness(App.Layouts.Margin, 0), Content = App.Controls.SecondaryContentLabel(Labels.CartIsEmpty) });
-        }
-
-        /// <summary>
-        /// The label of an autoship frequency, as the autoship detail page shows it.
-        /// </summary>
-        static string FrequencyLabel(FrequencyTypes frequency)
-        {
-            switch (frequency)
-            {
-                case FrequencyTypes.Weekly: return Labels.Weekly;
-                case FrequencyTypes.BiWeekly: return Labels.EveryTwoWeeks;
-                case FrequencyTypes.Monthly: return Labels.Monthly;
-                case FrequencyTypes.Quarterly: return Labels.Quarterly;
-                case FrequencyTypes.SemiYearly: return Labels.SemiAnnually;
-                case FrequencyTypes.Yearly: return Labels.Yearly;
-                case FrequencyTypes.BiMonthly: return Labels.BiMonthly;
-                case FrequencyTypes.EveryFourWeeks: return Labels.Every4Weeks;
-                case FrequencyTypes.EverySixWeeks: return Labels.Every6Weeks;
-                case FrequencyTypes.EveryEightWeeks: return Labels.Every8Weeks;
-                case FrequencyTypes.EveryTwelveWeeks: return Labels.Every12Weeks;
-                default: return Labels.Unknown;
-            }
-        }
-
-        /// <summary>
-        /// The item's picture, or the bundled placeholder when it has no valid address.
-        /// </summary>
-        static ImageSource ItemImage(string url)
-        {
-            Uri uri;
-            return Uri.TryCreate(url, UriKind.Absolute, out uri) ? ImageSource.FromUri(uri) : ImageSource.FromFile("icon_missingimage.png");
-        }
-
-        static CultureInfo MarketCulture()
-        {
-            var cultureCode = App.Identity?.Market?.CultureCode;
-            return string.IsNullOrEmpty(cultureCode) ? CultureInfo.CurrentCulture : new CultureInfo(cultureCode);
         }
     }
 }

@@ -19,7 +19,6 @@ namespace Mobile.Core.ViewModels.Events
         private List<CalendarDay> _events = new List<CalendarDay>();
         private int _selectedMonth;
         private int _selectedYear;
-        private bool _changingMonth;
         private ICommand _tapCommand;
 
         public EventListViewModel()
@@ -138,24 +137,13 @@ namespace Mobile.Core.ViewModels.Events
 
         private void SetMonth(int year, int month)
         {
-            _changingMonth = true;
-            try
-            {
-                SelectedYear = year;
-                SelectedMonth = month;
-            }
-            finally
-            {
-                _changingMonth = false;
-            }
+            _selectedYear = year;
+            _selectedMonth = month;
             OnMonthChanged();
         }
 
         private void OnMonthChanged()
         {
-            if (_changingMonth)
-                return;
-
             OnPropertyChanged(nameof(SelectedMonth));
             OnPropertyChanged(nameof(SelectedYear));
             OnPropertyChanged(nameof(IsPreviousMonthAvailable));
