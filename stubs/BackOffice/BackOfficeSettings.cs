@@ -96,6 +96,29 @@ namespace BackOffice
             return nameOk && companyOk && passwordOk;
         }
 
+        /// <summary>
+        /// An Authorization header of Basic authentication with the API credentials: user "LoginName" or
+        /// "LoginName@Company" (also "Company\LoginName"), password the API password. The company, where
+        /// given, must match.
+        /// </summary>
+        public bool BasicAuthorizationMatches(string header)
+        {
+            if (header == null || !header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase)) return false;
+            string decoded;
+            try { decoded = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim())); }
+            catch (FormatException) { return false; }
+            var colon = decoded.IndexOf(':');
+            if (colon < 0) return false;
+            var user = decoded.Substring(0, colon);
+            var password = decoded.Substring(colon + 1);
+            string company = null;
+            var at = user.LastIndexOf('@');
+            var slash = user.IndexOf('\\');
+            if (at >= 0) { company = user.Substring(at + 1); user = user.Substring(0, at); }
+            else if (slash >= 0) { company = user.Substring(0, slash); user = user.Substring(slash + 1); }
+            return CredentialsMatch(user, password, company ?? ApiCompany);
+        }
+
         static string Env(string name)
         {
             var v = Environment.GetEnvironmentVariable(name);

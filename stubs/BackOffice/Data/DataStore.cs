@@ -85,7 +85,8 @@ namespace BackOffice.Data
         public JObject Find(string setName, params object[] keyValues)
         {
             var set = Schema.Get(setName);
-            return Rows(setName).FirstOrDefault(r => set.Keys.Select((k, i) => Same(r[k], JToken.FromObject(keyValues[i]))).All(b => b));
+            var keys = keyValues.Select(v => JToken.FromObject(v)).ToArray();
+            return Rows(setName).FirstOrDefault(r => set.Keys.Select((k, i) => Same(r[k], keys[i])).All(b => b));
         }
 
         public JObject Customer(int customerID)

@@ -3,7 +3,8 @@
 //          customer without a picture of their own gets the default picture
 //   PUT    /customerimages/{customerID}/avatar  body = PNG, JPEG, GIF or WebP bytes: sets the picture
 //   DELETE /customerimages/{customerID}/avatar  removes the picture, so the default shows again
-// PUT and DELETE need the API credentials as HTTP Basic authentication ("LoginName@Company").
+// PUT and DELETE need the API credentials as HTTP Basic authentication ("LoginName@Company"; see
+// BackOfficeSettings.BasicAuthorizationMatches).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,7 +65,7 @@ namespace BackOffice.Images
 
         async Task PutAsync(HttpContext http, int customerID)
         {
-            if (!Authorized(http.Request)) { await Unauthorized(http); return; }
+            if (!_settings.BasicAuthorizationMatches(http.Request.Headers["Authorization"].ToString())) { await Unauthorized(http); return; }
             if (!CustomerExists(customerID)) { await Text(http, 404, "No customer " + customerID + "."); return; }
             var body = new MemoryStream();
             var buffer = new byte[81920];
@@ -83,26 +84,10 @@ namespace BackOffice.Images
 
         async Task DeleteAsync(HttpContext http, int customerID)
         {
-            if (!Authorized(http.Request)) { await Unauthorized(http); return; }
+            if (!_settings.BasicAuthorizationMatches(http.Request.Headers["Authorization"].ToString())) { await Unauthorized(http); return; }
             if (!CustomerExists(customerID)) { await Text(http, 404, "No customer " + customerID + "."); return; }
             lock (_avatars) _avatars.Remove(customerID);
             http.Response.StatusCode = 204;
-        }
-
-        bool Authorized(HttpRequest request)
-        {
-            var header = request.Headers["Authorization"].ToString();
-            if (!header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase)) return false;
-            string decoded;
-            try { decoded = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim())); }
-            catch (FormatException) { return false; }
-            var colon = decoded.IndexOf(':');
-            if (colon < 0) return false;
-            var user = decoded.Substring(0, colon);
-            string company = _settings.ApiCompany;
-            var at = user.LastIndexOf('@');
-            if (at >= 0) { company = user.Substring(at + 1); user = user.Substring(0, at); }
-            return _settings.CredentialsMatch(user, decoded.Substring(colon + 1), company);
         }
 
         static async Task Unauthorized(HttpContext http)

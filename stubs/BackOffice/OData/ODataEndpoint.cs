@@ -33,7 +33,7 @@ namespace BackOffice.OData
         {
             try
             {
-                if (!Authorized(http.Request))
+                if (!_settings.BasicAuthorizationMatches(http.Request.Headers["Authorization"].ToString()))
                 {
                     http.Response.Headers["WWW-Authenticate"] = "Basic realm=\"Solnenia OData\"";
                     await Write(http, 401, Json.Error("The API credentials were not accepted."));
@@ -87,29 +87,6 @@ namespace BackOffice.OData
             {
                 await Write(http, ex.StatusCode, Json.Error(ex.Message));
             }
-        }
-
-        /// <summary>
-        /// Basic authentication with the API credentials: user "LoginName" or "LoginName@Company"
-        /// (also "Company\LoginName"), password the API password. The company, where given, must match.
-        /// </summary>
-        bool Authorized(HttpRequest request)
-        {
-            var header = request.Headers["Authorization"].ToString();
-            if (!header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase)) return false;
-            string decoded;
-            try { decoded = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim())); }
-            catch (FormatException) { return false; }
-            var colon = decoded.IndexOf(':');
-            if (colon < 0) return false;
-            var user = decoded.Substring(0, colon);
-            var password = decoded.Substring(colon + 1);
-            string company = null;
-            var at = user.LastIndexOf('@');
-            var slash = user.IndexOf('\\');
-            if (at >= 0) { company = user.Substring(at + 1); user = user.Substring(0, at); }
-            else if (slash >= 0) { company = user.Substring(0, slash); user = user.Substring(slash + 1); }
-            return _settings.CredentialsMatch(user, password, company ?? _settings.ApiCompany);
         }
 
         async Task Read(HttpContext http, string set, JObject key, bool countOnly)

@@ -16,6 +16,7 @@ namespace BackOffice.Soap
     {
         GetCompanyNewsResponse GetCompanyNews(GetCompanyNewsRequest r)
         {
+            var read = NewsRead(r.CustomerID);
             var news = _store.Rows("CompanyNewsItems")
                 .Where(n => r.DepartmentType <= 0 || Int(n["DepartmentType"]) == r.DepartmentType)
                 .Where(n => r.StartDate == null || Date(n["CreatedDate"]) >= r.StartDate)
@@ -26,7 +27,7 @@ namespace BackOffice.Soap
                     NewsID = (int)n["CompanyNewsItemID"],
                     Description = Str(n["Title"]),
                     CreatedDate = Date(n["CreatedDate"]) ?? DateTime.MinValue,
-                    IsRead = NewsRead(r.CustomerID).Any(id => (int)id == (int)n["CompanyNewsItemID"])
+                    IsRead = read.Any(id => (int)id == (int)n["CompanyNewsItemID"])
                 }).ToArray();
             return new GetCompanyNewsResponse { CompanyNews = news };
         }
@@ -49,7 +50,7 @@ namespace BackOffice.Soap
         /// <summary>The news items a customer has opened, kept with the store's extras.</summary>
         JArray NewsRead(int customerID)
         {
-            var all = (JObject)(_store.Extras["NewsRead"] ?? (_store.Extras["NewsRead"] = new JObject()));
+            var all = Section("NewsRead");
             return (JArray)(all[customerID.ToString()] ?? (all[customerID.ToString()] = new JArray()));
         }
 
