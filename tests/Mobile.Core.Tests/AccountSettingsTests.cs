@@ -1,4 +1,3 @@
-extern alias backoffice;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -18,14 +17,9 @@ namespace Mobile.Core.Tests
     /// <summary>Settings (AccountPortalView) and the pages it opens, from sign-in on the text screen.</summary>
     public class AccountSettingsTests
     {
-        static JToken Stored(AppHarness app, System.Func<backoffice::BackOffice.Data.DataStore, JToken> read)
-        {
-            lock (app.BackOffice.Store.Sync) return read(app.BackOffice.Store)?.DeepClone();
-        }
-
         static string CustomerField(AppHarness app, int id, string field)
         {
-            return (string)Stored(app, s => s.Customer(id)[field]);
+            return (string)app.Stored(s => s.Customer(id)[field]);
         }
 
         static T Find<T>(Element element) where T : Element
@@ -141,7 +135,7 @@ namespace Mobile.Core.Tests
                 var list = app.Run("tap Done");
 
                 Assert.Contains("************1111 | 06/2031 | Ben Carter | Secondary credit card", list);
-                var card = Stored(app, s => s.Extras["Billing"]["10"]["SecondaryCreditCard"]);
+                var card = app.Stored(s => s.Extras["Billing"]["10"]["SecondaryCreditCard"]);
                 Assert.Equal(new TeltaLor.Payments.SolneniaPaymentService().GenerateCreditCardToken("4111111111111111", 6, 2031), (string)card["CreditCardToken"]);
                 Assert.Equal("Ben Carter", (string)card["BillingName"]);
 
@@ -153,7 +147,7 @@ namespace Mobile.Core.Tests
                 list = app.Run("tap Done");
 
                 Assert.Contains("Harbor Credit Union | ******1234 | Ben Carter | Primary bank account", list);
-                var bank = Stored(app, s => s.Extras["Billing"]["10"]["BankAccount"]);
+                var bank = app.Stored(s => s.Extras["Billing"]["10"]["BankAccount"]);
                 Assert.Equal("5550001234", (string)bank["BankAccountNumber"]);
                 Assert.Equal("011000015", (string)bank["BankRoutingNumber"]);
             }
@@ -177,7 +171,7 @@ namespace Mobile.Core.Tests
                 app.Run("type \"Bank account number\" 1112223334");
                 app.Run("tap Done");
 
-                var deposit = Stored(app, s => s.Extras["DirectDeposits"]["1"]);
+                var deposit = app.Stored(s => s.Extras["DirectDeposits"]["1"]);
                 Assert.Equal("1112223334", (string)deposit["BankAccountNumber"]);
                 Assert.Equal("Zions Bank", (string)deposit["BankName"]);
             }

@@ -1,10 +1,13 @@
 extern alias backoffice;
 using System;
 using System.IO;
+using System.Linq;
 using BackOfficeServer = backoffice::BackOffice.BackOfficeServer;
+using DataStore = backoffice::BackOffice.Data.DataStore;
 using Program = Mobile.Stubs.Phone.Program;
 using Mobile.Core;
 using Mobile.Stubs.Phone;
+using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
 
@@ -100,6 +103,19 @@ namespace Mobile.Core.Tests
         {
             Run("menu");
             return Run("tap " + entry);
+        }
+
+        /// <summary>Copies of the back office's stored rows of a set that match, read under the store's lock.</summary>
+        public JObject[] StoredRows(string set, Func<JObject, bool> match)
+        {
+            lock (BackOffice.Store.Sync)
+                return BackOffice.Store.Rows(set).Where(match).Select(r => (JObject)r.DeepClone()).ToArray();
+        }
+
+        /// <summary>A copy of what read finds in the back office's store (null: nothing), read under the store's lock.</summary>
+        public JToken Stored(Func<DataStore, JToken> read)
+        {
+            lock (BackOffice.Store.Sync) return read(BackOffice.Store)?.DeepClone();
         }
 
         private static int CustomerIdOf(string username)

@@ -23,8 +23,7 @@ namespace Mobile.Core.Tests
 
         static JObject[] AutoOrders(AppHarness app, int customerID)
         {
-            lock (app.BackOffice.Store.Sync)
-                return app.BackOffice.Store.Rows("AutoOrders").Where(r => (int)r["CustomerID"] == customerID).Select(r => (JObject)r.DeepClone()).ToArray();
+            return app.StoredRows("AutoOrders", r => (int)r["CustomerID"] == customerID);
         }
 
         [Fact]
@@ -145,9 +144,7 @@ namespace Mobile.Core.Tests
                 Assert.Contains("== < Checkout ==", screen);
                 Assert.Contains("> Payment method | Card ending in 1881", screen);
 
-                JObject card;
-                lock (app.BackOffice.Store.Sync)
-                    card = (JObject)app.BackOffice.Store.Extras["Billing"]["11"]["PrimaryCreditCard"].DeepClone();
+                var card = (JObject)app.Stored(s => s.Extras["Billing"]["11"]["PrimaryCreditCard"]);
                 Assert.StartsWith("TOK1881", (string)card["CreditCardToken"]);
                 Assert.Equal(3, (int)card["ExpirationMonth"]);
                 Assert.Equal(2029, (int)card["ExpirationYear"]);

@@ -31,9 +31,7 @@ namespace Mobile.Core.Tests
         /// <summary>The rows of the back office's calendar items with this title.</summary>
         static JObject[] Stored(AppHarness app, string title)
         {
-            var store = app.BackOffice.Store;
-            lock (store.Sync)
-                return store.Rows("CalendarItems").Where(r => (string)r["Title"] == title).Select(r => (JObject)r.DeepClone()).ToArray();
+            return app.StoredRows("CalendarItems", r => (string)r["Title"] == title);
         }
 
         /// <summary>An event written by another device before the calendar opens.</summary>

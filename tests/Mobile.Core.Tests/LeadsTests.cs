@@ -17,8 +17,7 @@ namespace Mobile.Core.Tests
 
         static JObject[] StoredLeads(AppHarness app, string firstName)
         {
-            lock (app.BackOffice.Store.Sync)
-                return app.BackOffice.Store.Rows("Leads").Where(r => (string)r["FirstName"] == firstName).Select(r => (JObject)r.DeepClone()).ToArray();
+            return app.StoredRows("Leads", r => (string)r["FirstName"] == firstName);
         }
 
         static string LastPhoneAction()
@@ -70,8 +69,7 @@ namespace Mobile.Core.Tests
 
                 Assert.Contains("== < New lead ==", screen);
                 Assert.Contains("a lead needs a first name, a last name or a company", screen);
-                lock (app.BackOffice.Store.Sync)
-                    Assert.Equal(3, app.BackOffice.Store.Rows("Leads").Count(r => (int)r["CustomerID"] == 1));
+                Assert.Equal(3, app.StoredRows("Leads", r => (int)r["CustomerID"] == 1).Length);
             }
         }
 

@@ -36,8 +36,7 @@ namespace Mobile.Core.Tests
 
         static JObject[] Rows(AppHarness app, string set, string key, int value)
         {
-            lock (app.BackOffice.Store.Sync)
-                return app.BackOffice.Store.Rows(set).Where(r => (int?)r[key] == value).Select(r => (JObject)r.DeepClone()).ToArray();
+            return app.StoredRows(set, r => (int?)r[key] == value);
         }
 
         /// <summary>Places the order and answers the order the back office stored with its number, as the complete page shows it.</summary>
