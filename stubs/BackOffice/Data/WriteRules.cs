@@ -11,12 +11,12 @@ namespace BackOffice.Data
     {
         public const int CorporateCustomerID = 5;
 
-        public static void Apply(DataStore store, string set, JObject row, bool isNew)
+        public static void Apply(DataStore store, string set, JObject row)
         {
             switch (set)
             {
                 case "Leads": Lead(store, row); break;
-                case "CalendarItems": CalendarItem(store, row, isNew); break;
+                case "CalendarItems": CalendarItem(store, row); break;
             }
         }
 
@@ -35,7 +35,7 @@ namespace BackOffice.Data
                 throw new ODataException("Leads: '" + email + "' is not an e-mail address.");
         }
 
-        static void CalendarItem(DataStore store, JObject row, bool isNew)
+        static void CalendarItem(DataStore store, JObject row)
         {
             var customerID = Int(row["CustomerID"]);
             if (customerID == null || store.Customer(customerID.Value) == null)

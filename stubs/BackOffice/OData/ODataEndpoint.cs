@@ -198,7 +198,7 @@ namespace BackOffice.OData
                     if (!es.Hidden.Contains(name)) row[name] = JValue.CreateNull();
                 Apply(es, row, body, keysToo: true);
                 Stamp(es, row, created: true);
-                WriteRules.Apply(_store, es.Name, row, isNew: true);
+                WriteRules.Apply(_store, es.Name, row);
                 _store.Insert(es.Name, row);
                 shaped = new Query(_store).RunSingle(es.Name, row, new QueryOptions());
             }
@@ -224,7 +224,7 @@ namespace BackOffice.OData
                 Stamp(es, row, created: false);
                 try
                 {
-                    WriteRules.Apply(_store, es.Name, row, isNew: false);
+                    WriteRules.Apply(_store, es.Name, row);
                 }
                 catch (ODataException)
                 {

@@ -117,9 +117,6 @@ namespace Mobile.Stubs.Phone
         /// <summary>The addresses the app asked the phone to open, oldest first.</summary>
         public static List<Uri> OpenedUris { get; } = new List<Uri>();
 
-        /// <summary>Raised when the app closes itself (CloseApplication, QuitApplication).</summary>
-        public static event Action Closed;
-
         public static bool IsClosed
         {
             get { return _closed; }
@@ -209,11 +206,6 @@ namespace Mobile.Stubs.Phone
             return RequireLoop().Invoke(func, countsAsActivity);
         }
 
-        public static void BeginInvoke(Action action)
-        {
-            RequireLoop().Post(action);
-        }
-
         /// <summary>A line the phone shows outside the app (dialler, browser, tray...); the screen prints it next.</summary>
         public static void Print(string line)
         {
@@ -239,11 +231,6 @@ namespace Mobile.Stubs.Phone
                 + string.Concat(frames.Select(f => Environment.NewLine + "    " + f)));
         }
 
-        public static void ClearErrors()
-        {
-            lock (Gate) ErrorList.Clear();
-        }
-
         public static void OpenUri(Uri uri)
         {
             lock (Gate) OpenedUris.Add(uri);
@@ -257,7 +244,6 @@ namespace Mobile.Stubs.Phone
                 return;
             _closed = true;
             Print("[phone] the app closed");
-            Closed?.Invoke();
         }
 
         /// <summary>
@@ -453,12 +439,6 @@ namespace Mobile.Stubs.Phone
         {
             if (visual.IsFocused != focused)
                 visual.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
-        }
-
-        /// <summary>Runs the renderers' part now (the UI loop also runs it whenever it is idle).</summary>
-        public static void Sync()
-        {
-            Invoke(SyncScreen);
         }
     }
 }

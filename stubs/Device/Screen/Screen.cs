@@ -269,25 +269,36 @@ namespace Mobile.Stubs.Phone
             return found[0];
         }
 
-        static void Tap(Snapshot snapshot, string text, List<string> feedback)
+        /// <summary>
+        /// The target among these that TEXT (or "TEXT #n") names, if it is enabled; otherwise null, with
+        /// the reason in the feedback (noneFound starts the line when nothing matches).
+        /// </summary>
+        static Target EnabledTarget(IEnumerable<Target> targets, string text, string verb, string noneFound, List<string> feedback)
         {
             int index;
             var indexed = SplitIndex(ref text, out index);
-            var found = Find(snapshot.Targets.Where(t => t.Tap != null), text);
+            var found = Find(targets, text);
             if (found.Count == 0)
             {
-                feedback.Add("nothing to tap called '" + text + "'");
-                return;
+                feedback.Add(noneFound + " '" + text + "'");
+                return null;
             }
-            var target = Choose(found, text, indexed, index, "tap", feedback);
+            var target = Choose(found, text, indexed, index, verb, feedback);
             if (target == null)
-                return;
+                return null;
             if (!target.Enabled)
             {
                 feedback.Add(target.Label + " is disabled");
-                return;
+                return null;
             }
-            target.Tap();
+            return target;
+        }
+
+        static void Tap(Snapshot snapshot, string text, List<string> feedback)
+        {
+            var target = EnabledTarget(snapshot.Targets.Where(t => t.Tap != null), text, "tap", "nothing to tap called", feedback);
+            if (target != null)
+                target.Tap();
         }
 
         /// <summary>Splits "FIELD REST" where FIELD may be quoted or several words long: the longest start that names a target.</summary>
@@ -373,23 +384,9 @@ namespace Mobile.Stubs.Phone
 
         static void Toggle(Snapshot snapshot, string text, List<string> feedback)
         {
-            int index;
-            var indexed = SplitIndex(ref text, out index);
-            var found = Find(snapshot.Targets.Where(t => t.Kind == "switch"), text);
-            if (found.Count == 0)
-            {
-                feedback.Add("no switch called '" + text + "'");
-                return;
-            }
-            var target = Choose(found, text, indexed, index, "toggle", feedback);
-            if (target == null)
-                return;
-            if (!target.Enabled)
-            {
-                feedback.Add(target.Label + " is disabled");
-                return;
-            }
-            target.Toggle();
+            var target = EnabledTarget(snapshot.Targets.Where(t => t.Kind == "switch"), text, "toggle", "no switch called", feedback);
+            if (target != null)
+                target.Toggle();
         }
 
         static void Answer(string button, List<string> feedback)

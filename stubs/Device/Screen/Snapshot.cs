@@ -717,7 +717,6 @@ namespace Mobile.Stubs.Phone
                 cell.SendAppearing();
             }
 
-            var rowTargetsStart = _targets.Count;
             var texts = CellTexts(cell, cell);
             var line = "  - " + string.Join(" | ", texts);
             var actions = cell.ContextActions;
