@@ -72,6 +72,22 @@ namespace Mobile.Core.Tests
         }
 
         [Fact]
+        public async Task BooleanArgumentIsWrittenAsAnODataLiteral()
+        {
+            using (AppHarness.StartBackOffice())
+            {
+                var response = await SolneniaApi.OData2().GetAsync(new ODataRequest
+                {
+                    Entity = "Periods",
+                    Where = new ODataFilter("PeriodTypeID == {0} && IsCurrentPeriod == {1}", 2, true)
+                });
+
+                Assert.Equal(ResultStatus.Success, response.Status);
+                Assert.Equal(206, (int)response.Json.Single()["PeriodID"]);
+            }
+        }
+
+        [Fact]
         public async Task CachedReadIsServedUntilItsIntervalOrAnInvalidation()
         {
             using (AppHarness.StartBackOffice())

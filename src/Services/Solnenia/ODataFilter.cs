@@ -62,7 +62,7 @@ namespace Mobile.Core.Services.Solnenia
                 }
                 else if(type == typeof(bool) || type == typeof(bool?))
                 {
-                    compatibleArg = string.Format("{0}", (bool)arg);
+                    compatibleArg = (bool)arg ? "true" : "false";
                 }
                 else if(type == typeof(string))
                 {

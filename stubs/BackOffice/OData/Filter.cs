@@ -325,8 +325,8 @@ namespace BackOffice.OData
                     switch (t.Text)
                     {
                         case "null": return new LiteralNode { Value = null };
-                        case "true": case "True": return new LiteralNode { Value = true };
-                        case "false": case "False": return new LiteralNode { Value = false };
+                        case "true": return new LiteralNode { Value = true };
+                        case "false": return new LiteralNode { Value = false };
                     }
                     if (Peek.Kind == Kind.Open && !t.Text.Contains("/"))
                     {
