@@ -30,20 +30,18 @@ namespace Mobile.Core.Services.Solnenia
 
         public override string ToString()
         {
-            DateTime convertedDate = new DateTime();
-            // Any value whose text parses as a date, including a plain string, is rewritten in
-            // round-trip "O" format. Value itself is overwritten, so later calls see the converted
-            // text.
-            if (this.Value != null && DateTime.TryParse(this.Value.ToString(), out convertedDate))
+            // A DateTime value is rewritten in round-trip "O" format; other values, strings
+            // included, keep their text. Value itself is overwritten, so later calls see the
+            // converted text.
+            if (this.Value is DateTime)
             {
-                this.Value = convertedDate.ToString("O");
+                this.Value = ((DateTime)this.Value).ToString("O");
             }
 
-            Boolean convertedBool = new Boolean();
-            if (this.Value != null && Boolean.TryParse(this.Value.ToString(), out convertedBool))
+            if (this.Value is Boolean)
             {
                 // XML Schema booleans are lowercase, while Boolean.ToString gives "True"/"False".
-                this.Value = convertedBool.ToString().ToLower();
+                this.Value = this.Value.ToString().ToLower();
             }
 
             // With no namespace, the xmlns attribute is left out entirely.
@@ -71,7 +69,8 @@ namespace Mobile.Core.Services.Solnenia
                 return string.Format("<{0}{1}>{2}</{0}>", this.Name, ns, string.Concat(xml));
             }
 
-            return string.Format("<{0}{1}>{2}</{0}>", this.Name, ns, this.Value);
+            // The text is escaped, so a value such as "Smith & Sons" stays well-formed XML.
+            return string.Format("<{0}{1}>{2}</{0}>", this.Name, ns, new XText(this.Value.ToString()));
         }
     }
 
