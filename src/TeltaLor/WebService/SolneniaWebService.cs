@@ -401,12 +401,12 @@ namespace TeltaLor.WebService
                 {
                     httpResponse = await webRequest.GetResponseAsync() as HttpWebResponse;
                 }
-                catch (WebException ex)
+                catch (WebException ex) when (ex.Response != null)
                 {
                     // A non-success status such as a SOAP fault raises WebException, and its
                     // Response still holds the fault body to parse. When there is no response at
-                    // all, httpResponse is null and the read below throws into the outer catch,
-                    // whose message becomes the error.
+                    // all, the WebException itself goes to the outer catch, whose message becomes
+                    // the error.
                     httpResponse = (HttpWebResponse)ex.Response;
                 }
 
