@@ -28,18 +28,12 @@ namespace Mobile.Core.Repositories
         }
 
         /// <summary>
-        /// Every exception is swallowed, whether from a bad key, a query or the cast, and null is
-        /// returned.
+        /// An exception, whether from a bad key, a query or the cast, reaches the caller, as from
+        /// GetAsync.
         /// </summary>
         public T Get<T>(object key) where T : class
         {
-            T r = (T) null;
-            try
-            {
-                r = AsyncHelper.RunSync<T>(() => GetAsync<T>(key));
-            }
-            catch {}
-            return r;
+            return AsyncHelper.RunSync<T>(() => GetAsync<T>(key));
         }
 
         public async Task<T> GetAsync<T>(object key) where T : class
