@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -196,6 +197,23 @@ namespace Mobile.Core.Tests
                 Assert.Contains(historical, c => c.Total == 360.4m && c.PaidRank.RankDescription == "Gold");
                 Assert.All(all, c => Assert.NotEqual(default(DateTime), c.Period.EndDate));
                 Assert.Equal(all.Select(c => c.Period.EndDate).OrderByDescending(c => c), all.Select(c => c.Period.EndDate));
+            }
+        }
+
+        [Fact]
+        public async Task CachedReadsKeepTheirPagesAndPeriodsApart()
+        {
+            using (await SignedInAsync())
+            {
+                var first = await App.DataService.GetDownlineRankScores(1, 1, 2);
+                var second = await App.DataService.GetDownlineRankScores(1, 2, 2);
+                var weekly = await App.DataService.GetCustomerPeriodsAsync(new List<Period> { new Period { PeriodTypeID = 1, PeriodID = 506 } });
+                var monthly = await App.DataService.GetCustomerPeriodsAsync(new List<Period> { new Period { PeriodTypeID = 2, PeriodID = 205 } });
+
+                Assert.Equal(2, second.Length);
+                Assert.Empty(first.Select(c => c.CustomerID).Intersect(second.Select(c => c.CustomerID)));
+                Assert.Equal(506, weekly.Single().PeriodID);
+                Assert.Equal(205, monthly.Single().PeriodID);
             }
         }
 
