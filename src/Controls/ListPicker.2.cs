@@ -150,9 +150,9 @@ namespace Mobile.Core.Controls
 
                 if (newvalue != null)
                 {
-                    // The source must be a List<ListItem<T>>. Any other collection throws here,
-                    // and the catch leaves Items empty.
-                    var items = (List<ListItem<T>>)newvalue;
+                    // The source is an IList<ListItem<T>>, as ItemsSource declares: a List, an
+                    // array or an observable collection.
+                    var items = (IList<ListItem<T>>)newvalue;
 
                     foreach (var item in items)
                     {
@@ -161,7 +161,7 @@ namespace Mobile.Core.Controls
 
                     // With no matching value, no index is set. The non-generic picker falls back
                     // to the first entry instead.
-                    var data = items.FirstOrDefault(c => c.Value.Equals(picker.SelectedValue));
+                    var data = items.FirstOrDefault(c => object.Equals(c.Value, picker.SelectedValue));
                     if (data != null)
                     {
                         // IndexOf uses reference equality and finds the same instance matched
@@ -211,9 +211,9 @@ namespace Mobile.Core.Controls
                 // up like any other value.
                 if (newvalue != null && picker != null && picker.ItemsSource != null)
                 {
-                    // If ItemsSource is not a List, the as-cast yields null, FirstOrDefault
-                    // throws, and the catch leaves the selection unchanged.
-                    var data = (picker.ItemsSource as List<ListItem<T>>).FirstOrDefault(c => c.Value.Equals(newvalue));
+                    // The first item whose Value equals the new value wins; a null Value never
+                    // matches.
+                    var data = picker.ItemsSource.FirstOrDefault(c => object.Equals(c.Value, newvalue));
                     if (data != null)
                     {
                         picker.SelectedIndex = picker.ItemsSource.IndexOf(data);

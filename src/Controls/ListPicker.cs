@@ -165,15 +165,15 @@ namespace Mobile.Core.Controls
                             picker.Items.Add(item.Description);
                         }
 
-                        // This keeps the current SelectedValue across a source change. Every Value
-                        // checked must be non-null, since Equals is called on it.
-                        var itemsource = items.FirstOrDefault(c => c.Value.Equals(picker.SelectedValue));
+                        // This keeps the current SelectedValue across a source change. A null Value
+                        // matches only a null SelectedValue.
+                        var itemsource = items.FirstOrDefault(c => object.Equals(c.Value, picker.SelectedValue));
                         var selectedIndex = 0;
                         if (itemsource != null)
                         {
-                            // The index is found by Description text, so with duplicate
-                            // descriptions the first one wins.
-                            selectedIndex = picker.Items.IndexOf(itemsource.Description);
+                            // The index is the matched item's own position, so duplicate
+                            // descriptions still select the matched item.
+                            selectedIndex = items.IndexOf(itemsource);
                         }
 
                         // With no match, the first entry is selected. Any index change then fills
@@ -226,7 +226,7 @@ namespace Mobile.Core.Controls
                 {
                     // The first item whose Value equals the new value wins. A value not in the
                     // source leaves the index unchanged.
-                    var data = picker.ItemsSource.FirstOrDefault(c => c.Value.Equals(newvalue));
+                    var data = picker.ItemsSource.FirstOrDefault(c => object.Equals(c.Value, newvalue));
                     if (data != null)
                     {
                         picker.SelectedIndex = picker.ItemsSource.IndexOf(data);

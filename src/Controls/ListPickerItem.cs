@@ -23,8 +23,8 @@ namespace Mobile.Core.Controls
         /// </param>
         public ListPickerItem(object value, string description)
         {
-            // Value is what SelectedValue holds and matches against, so it must be non-null.
-            // Description is the shown text and is also used to find the index.
+            // Value is what SelectedValue holds and matches against. Description is the shown
+            // text.
             this.Value = value;
             this.Description = description;
         }
