@@ -46,8 +46,8 @@ namespace Mobile.Core.Controls
 		private bool useCache;
 
 		/// <summary>
-		/// Zero is the default and counts as "no customer": it never triggers a load, so the
-		/// default image stays.
+		/// Zero is the default and counts as "no customer": it never triggers a load, and a change
+		/// to zero clears the address, so the default image shows.
 		/// </summary>
 		public static readonly BindableProperty CustomerIDProperty = BindableProperty.Create<Avatar, int> (p => p.CustomerID, 0);
 		public int CustomerID {
@@ -94,8 +94,12 @@ namespace Mobile.Core.Controls
 			
 			// Matches both the SetValue notification and the setter's own call, so one change may
 			// refresh twice.
-			if (propertyName == CustomerIDProperty.PropertyName && CustomerID != 0) {
-				Refresh ();
+			if (propertyName == CustomerIDProperty.PropertyName) {
+				if (CustomerID != 0) {
+					Refresh ();
+				} else {
+					ImageUrl = null;
+				}
 			}
 		}
 	}
