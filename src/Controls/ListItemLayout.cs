@@ -220,12 +220,12 @@ namespace Mobile.Core.Controls
 
             // With no icon, content or secondary part, the row stays empty. Example: only two
             // labels in PrimaryContent give 1 column. An icon plus content gives 2, which goes to
-            // the multi-column render.
+            // the multi-column render, as does a single column that is not PrimaryContent.
             switch (this.GetColumnCount())
             {
                 case 0:
                     break;
-                case 1:
+                case 1 when this.PrimaryContent.Count > 0:
                     this.RenderSingleColumnLayout();
                     break;
                 default:
