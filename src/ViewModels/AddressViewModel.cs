@@ -259,6 +259,11 @@ namespace Mobile.Core.ViewModels
 			// An empty country code falls back to "US".
 			var regions = await App.DataService.GetRegionsAsync(!string.IsNullOrEmpty(countryCode) ? countryCode : "US");
 
+			// A load for a country chosen before the current one is dropped, so it cannot replace
+			// the current country's regions and State when it arrives last.
+			if (countryCode != Country)
+				return false;
+
 			Regions = regions.Select(c => new ListItem<string>
 			{
 				Description = c.RegionDescription,
@@ -267,11 +272,11 @@ namespace Mobile.Core.ViewModels
 			.OrderBy(c => c.Description).ToList();
 
 			// Keep the current State when the new list contains it. Otherwise take the first
-			// region alphabetically.
+			// region alphabetically, or none for a country without regions.
 			var existingRegion = State;
 			if (Regions.All(c => c.Value != existingRegion))
 			{
-				State = Regions.First().Value;
+				State = Regions.Count > 0 ? Regions.First().Value : string.Empty;
 			}
 			// Raised even when unchanged, because Regions was just replaced and the picker must
 			// reselect State.
@@ -413,13 +418,18 @@ namespace Mobile.Core.ViewModels
 				};
 			}
 
-			await SolneniaApi.WebService().UpdateCustomerAsync(request);
+			try
+			{
+				await App.DataService.UpdateCustomerAsync(request);
 
-			// Drops the cached customer so the next read picks up the saved address. The cache key
-			// is "Customer_" plus the ID.
-			await App.Cache.InvalidateAsync("Customer_" + identity.CustomerID);
-
-			IsBusy = false;
+				// Drops the cached customer so the next read picks up the saved address. The cache key
+				// is "Customer_" plus the ID.
+				await App.Cache.InvalidateAsync("Customer_" + identity.CustomerID);
+			}
+			finally
+			{
+				IsBusy = false;
+			}
 		}
 
 		#endregion

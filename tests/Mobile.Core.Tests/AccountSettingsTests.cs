@@ -119,6 +119,39 @@ namespace Mobile.Core.Tests
         }
 
         [Fact]
+        public void AddressInACountryWithoutRegionsIsSavedWithoutAState()
+        {
+            using (var app = Settings())
+            {
+                lock (app.BackOffice.Store.Sync)
+                    app.BackOffice.Store.Insert("Countries", new JObject { ["CountryCode"] = "SG", ["CountryDescription"] = "Singapore" });
+                app.Run("tap Addresses");
+                app.Run("tap PO Box 220");
+                app.Run("pick Country Singapore");
+                app.Run("tap Done");
+
+                Assert.Equal("SG", CustomerField(app, 1, "MailCountry"));
+                Assert.Null(CustomerField(app, 1, "MailState"));
+            }
+        }
+
+        [Fact]
+        public void AddressSaveFailureShowsTheAlertAndKeepsTheFormReady()
+        {
+            using (var app = Settings())
+            {
+                app.Run("tap Addresses");
+                app.Run("tap PO Box 220");
+                app.BackOffice.Stop();
+                var screen = app.Run("tap Done").Replace("\r", "");
+
+                Assert.Contains("== < MailAddress ==", screen);
+                Assert.Contains("-- alert: Error --\nSave address", screen);
+                Assert.False(Platform.Invoke(() => ((ViewModels.ViewModel)Platform.DisplayedPages(Application.Current).Last().BindingContext).IsBusy));
+            }
+        }
+
+        [Fact]
         public void NewCardIsTokenisedAndSavedAndNewBankAccountSaved()
         {
             using (var app = Settings("ben", "Harbor-2024"))

@@ -270,9 +270,9 @@ namespace Mobile.Core.ViewModels.Account
                 .ToList();
             // A null or empty country code loads the US regions. If the current state is not in
             // the new list, for instance after switching country, the first region by description
-            // is chosen. An empty region list makes First throw.
+            // is chosen, or none for a country without regions.
             if (!Regions.Any(c => c.Value == (string)BillingState))
-                BillingState = Regions.First().Value;
+                BillingState = Regions.Count > 0 ? Regions.First().Value : string.Empty;
             //always refresh the selected value
             OnPropertyChanged("BillingState");
             return true;
