@@ -107,35 +107,40 @@ namespace Mobile.Core.ViewModels
 					IsBusy = true;
 			});
 
-			var items = (await App.DataService.GetCustomerWallItemsAsync(App.Identity.CustomerID, RowCount, StartDate)).ToList();
-			var itemsSize = items.Count();
-
-			if (items.Count > 0)
+			try
 			{
-				// The next page starts from the last returned entry's date.
-				StartDate = items.Last().EntryDate;
-				LastID = items.Last().CustomerWallItemID;
+				var items = (await App.DataService.GetCustomerWallItemsAsync(App.Identity.CustomerID, RowCount, StartDate)).ToList();
+				var itemsSize = items.Count();
+
+				if (items.Count > 0)
+				{
+					// The next page starts from the last returned entry's date.
+					StartDate = items.Last().EntryDate;
+					LastID = items.Last().CustomerWallItemID;
+				}
+
+				// A later page extends the list; the first load replaces it.
+				var walList = isPagination ? WallItems.Concat(items).ToList() : items.ToList();
+				WallItems = walList;
+
+				// A short page means the feed is exhausted. Unsubscribing the page (the subscriber)
+				// from CellAppearing stops scrolling from asking for more.
+				if (items.Count != RowCount)
+					MessagingCenter.Unsubscribe<Views.AlertsListItemCell, int>(Page, "CellAppearing");
+
+				if (itemsSize == RowCount)
+					App.DataService.GetCustomerWallItemsAsync(App.Identity.CustomerID, RowCount, StartDate);
 			}
-
-			// A later page extends the list; the first load replaces it.
-			var walList = isPagination ? WallItems.Concat(items).ToList() : items.ToList();
-			WallItems = walList;
-
-			// A short page means the feed is exhausted. Unsubscribing the page (the subscriber)
-			// from CellAppearing stops scrolling from asking for more.
-			if (items.Count != RowCount)
-				MessagingCenter.Unsubscribe<Views.AlertsListItemCell, int>(Page, "CellAppearing");
-
-			if (itemsSize == RowCount)
-				App.DataService.GetCustomerWallItemsAsync(App.Identity.CustomerID, RowCount, StartDate);
-
-			Device.BeginInvokeOnMainThread(() =>
+			finally
 			{
-				if (isPagination)
-					IsPaginationBusy = false;
-				else
-					IsBusy = false;
-			});
+				Device.BeginInvokeOnMainThread(() =>
+				{
+					if (isPagination)
+						IsPaginationBusy = false;
+					else
+						IsBusy = false;
+				});
+			}
 		}
 
 		#endregion

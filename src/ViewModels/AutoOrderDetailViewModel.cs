@@ -48,9 +48,14 @@ namespace Mobile.Core.ViewModels
 		{
 			IsBusy = true;
 
-			AutoOrder = await App.DataService.GetCustomerAutoOrderAsync(App.Identity.CustomerID, AutoOrderID);
-
-			IsBusy = false;
+			try
+			{
+				AutoOrder = await App.DataService.GetCustomerAutoOrderAsync(App.Identity.CustomerID, AutoOrderID);
+			}
+			finally
+			{
+				IsBusy = false;
+			}
 		}
 	}
 }

@@ -185,42 +185,58 @@ namespace Mobile.Core.ViewModels
         /// <returns>The commissions asynchronous.</returns>
         public async Task GetCommissionsDetailsAsync()
         {
-            // Loads paid rank first, then bonuses. There is no try/finally, so an exception from
-            // either call leaves IsBusy true.
+            // Loads paid rank first, then bonuses. Each busy flag is cleared in a finally, so an
+            // exception from either call still leaves them false.
             IsBusy = true;
 
-            // here we get some specific stuff
-            await GetPaidRank(App.Identity);
-            // Precondition: Commission must be set before this runs, because both helpers read it.
-            await GetHistoricalCommissionBonuses(App.Identity);
-
-            IsBusy = false;
+            try
+            {
+                // here we get some specific stuff
+                await GetPaidRank(App.Identity);
+                // Precondition: Commission must be set before this runs, because both helpers read it.
+                await GetHistoricalCommissionBonuses(App.Identity);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         async Task GetHistoricalCommissionBonuses(Identity identity)
         {
             IsHistoricalCommissionBonusesBusy = true;
 
-            // Real-time commissions already carry their bonuses, so no service call is made. Any
-            // other commission is read as historical, so Commission must be one of the two types
-            // or HistoricalCommission is null here.
-            if (IsRealTimeCommission)
+            try
             {
-                Bonuses = RealTimeCommission.Bonuses;
+                // Real-time commissions already carry their bonuses, so no service call is made. Any
+                // other commission is read as historical, so Commission must be one of the two types
+                // or HistoricalCommission is null here.
+                if (IsRealTimeCommission)
+                {
+                    Bonuses = RealTimeCommission.Bonuses;
+                }
+                else
+                    Bonuses = await App.DataService.GetCustomerHistoricalCommissionBonusesAsync(identity.CustomerID, HistoricalCommission.CommissionRunID);
             }
-            else
-                Bonuses = await App.DataService.GetCustomerHistoricalCommissionBonusesAsync(identity.CustomerID, HistoricalCommission.CommissionRunID);
-
-            IsHistoricalCommissionBonusesBusy = false;
+            finally
+            {
+                IsHistoricalCommissionBonusesBusy = false;
+            }
         }
 
         async Task GetPaidRank(Identity identity)
         {
             IsPaidRankBusy = true;
-            // The paid rank is looked up for the commission's own period type and period, not the
-            // current one.
-            PaidRank = await App.DataService.GetCustomerPaidRankAsync(identity.CustomerID, Commission.Period.PeriodTypeID, Commission.Period.PeriodID);
-            IsPaidRankBusy = false;
+            try
+            {
+                // The paid rank is looked up for the commission's own period type and period, not the
+                // current one.
+                PaidRank = await App.DataService.GetCustomerPaidRankAsync(identity.CustomerID, Commission.Period.PeriodTypeID, Commission.Period.PeriodID);
+            }
+            finally
+            {
+                IsPaidRankBusy = false;
+            }
         }
     }
 }

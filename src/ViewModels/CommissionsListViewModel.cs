@@ -50,11 +50,17 @@ namespace Mobile.Core.ViewModels
         public async Task GetCommissionsAsync()
         {
             IsBusy = true;
-            // Each load builds a new List, so the setter always notifies. List<T> raises no change
-            // events, so later edits to it will not refresh the view. Requires App.Identity to be
-            // set.
-            Commissions = (await App.DataService.GetCustomerCommissionsAsync(App.Identity.CustomerID)).ToList();
-            IsBusy = false;
+            try
+            {
+                // Each load builds a new List, so the setter always notifies. List<T> raises no change
+                // events, so later edits to it will not refresh the view. Requires App.Identity to be
+                // set.
+                Commissions = (await App.DataService.GetCustomerCommissionsAsync(App.Identity.CustomerID)).ToList();
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 }

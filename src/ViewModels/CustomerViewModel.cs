@@ -72,11 +72,16 @@ namespace Mobile.Core.ViewModels
         {
             IsBusy = true;
 
-            // Replaces Customer with a new instance, so the derived properties are notified. The
-            // cached enrollment flag is not recomputed.
-            Customer = await App.DataService.GetCustomerAsync(CustomerID, true, true);
-
-            IsBusy = false;
+            try
+            {
+                // Replaces Customer with a new instance, so the derived properties are notified. The
+                // cached enrollment flag is not recomputed.
+                Customer = await App.DataService.GetCustomerAsync(CustomerID, true, true);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using Mobile.Stubs.Phone;
 using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Mobile.Core.Tests
@@ -44,6 +46,19 @@ namespace Mobile.Core.Tests
                 Assert.Contains("Citrus Surface Cleaner\nQty: 2\n$23.90", screen);
                 Assert.Contains("Payment method\nBank account ending in", screen);
                 Assert.Contains("Shipping address\nAnna Lindqvist\n1450 Canyon Rd\nProvo, UT 84604", screen);
+            }
+        }
+
+        [Fact]
+        public void BackOfficeFailureOnAnAutoshipShowsTheAlertAndLeavesItNotBusy()
+        {
+            using (var app = AppHarness.SignedIn())
+            {
+                app.Menu("Autoships");
+                app.BackOffice.Stop();
+
+                Assert.Contains("-- alert: Error --", app.Run("tap Home care refill"));
+                Assert.False(Platform.Invoke(() => ((ViewModels.ViewModel)Platform.DisplayedPages(Application.Current).Last().BindingContext).IsBusy));
             }
         }
 

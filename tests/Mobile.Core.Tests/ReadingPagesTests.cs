@@ -6,6 +6,7 @@ using Mobile.Core.Cryptography;
 using Mobile.Core.Views.Reports;
 using Mobile.Stubs.Phone;
 using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Mobile.Core.Tests
@@ -158,6 +159,7 @@ namespace Mobile.Core.Tests
                 app.BackOffice.Stop();
 
                 Assert.Contains("-- alert: Error --\nLoading list failed", app.Menu("Customer wall").Replace("\r", ""));
+                Assert.False(Platform.Invoke(() => ((ViewModels.ViewModel)Platform.DisplayedPages(Application.Current).Last().BindingContext).IsBusy));
                 app.Run("answer OK");
 
                 // The news headlines are cached from the dashboard; the item itself is not.

@@ -52,13 +52,16 @@ namespace Mobile.Core.ViewModels.PushNotification
                                 // The page listens for Refresh with this view model as sender and
                                 // reloads its data.
                                 MessagingCenter.Send(this, "Refresh"); // tell the page the data has changed.
-                                IsBusy = false;
                             }
                         }
                         catch (Exception e)
                         {
                             // The failure is shown to the user on the page as well as logged.
                             ExceptionExtensions.LogWithAlert(Page, e, Labels.Error_ClearNotifications);
+                        }
+                        finally
+                        {
+                            IsBusy = false;
                         }
                     }
                 }));
@@ -80,12 +83,15 @@ namespace Mobile.Core.ViewModels.PushNotification
                     IsBusy = true;
                     repo.Delete(id);
                     MessagingCenter.Send(this, "Refresh"); // tell the page the data has changed.
-                    IsBusy = false;
                 }
             }
             catch (Exception e)
             {
                 ExceptionExtensions.LogWithAlert(Page, e, Labels.Error_ClearNotifications);
+            }
+            finally
+            {
+                IsBusy = false;
             }
         }
 

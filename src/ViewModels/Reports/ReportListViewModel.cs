@@ -119,10 +119,16 @@ namespace Mobile.Core.ViewModels.Reports
         public async Task GetReports()
         {
             IsBusy = true;
-            // Only WebView reports are requested. The list is replaced as a whole, which raises
-            // one notification.
-            ReportsList = await App.DataService.GetReportsAsync((int)ViewModels.Reports.ReportType.WebView);
-            IsBusy = false;
+            try
+            {
+                // Only WebView reports are requested. The list is replaced as a whole, which raises
+                // one notification.
+                ReportsList = await App.DataService.GetReportsAsync((int)ViewModels.Reports.ReportType.WebView);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 }
