@@ -247,6 +247,12 @@ namespace Mobile.Core.Tests
                 Assert.Contains("An event cannot end before it starts.", screen);
                 app.Run("answer OK");
 
+                // Ending the day before it starts.
+                app.Run("pick \"date 3\" " + Today.AddDays(-1).ToString("yyyy-MM-dd"));
+                screen = app.Run("tap Done");
+                Assert.Contains("An event cannot end before it starts.", screen);
+                app.Run("answer OK");
+
                 Assert.Empty(Stored(app, "Board meeting"));
             }
         }

@@ -324,9 +324,10 @@ namespace Mobile.Core.ViewModels.Events
 		public ICommand DoneCommand => _doneCommand ?? (_doneCommand =
 			new Command<EventEditView>(async view =>
 			{
-				// The time-order check runs first, so only one alert is shown. It applies only
-				// when both days are equal. A title that is only whitespace passes.
-				if (StartDay == EndDay && EndTime < StartTime)
+				// The time-order check runs first, so only one alert is shown. It applies to an end
+				// day before the start day, and to equal days with the end time before the start
+				// time. A title that is only whitespace passes.
+				if (EndDay < StartDay || StartDay == EndDay && EndTime < StartTime)
 					await view.DisplayAlert(Labels.Error, Labels.Error_EventStartDate, Labels.OK);
 				else if (string.IsNullOrEmpty(Title))
 					await view.DisplayAlert(Labels.Error, Labels.Error_EventTitle, Labels.OK);
@@ -350,41 +351,47 @@ namespace Mobile.Core.ViewModels.Events
 		internal async Task GetEvent(int eventId)
 		{
 			IsBusy = true;
-			var calendarItem = await App.DataService.GetCalendarItemAsync(eventId);
-			// With no item found, every field keeps its earlier value.
-			if (calendarItem != null)
+			try
 			{
-				CalendarItemID = calendarItem.CalendarItemID;
-				CustomerId = calendarItem.CustomerID;
-				CalendarID = calendarItem.CalendarID;
-				Title = calendarItem.Title;
-				Description = string.IsNullOrEmpty(calendarItem.Description) ? string.Empty : calendarItem.Description.StripHtmlTags();
-				CalendarItemTypeID = calendarItem.CalendarItemTypeID;
-				// A missing start or end keeps the previous value, which then feeds the derived
-				// day and time below.
-				if (calendarItem.StartDate.HasValue)
-					StartDate = calendarItem.StartDate.Value;
-				if (calendarItem.EndDate.HasValue)
-					EndDate = calendarItem.EndDate.Value;
-				CalendarItemStatusID = calendarItem.CalendarItemStatusID;
-				CalendarItemRepeatTypeID = calendarItem.CalendarItemRepeatTypeID;
-				Location = string.IsNullOrEmpty(calendarItem.Location) ? string.Empty : calendarItem.Location.StripHtmlTags();
-				if (calendarItem.AllDay.HasValue)
-					AllDay = calendarItem.AllDay.Value;
-				CalendarPrivacyTypeID = calendarItem.CalendarPrivacyTypeID;
-				IsCorporate = calendarItem.IsCorporate;
-				TimeZoneOffset = calendarItem.TimeZoneOffset;
-				TimeZoneID = calendarItem.TimeZoneID;
+				var calendarItem = await App.DataService.GetCalendarItemAsync(eventId);
+				// With no item found, every field keeps its earlier value.
+				if (calendarItem != null)
+				{
+					CalendarItemID = calendarItem.CalendarItemID;
+					CustomerId = calendarItem.CustomerID;
+					CalendarID = calendarItem.CalendarID;
+					Title = calendarItem.Title;
+					Description = string.IsNullOrEmpty(calendarItem.Description) ? string.Empty : calendarItem.Description.StripHtmlTags();
+					CalendarItemTypeID = calendarItem.CalendarItemTypeID;
+					// A missing start or end keeps the previous value, which then feeds the derived
+					// day and time below.
+					if (calendarItem.StartDate.HasValue)
+						StartDate = calendarItem.StartDate.Value;
+					if (calendarItem.EndDate.HasValue)
+						EndDate = calendarItem.EndDate.Value;
+					CalendarItemStatusID = calendarItem.CalendarItemStatusID;
+					CalendarItemRepeatTypeID = calendarItem.CalendarItemRepeatTypeID;
+					Location = string.IsNullOrEmpty(calendarItem.Location) ? string.Empty : calendarItem.Location.StripHtmlTags();
+					if (calendarItem.AllDay.HasValue)
+						AllDay = calendarItem.AllDay.Value;
+					CalendarPrivacyTypeID = calendarItem.CalendarPrivacyTypeID;
+					IsCorporate = calendarItem.IsCorporate;
+					TimeZoneOffset = calendarItem.TimeZoneOffset;
+					TimeZoneID = calendarItem.TimeZoneID;
 
-				// These run last because they come from StartDate and EndDate. The days go first,
-				// so the time rules in OnPropertyChanged compare against this event's days.
-				StartDay = StartDate.Date;
-				EndDay = EndDate.Date;
+					// These run last because they come from StartDate and EndDate. The days go first,
+					// so the time rules in OnPropertyChanged compare against this event's days.
+					StartDay = StartDate.Date;
+					EndDay = EndDate.Date;
 
-				StartTime = StartDate.TimeOfDay;
-				EndTime = EndDate.TimeOfDay;
+					StartTime = StartDate.TimeOfDay;
+					EndTime = EndDate.TimeOfDay;
+				}
 			}
-			IsBusy = false;
+			finally
+			{
+				IsBusy = false;
+			}
 		}
 
 		public async Task SaveAsync()
