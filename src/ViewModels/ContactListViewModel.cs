@@ -59,9 +59,9 @@ namespace Mobile.Core.ViewModels
             get {
                 return _doneCommand ?? (_doneCommand = new Command(
                     async (data) => {
-                        // Counts only what Contacts holds now, so while a filter is active,
-                        // selected contacts hidden by it are neither counted nor saved.
-                        var differencesCount = Contacts.Count(x => x.IsSelected.Equals(true));
+                        // Counts from every contact, so selected contacts hidden by an active
+                        // filter are counted and saved too.
+                        var differencesCount = (_unFilteredContacts ?? Contacts).Count(x => x.IsSelected.Equals(true));
                         if (differencesCount > 0)
                         {
                             var displayAlert = await Page.DisplayAlert(Mobile.Core.Resources.Labels.Confirmation, 
@@ -202,8 +202,8 @@ namespace Mobile.Core.ViewModels
 
         async Task SaveAsync()
         {
-            // Only contacts in the currently shown collection are saved.
-            var selectedContacts = Contacts.Where(x => x.IsSelected.Equals(true));
+            // Selected contacts are saved whether or not the current filter shows them.
+            var selectedContacts = (_unFilteredContacts ?? Contacts).Where(x => x.IsSelected.Equals(true));
             foreach(var lead in selectedContacts.Select(contact => contact.ToLead())) {
                 await AddToLeads(lead);
             }

@@ -190,6 +190,25 @@ namespace Mobile.Core.Tests
         }
 
         [Fact]
+        public void ContactsSelectedBeforeASearchAreSavedToo()
+        {
+            using (var app = OnLeads())
+            {
+                app.Run("tap Add");
+                app.Run("answer Import from contacts");
+                app.Run("tap Maria Lopez");
+                app.Run("type \"Search contacts\" aiko");
+                app.Run("tap Search contacts");
+                app.Run("tap Aiko Tanaka");
+                Assert.Contains("Save 2 new leads?", app.Run("tap Done"));
+                app.Run("answer Yes");
+
+                Assert.Single(StoredLeads(app, "Maria"));
+                Assert.Single(StoredLeads(app, "Aiko"));
+            }
+        }
+
+        [Fact]
         public void ContactSearchStartsFromEveryContactAndUnselectsTheTappedOne()
         {
             using (var app = OnLeads())
