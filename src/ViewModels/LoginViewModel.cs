@@ -78,16 +78,14 @@ namespace Mobile.Core.ViewModels
 		#region Commands
 
 		/// <summary>
-		/// Reading this resets and then sets ValidationErrors. That setter raises CanLogin, and its
-		/// equality check keeps the two from looping.
+		/// Reading this sets ValidationErrors once, to the first missing field's message or to
+		/// empty. That setter raises CanLogin, and its equality check keeps a second read with the
+		/// same credentials from raising it again, so a binding does not loop.
 		/// </summary>
 		public bool CanLogin
 		{
 			get
 			{
-				// Reset
-				ValidationErrors = string.Empty;
-
 				if (string.IsNullOrEmpty(Username))
 				{
 					ValidationErrors = "Please enter a username";
@@ -99,6 +97,9 @@ namespace Mobile.Core.ViewModels
 					ValidationErrors = "Please enter a password";
 					return false;
 				}
+
+				// Reset
+				ValidationErrors = string.Empty;
 
 				return true;
 			}
