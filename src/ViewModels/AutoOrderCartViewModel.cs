@@ -161,7 +161,8 @@ namespace Mobile.Core.ViewModels
             // Remove the item from the cart
             this.ShoppingContext.Cart.Remove(id);
             this.ShoppingContext.Cart.SaveChanges();
-            
+            // The rows follow the saved cart.
+            this.Items = this.Items.Where(c => c.ID != id).ToList();
         }
 
         public async Task UpdateItemQuantityAsync(Guid id)

@@ -175,8 +175,9 @@ namespace Mobile.Core.ViewModels
                     await App.Navigation.PopAsync();
                 }
 			}
-			catch
-			{ 
+			catch (Exception ex)
+			{
+				this.Page.LogWithAlert(ex, Resources.Labels.Error_SaveAddress);
 			}
 		}
 

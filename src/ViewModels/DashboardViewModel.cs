@@ -347,21 +347,28 @@ namespace Mobile.Core.ViewModels
             if (token.IsCancellationRequested)
                 return;
 
-            // This method never clears IsBusy itself. The finally block in GetDashboardDataAsync
-            // does that.
+            // IsBusy is cleared in finally, so it is reset even when the refresh is cancelled
+            // during the invalidations and GetDashboardDataAsync returns before its own finally.
             IsBusy = true;
 
-            var identity = App.Identity;
-            // Cached entries for this customer are cleared first so the loads below fetch fresh
-            // data instead of returning cached results.
-            await App.Cache.InvalidateAsync("Customer_{0}", identity.CustomerID);
-            await App.Cache.InvalidateAsync("HistoricalCommissions_{0}", identity.CustomerID);
-            await App.Cache.InvalidateAsync("RealTimeCommissions_{0}", identity.CustomerID);
-            await App.Cache.InvalidateMatchingAsync("Volumes_{0}", identity.CustomerID);
-            await App.Cache.InvalidateMatchingAsync("DownlineRankScores_{0}_", identity.CustomerID);
-            await App.Cache.InvalidateAsync("CompanyNewsSummaries_{0}", identity.CustomerID);
+            try
+            {
+                var identity = App.Identity;
+                // Cached entries for this customer are cleared first so the loads below fetch fresh
+                // data instead of returning cached results.
+                await App.Cache.InvalidateAsync("Customer_{0}", identity.CustomerID);
+                await App.Cache.InvalidateAsync("HistoricalCommissions_{0}", identity.CustomerID);
+                await App.Cache.InvalidateAsync("RealTimeCommissions_{0}", identity.CustomerID);
+                await App.Cache.InvalidateMatchingAsync("Volumes_{0}", identity.CustomerID);
+                await App.Cache.InvalidateMatchingAsync("DownlineRankScores_{0}_", identity.CustomerID);
+                await App.Cache.InvalidateAsync("CompanyNewsSummaries_{0}", identity.CustomerID);
 
-            await GetDashboardDataAsync(token);
+                await GetDashboardDataAsync(token);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>
@@ -570,14 +577,18 @@ namespace Mobile.Core.ViewModels
                 //loop through and map object values manually
                 for (var i = 0; i < latestNews.Count; i++)
                 {
-                    // Only as many slots as items returned are updated. With three items, slots 3
-                    // and 4 keep the values from an earlier load.
+                    // Only as many slots as items returned are filled. With three items, slots 3
+                    // and 4 are emptied below.
                     var item = latestNews[i];
                     CompanyNewsItems[i].CompanyNewsItemID = item.CompanyNewsItemID;
                     CompanyNewsItems[i].Title = item.Title;
                     CompanyNewsItems[i].CreatedDate = item.CreatedDate;
                     CompanyNewsItems[i].IsRead = item.IsRead;
                 }
+                // A slot without a news item ID is hidden, so an earlier load's news leaves the
+                // screen.
+                for (var i = latestNews.Count; i < CompanyNewsItems.Count; i++)
+                    CompanyNewsItems[i].CompanyNewsItemID = 0;
             }
             finally
             {

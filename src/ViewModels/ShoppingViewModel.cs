@@ -20,6 +20,7 @@ namespace Mobile.Core.ViewModels
         private int _cartItemsCount;
         private ICommand _viewCartCommand;
         private ICommand _searchCommand;
+        private System.ComponentModel.PropertyChangedEventHandler _cartItemsCountChanged;
 
         protected ShoppingViewModel() 
         {
@@ -97,8 +98,9 @@ namespace Mobile.Core.ViewModels
             {
                 RegisterViewCartToolbarItem();
 
-                // Every time the cart changes, update the toolbar item cart count
-                PropertyChanged += (sender, e) =>
+                // Every time the cart changes, update the toolbar item cart count. The handler is
+                // kept so UnregisterToolbar removes it when the page disappears.
+                PropertyChanged += _cartItemsCountChanged = (sender, e) =>
                 {
                     // Must match the name that CallerMemberName passes from the CartItemsCount
                     // setter.
@@ -111,6 +113,7 @@ namespace Mobile.Core.ViewModels
         {
             // Removes every toolbar item on the page, not only the ones added here.
             Page.ToolbarItems.Clear();
+            PropertyChanged -= _cartItemsCountChanged;
         }
 
         protected virtual void RegisterSearchToolbarItem()
