@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 
 using Mobile.Core.Controls;
@@ -68,42 +69,50 @@ namespace Mobile.Core.Views
                 var item = ((MenuItem)sender).CommandParameter as Address;
                 if (item != null)
                 {
-                    var customer = App.Identity;
-                    var request = new UpdateCustomerRequest();
-                    if (item.Type == AddressType.Mail)
+                    try
                     {
-                        request = new UpdateCustomerRequest
+                        var customer = App.Identity;
+                        var request = new UpdateCustomerRequest();
+                        if (item.Type == AddressType.Mail)
                         {
-                            CustomerID = customer.CustomerID,
-                            MailAddress1 = string.Empty,
-                            MailAddress2 = string.Empty,
-                            MailCity = string.Empty,
-                            MailState = string.Empty,
-                            MailZip = string.Empty,
-                            MailCountry = string.Empty,
-                        };
+                            request = new UpdateCustomerRequest
+                            {
+                                CustomerID = customer.CustomerID,
+                                MailAddress1 = string.Empty,
+                                MailAddress2 = string.Empty,
+                                MailCity = string.Empty,
+                                MailState = string.Empty,
+                                MailZip = string.Empty,
+                                MailCountry = string.Empty,
+                            };
+                        }
+                        else if (item.Type == AddressType.Other)
+                        {
+                            request = new UpdateCustomerRequest
+                            {
+                                CustomerID = customer.CustomerID,
+                                OtherAddress1 = string.Empty,
+                                OtherAddress2 = string.Empty,
+                                OtherCity = string.Empty,
+                                OtherState = string.Empty,
+                                OtherZip = string.Empty,
+                                OtherCountry = string.Empty,
+                            };
+                        }
+
+                        await SolneniaApi.WebService().UpdateCustomerAsync(request);
+
+                        await App.Cache.InvalidateAsync("Customer_" + customer.CustomerID);
+                        await ((ManageAddressesViewModel)((ListView)this.Parent).BindingContext).GetCustomerAddresses();
                     }
-                    else if (item.Type == AddressType.Other)
+                    catch (Exception ex)
                     {
-                        request = new UpdateCustomerRequest
-                        {
-                            CustomerID = customer.CustomerID,
-                            OtherAddress1 = string.Empty,
-                            OtherAddress2 = string.Empty,
-                            OtherCity = string.Empty,
-                            OtherState = string.Empty,
-                            OtherZip = string.Empty,
-                            OtherCountry = string.Empty,
-                        };
+                        App.Navigation.NavigationStack.LastOrDefault().LogWithAlert(ex, String.Format(Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
                     }
-
-                    await SolneniaApi.WebService().UpdateCustomerAsync(request);
-
-                    await App.Cache.InvalidateAsync("Customer_" + customer.CustomerID);
-                    await ((ManageAddressesViewModel)((ListView)this.Parent).BindingContext).GetCustomerAddresses();
                 }
             };
 
+            this.ContextActions.Clear();
             if (binding.Type != AddressType.Main)
             {
                 this.ContextActions.Add(deleteAction);

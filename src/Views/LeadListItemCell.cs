@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Mobile.Core.Converters;
 using Mobile.Core.Controls;
 using Mobile.Core.Resources;
@@ -83,12 +84,20 @@ namespace Mobile.Core.Views
                 if (lead != null)
                 {
                     // "LeadDeleted" is sent only after the delete completes. If DeleteLeadAsync
-                    // throws, no message goes out.
-                    await App.DataService.DeleteLeadAsync(lead.ToLead());
-                    MessagingCenter.Send<LeadViewModel>(lead, "LeadDeleted");
+                    // throws, no message goes out and the error is shown instead.
+                    try
+                    {
+                        await App.DataService.DeleteLeadAsync(lead.ToLead());
+                        MessagingCenter.Send<LeadViewModel>(lead, "LeadDeleted");
+                    }
+                    catch (Exception ex)
+                    {
+                        App.Navigation.NavigationStack.LastOrDefault().LogWithAlert(ex, string.Format(Labels.Alert_GenericErrorBodyWithExceptionFormat, ex.Message));
+                    }
                 }
             };
 
+            ContextActions.Clear();
             ContextActions.Add(editAction);
             ContextActions.Add(viewAction);
             ContextActions.Add(deleteAction);

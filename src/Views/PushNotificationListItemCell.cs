@@ -87,6 +87,7 @@ namespace Mobile.Core.Views {
 		        ViewModel.DeleteMessage (MessageID);
 	        };
 
+			this.ContextActions.Clear ();
 			this.ContextActions.Add (menuItemDelete);
 
 			View = listItemLayout;

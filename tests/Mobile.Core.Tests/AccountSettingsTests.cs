@@ -119,6 +119,30 @@ namespace Mobile.Core.Tests
         }
 
         [Fact]
+        public void BackOfficeFailureShowsThePagesAlert()
+        {
+            using (var app = Settings())
+            {
+                app.Run("tap Addresses");
+                app.BackOffice.Stop();
+
+                Assert.Contains("-- alert: Error --", app.Run("tap Delete"));
+                app.Run("answer OK");
+                app.Run("back");
+                Assert.Contains("-- alert: Error --", app.Run("tap Payments"));
+                app.Run("answer OK");
+                app.Run("back");
+                Assert.Contains("-- alert: Error --", app.Run("tap Commissions"));
+                app.Run("answer OK");
+                app.Run("back");
+                app.Run("tap Avatar");
+                Assert.Contains("Unable to upload new avatar photo", app.Run("answer Take photo"));
+                Assert.DoesNotContain("(busy)", app.Run("answer OK"));
+                Assert.Empty(Platform.Errors);
+            }
+        }
+
+        [Fact]
         public void NewCardIsTokenisedAndSavedAndNewBankAccountSaved()
         {
             using (var app = Settings("ben", "Harbor-2024"))

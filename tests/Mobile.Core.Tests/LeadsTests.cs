@@ -232,6 +232,13 @@ namespace Mobile.Core.Tests
                 Assert.DoesNotContain("Marcus O'Neil", screen);
                 Assert.Contains("- Priya Shah", screen);
                 Assert.Empty(StoredLeads(app, "Marcus"));
+
+                // A delete the back office cannot take shows its alert and keeps the row.
+                app.BackOffice.Stop();
+                screen = app.Run("tap Delete #1");
+                Assert.Contains("-- alert: Error --", screen);
+                Assert.Contains("- Priya Shah", screen);
+                Assert.Empty(Platform.Errors);
             }
         }
     }
