@@ -86,7 +86,7 @@ namespace Mobile.Core.Views
             // the text is cleared, which shows the full list again.
             if (textChangedEventArgs.NewTextValue == string.Empty)
             {
-                if (textChangedEventArgs.OldTextValue.Length > 1)
+                if (textChangedEventArgs.OldTextValue?.Length > 1)
                 {
                     ViewModel.ResetFilter();
                 }
@@ -98,7 +98,7 @@ namespace Mobile.Core.Views
         private void searchBar_SearchButtonPressed(object sender, EventArgs e)
         {
             var searchBar = (SearchBar) sender;
-            ViewModel.FilterContacts(searchBar.Text.ToLower());
+            ViewModel.FilterContacts((searchBar.Text ?? string.Empty).ToLower());
         }
 
         void RegisterDoneToolbarItem()

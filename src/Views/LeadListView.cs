@@ -236,7 +236,7 @@ namespace Mobile.Core.Views
 			//if the text is empty, reset the list.
 			if (textChangedEventArgs.NewTextValue == string.Empty)
 			{
-				if ((textChangedEventArgs.OldTextValue.Length > 1))
+				if ((textChangedEventArgs.OldTextValue?.Length > 1))
 				{
 					ViewModel.ResetFilter ();
 
@@ -251,7 +251,7 @@ namespace Mobile.Core.Views
 		private void searchBar_SearchButtonPressed(object sender, EventArgs e)
 		{
 			var searchBar = (SearchBar)sender;
-			ViewModel.FilterLeads(searchBar.Text.ToLower());
+			ViewModel.FilterLeads((searchBar.Text ?? string.Empty).ToLower());
 		}
 
 		protected override void OnAppearing()

@@ -78,6 +78,13 @@ namespace Mobile.Core.Tests
         {
             using (var app = OnLeads())
             {
+                // The search key, or emptying the bar, before any typing keeps every lead.
+                app.Run("tap Search leads");
+                var all = app.Run("type \"Search leads\" \"\"");
+                Assert.Contains("- Jane Cooper", all);
+                Assert.Contains("- Priya Shah", all);
+                Assert.Empty(Platform.Errors);
+
                 app.Run("type \"Search leads\" SHAH");
                 var screen = app.Run("tap Search leads");
                 Assert.Contains("- Priya Shah", screen);
@@ -196,8 +203,13 @@ namespace Mobile.Core.Tests
             {
                 app.Run("tap Add");
                 app.Run("answer Import from contacts");
+                app.Run("tap Search contacts");
+                var screen = app.Run("type \"Search contacts\" \"\"");
+                Assert.Contains("- Maria Lopez", screen);
+                Assert.Contains("- Peter Novak", screen);
+
                 app.Run("type \"Search contacts\" pet");
-                var screen = app.Run("tap Search contacts");
+                screen = app.Run("tap Search contacts");
                 Assert.Contains("- Peter Novak", screen);
                 Assert.DoesNotContain("Maria Lopez", screen);
 
