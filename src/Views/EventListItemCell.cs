@@ -15,8 +15,11 @@ namespace Mobile.Core.Views
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            // The context is expected to be a CalendarDay with a non-null Events list.
+            // The context is expected to be a CalendarDay with a non-null Events list; a list sets
+            // a null context on the cells it lets go.
             var calendar = BindingContext as CalendarDay;
+            if (calendar == null)
+                return;
             var contentView = new ListItemLayout();
 
             contentView.PrimaryIcon = DateDisplay(calendar.Day);

@@ -40,7 +40,7 @@ namespace Mobile.Core.Views
                     await OnInitializingSuccessAsync();
 					IsBusy = false;
 				}
-				catch (Exception ex) { this.LogWithAlert(ex, Labels.Error_LoadingListFailed); } 
+				catch (Exception ex) { IsBusy = false; this.LogWithAlert(ex, Labels.Error_LoadingListFailed); } 
 			}, null);
 
             ViewModel.Refresh += ViewModel_Refresh;
@@ -425,7 +425,7 @@ namespace Mobile.Core.Views
                 await OnInitializingSuccessAsync();
                 IsBusy = false;
             }
-            catch (Exception ex) { this.LogWithAlert(ex, Labels.Error_LoadingListFailed); } 
+            catch (Exception ex) { IsBusy = false; this.LogWithAlert(ex, Labels.Error_LoadingListFailed); } 
         }
     }
 }

@@ -201,6 +201,19 @@ namespace Mobile.Core.Tests
         }
 
         [Fact]
+        public void AMonthThatCannotLoadSaysSoAndThePageIsNotLeftBusy()
+        {
+            using (var app = Calendar())
+            {
+                app.BackOffice.Stop();
+
+                Assert.Contains("-- alert: Error --\nLoading list failed", app.Run("tap image 2").Replace("\r", ""));
+                Assert.DoesNotContain("(busy)", app.Run("answer OK"));
+                Assert.Empty(Platform.Errors);
+            }
+        }
+
+        [Fact]
         public void DeletedEventLeavesTheBackOfficeAndTheMonth()
         {
             using (var app = AppHarness.SignedIn())
