@@ -59,14 +59,14 @@ namespace Mobile.Core.Views
         {
             base.OnInitializing();
 
-            // An AggregateException raised while the layout is built is reported through
+            // An exception raised while the layout is built is reported through
             // OnInitializingError.
             try
             {
                 await OnInitializingSuccessAsync();
             }
             catch
-                (AggregateException error)
+                (Exception error)
             {
                 OnInitializingError(error);
             }
@@ -417,23 +417,24 @@ namespace Mobile.Core.Views
 
             var divider = App.Controls.Separator();
 
-            // A 1-unit line placed at the title row's height.
+            // A 1-unit line placed just under the title row.
             layout.Children.Add(divider,
                         Constraint.RelativeToView(modalHolder, (parent, sibling) => { return sibling.X; }),
-                        Constraint.RelativeToView(modalHolder, (parent, sibling) => { return sibling.Height; }),
+                        Constraint.RelativeToView(modalHolder, (parent, sibling) => { return sibling.Y + sibling.Height; }),
                         Constraint.RelativeToView(contentArea, (parent, sibling) => { return sibling.Width; }),
                         Constraint.Constant(1)
                        );
 
             var scroll = new ScrollView();
 
-            // The text area starts below the 72-high title row and ends Margin above the bottom.
-            // For example, a 640-tall overlay with Margin 16 gives 640 - 72 - 16 = 552.
+            // The text area starts below the 72-high title row (itself Margin from the top) and ends
+            // Margin above the bottom. For example, a 640-tall overlay with Margin 16 gives
+            // 640 - 16 - 72 - 16 = 536.
             layout.Children.Add(scroll,
                         Constraint.RelativeToView(modalHolder, (parent, sibling) => { return sibling.X; }),
-                        Constraint.RelativeToView(modalHolder, (parent, sibling) => { return sibling.Height; }),
+                        Constraint.RelativeToView(modalHolder, (parent, sibling) => { return sibling.Y + sibling.Height; }),
                         Constraint.RelativeToView(modalHolder, (parent, sibling) => { return sibling.Width; }),
-                        Constraint.RelativeToView(modalHolder, (parent, sibling) => { return (parent.Height - sibling.Height) - App.Layouts.Margin; })
+                        Constraint.RelativeToView(modalHolder, (parent, sibling) => { return (parent.Height - sibling.Y - sibling.Height) - App.Layouts.Margin; })
                        );
 
             var pitch = App.Controls.PrimaryContentLabel(Greeking.Paragraphs(10), 1, true);
