@@ -100,7 +100,7 @@ namespace Mobile.Core.Views
                             };
                         }
 
-                        await SolneniaApi.WebService().UpdateCustomerAsync(request);
+                        await App.DataService.UpdateCustomerAsync(request);
 
                         await App.Cache.InvalidateAsync("Customer_" + customer.CustomerID);
                         await ((ManageAddressesViewModel)((ListView)this.Parent).BindingContext).GetCustomerAddresses();

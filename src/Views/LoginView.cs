@@ -71,8 +71,7 @@ namespace Mobile.Core.Views
 				BorderRadius = 5
 			}.Bind(IsVisibleProperty, "IsBusy", converter: new InvertedBooleanConverter());
 			// Enabled only while the view model can log in. CanLogin is read again when the
-			// credentials change rather than bound: reading it raises its own change notice, so a
-			// binding would read it over and over.
+			// credentials change.
 			_loginButton.IsEnabled = false;
 			ViewModel.PropertyChanged += (sender, e) =>
 			{
