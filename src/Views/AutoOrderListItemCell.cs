@@ -23,7 +23,7 @@ namespace Mobile.Core.Views
 
             Label primaryTextLabel = App.Controls.PrimaryContentLabel().Bind(Label.TextProperty, "AutoOrderDescription", (value) =>
                 {
-                    string description = value.ToString();
+                    string description = value?.ToString();
 
                     if (!string.IsNullOrEmpty(description))
                     {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Mobile.Stubs.Phone;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -44,6 +45,21 @@ namespace Mobile.Core.Tests
                 Assert.Contains("Citrus Surface Cleaner\nQty: 2\n$23.90", screen);
                 Assert.Contains("Payment method\nBank account ending in", screen);
                 Assert.Contains("Shipping address\nAnna Lindqvist\n1450 Canyon Rd\nProvo, UT 84604", screen);
+            }
+        }
+
+        [Fact]
+        public void AnAutoshipWithoutADescriptionIsListedByItsFrequency()
+        {
+            using (var app = AppHarness.SignedIn())
+            {
+                lock (app.BackOffice.Store.Sync)
+                    app.BackOffice.Store.Find("AutoOrders", 2002)["AutoOrderDescription"] = null;
+
+                var screen = app.Menu("Autoships");
+                Assert.Contains("- Every four weeks Auto order | Next run date: ", screen);
+                Assert.Contains("- Monthly wellness | Next run date: ", screen);
+                Assert.Empty(Platform.Errors);
             }
         }
 
