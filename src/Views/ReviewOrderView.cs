@@ -459,7 +459,7 @@ namespace Mobile.Core.Views
 			return base.OnBackButtonPressed();
 		}
 			
-		protected void OnShipMethodsUpdated(object sender, int selectedShipMethodID)
+		protected async void OnShipMethodsUpdated(object sender, int selectedShipMethodID)
 		{
 			var viewModel = sender as ReviewOrderViewModel;
 
@@ -484,6 +484,11 @@ namespace Mobile.Core.Views
 				ShipMethodsPicker.Items.Add(shipMethod.ShipMethodDescription);
 			}
 			ShipMethodsPicker.SelectedIndex = selectedIndex;
+			// On iOS only Unfocused applies a choice, so the index set here is applied at once.
+			if (Device.OS == TargetPlatform.iOS)
+			{
+				await UpdateShipMethodPicker(ShipMethodsPicker, EventArgs.Empty);
+			}
 		}
 
 		protected void OnItemsUpdated(object sender, List<CartItemViewModel> items)
