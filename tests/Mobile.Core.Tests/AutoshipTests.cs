@@ -63,6 +63,46 @@ namespace Mobile.Core.Tests
             }
         }
 
+        /// <summary>With the back office gone, each autoship page that loads shows the error alert instead of failing.</summary>
+        [Fact]
+        public void BackOfficeFailureShowsThePagesAlert()
+        {
+            using (var app = AppHarness.SignedIn())
+            {
+                const string LoadFailed = "-- alert: Error --\nSomething went wrong: ";
+                AddTwoItems(app);
+                app.Run("back");
+                app.BackOffice.Stop();
+                // A failed page stays on its loading layout: settle no longer than its alert needs.
+                app.Screen.SettleTimeout = TimeSpan.FromSeconds(2);
+
+                Assert.Contains(LoadFailed, app.Run("tap Omega Balance Softgels"));
+                app.Run("answer OK");
+                app.Run("back");
+                Assert.Contains(LoadFailed, app.Run("tap Cart"));
+                app.Run("answer OK");
+                app.Run("back");
+                app.Run("back");
+                Assert.Contains(LoadFailed, app.Run("tap Skin Care"));
+                app.Run("answer OK");
+                app.Run("back");
+                app.Run("back");
+                Assert.Contains(LoadFailed, app.Run("tap Home care refill"));
+                app.Run("answer OK");
+                app.Run("back");
+
+                // The autoship list and the shop's categories once their cached copies run out
+                // (the drawer opens the list anew only from another page).
+                App.Cache.InvalidateMatchingAsync("AutoOrderSummaries_").Wait();
+                App.Cache.InvalidateMatchingAsync("ItemCategories_").Wait();
+                app.Menu("Dashboard");
+                Assert.Contains(LoadFailed, app.Menu("Autoships"));
+                app.Run("answer OK");
+                Assert.Contains(LoadFailed, app.Run("tap Create a new autoship"));
+                Assert.Empty(Platform.Errors);
+            }
+        }
+
         [Fact]
         public void BuildAnAutoshipAndFindItAsStored()
         {

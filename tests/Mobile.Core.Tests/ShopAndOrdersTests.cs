@@ -264,6 +264,42 @@ namespace Mobile.Core.Tests
             }
         }
 
+        /// <summary>With the back office gone, each shop and order page that loads shows the error alert instead of failing.</summary>
+        [Fact]
+        public void BackOfficeFailureShowsThePagesAlert()
+        {
+            using (var app = WithTwoItemsInTheCart())
+            {
+                const string LoadFailed = "-- alert: Error --\nSomething went wrong: ";
+                app.Run("back");
+                app.BackOffice.Stop();
+                // A failed page stays on its loading layout: settle no longer than its alert needs.
+                app.Screen.SettleTimeout = System.TimeSpan.FromSeconds(2);
+
+                Assert.Contains(LoadFailed, app.Run("tap Omega Balance Softgels"));
+                app.Run("answer OK");
+                app.Run("back");
+                app.Run("back");
+                Assert.Contains(LoadFailed, app.Run("tap Skin Care"));
+                app.Run("answer OK");
+                app.Run("back");
+                app.Run("back");
+                Assert.Contains(LoadFailed, app.Run("tap #1005"));
+                app.Run("answer OK");
+                app.Run("back");
+
+                // The order list and the shop's categories once their cached copies run out
+                // (the drawer opens the list anew only from another page).
+                App.Cache.InvalidateMatchingAsync("OrderSummaries_").Wait();
+                App.Cache.InvalidateMatchingAsync("ItemCategories_").Wait();
+                app.Menu("Dashboard");
+                Assert.Contains(LoadFailed, app.Menu("Orders"));
+                app.Run("answer OK");
+                Assert.Contains(LoadFailed, app.Run("tap Create a new order"));
+                Assert.Empty(Platform.Errors);
+            }
+        }
+
         [Fact]
         public void TheOrderHistoryLoadsTheNextPageAndRefreshes()
         {
