@@ -332,9 +332,16 @@ namespace Mobile.Core.Views
             // The fetch happens only when the list is empty. A list passed to the constructor
             // skips it, and a fetch that returns nothing leads BuildUI to show the new card and
             // bank account forms.
-            if (ViewModel.PaymentMethods.Count == 0)
+            try
             {
-                await ViewModel.GetCustomerPaymentMethodsAsync();
+                if (ViewModel.PaymentMethods.Count == 0)
+                {
+                    await ViewModel.GetCustomerPaymentMethodsAsync();
+                }
+            }
+            catch (Exception ex)
+            {
+                this.LogWithAlert(ex, Mobile.Core.Resources.Labels.Error_LoadingListFailed);
             }
             // The whole page is rebuilt on every appearing. This replaces the LoadingLayout or any
             // earlier content, so controls made on an earlier visit are discarded.

@@ -287,9 +287,16 @@ namespace Mobile.Core.Views
 
             // Addresses given to a constructor skip the fetch. An empty result is fetched again on
             // every appearance.
-            if (ViewModel.Addresses.Count == 0)
+            try
             {
-                await ViewModel.GetCustomerAddressesAsync();
+                if (ViewModel.Addresses.Count == 0)
+                {
+                    await ViewModel.GetCustomerAddressesAsync();
+                }
+            }
+            catch (Exception ex)
+            {
+                this.LogWithAlert(ex, Mobile.Core.Resources.Labels.Error_LoadingListFailed);
             }
 
             BuildUI();

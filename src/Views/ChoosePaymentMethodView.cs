@@ -374,8 +374,15 @@ namespace Mobile.Core.Views
 
             // Methods are fetched only when the list is empty. A customer with no saved methods
             // triggers a new fetch on every appearance.
-            if (ViewModel.PaymentMethods.Count == 0)
-                await ViewModel.GetCustomerPaymentMethodsAsync();
+            try
+            {
+                if (ViewModel.PaymentMethods.Count == 0)
+                    await ViewModel.GetCustomerPaymentMethodsAsync();
+            }
+            catch (Exception ex)
+            {
+                this.LogWithAlert(ex, Mobile.Core.Resources.Labels.Error_LoadingListFailed);
+            }
 
             BuildUI();
         }   

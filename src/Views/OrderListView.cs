@@ -76,7 +76,11 @@ namespace Mobile.Core.Views {
 		    // EndRefresh stops the pull-to-refresh spinner and runs only once RefreshDataAsync has
 		    // completed.
 		    list.RefreshCommand = new Command (async () => {
-				await ViewModel.RefreshDataAsync ();
+				try {
+					await ViewModel.RefreshDataAsync ();
+				} catch (Exception exception) {
+					ExceptionExtensions.LogWithAlert (this, exception, Labels.Error_LoadingListFailed);
+				}
 			    list.EndRefresh ();
 		    });
 

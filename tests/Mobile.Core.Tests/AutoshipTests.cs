@@ -103,6 +103,30 @@ namespace Mobile.Core.Tests
             }
         }
 
+        /// <summary>With the back office gone, the checkout's payment method and address choices show the error alert instead of failing.</summary>
+        [Fact]
+        public void BackOfficeFailureAtCheckoutShowsTheChoicesAlert()
+        {
+            using (var app = AppHarness.SignedIn())
+            {
+                AddTwoItems(app);
+                app.Run("tap Cart");
+                app.Run("tap PROCEED TO CHECKOUT");
+                app.BackOffice.Stop();
+                // The methods and addresses on file once their cached copies are dropped.
+                App.Cache.InvalidateAsync("PaymentMethods_1").Wait();
+                App.Cache.InvalidateAsync("Customer_1").Wait();
+
+                Assert.Contains("-- alert: Error --\nLoading list failed", app.Run("tap Payment method"));
+                app.Run("answer OK");
+                // Back at checkout, its pricing fails too.
+                Assert.Contains("-- alert: Error --", app.Run("back"));
+                app.Run("answer OK");
+                Assert.Contains("-- alert: Error --\nLoading list failed", app.Run("tap Shipping address"));
+                Assert.Empty(Platform.Errors);
+            }
+        }
+
         [Fact]
         public void BuildAnAutoshipAndFindItAsStored()
         {

@@ -50,6 +50,16 @@ namespace Mobile.Core.Tests
             return order;
         }
 
+        /// <summary>Pulls down the order list on screen, as a finger refreshes it.</summary>
+        static void PullDownTheOrderList()
+        {
+            Platform.Invoke(() =>
+            {
+                var list = ((RelativeLayout)((ContentPage)App.Navigation.NavigationStack.Last()).Content).Children.OfType<ListView>().Single();
+                ((IListViewController)list).SendRefreshing();
+            });
+        }
+
         static JObject SinglePayment(AppHarness app, JObject order)
         {
             return Assert.Single(Rows(app, "Payments", "OrderID", (int)order["OrderID"]));
@@ -264,18 +274,28 @@ namespace Mobile.Core.Tests
             }
         }
 
-        /// <summary>With the back office gone, each shop and order page that loads shows the error alert instead of failing.</summary>
+        /// <summary>With the back office gone, each shop, checkout and order page that loads shows the error alert instead of failing.</summary>
         [Fact]
         public void BackOfficeFailureShowsThePagesAlert()
         {
-            using (var app = WithTwoItemsInTheCart())
+            using (var app = AtCheckout())
             {
                 const string LoadFailed = "-- alert: Error --\nSomething went wrong: ";
-                app.Run("back");
+                const string ListFailed = "-- alert: Error --\nLoading list failed";
                 app.BackOffice.Stop();
                 // A failed page stays on its loading layout: settle no longer than its alert needs.
                 app.Screen.SettleTimeout = System.TimeSpan.FromSeconds(2);
 
+                // The methods on file once their cached copy is dropped, as when a card is saved.
+                App.Cache.InvalidateAsync("PaymentMethods_1").Wait();
+                Assert.Contains(ListFailed, app.Run("tap Payment method"));
+                app.Run("answer OK");
+                // Back at checkout, its pricing fails too.
+                Assert.Contains("-- alert: Error --", app.Run("back"));
+                app.Run("answer OK");
+                app.Run("back");
+                app.Run("back");
+                app.Run("back");
                 Assert.Contains(LoadFailed, app.Run("tap Omega Balance Softgels"));
                 app.Run("answer OK");
                 app.Run("back");
@@ -287,10 +307,12 @@ namespace Mobile.Core.Tests
                 Assert.Contains(LoadFailed, app.Run("tap #1005"));
                 app.Run("answer OK");
                 app.Run("back");
+                PullDownTheOrderList();
+                Assert.Contains(ListFailed, app.Run("show"));
+                app.Run("answer OK");
 
-                // The order list and the shop's categories once their cached copies run out
-                // (the drawer opens the list anew only from another page).
-                App.Cache.InvalidateMatchingAsync("OrderSummaries_").Wait();
+                // The order list (dropped by the pull) and the shop's categories once their cached
+                // copies run out; the drawer opens the list anew only from another page.
                 App.Cache.InvalidateMatchingAsync("ItemCategories_").Wait();
                 app.Menu("Dashboard");
                 Assert.Contains(LoadFailed, app.Menu("Orders"));
@@ -335,11 +357,7 @@ namespace Mobile.Core.Tests
                     app.BackOffice.Store.Insert("Orders", row);
                 }
                 Assert.DoesNotContain("#4000", app.Run("show"));
-                Platform.Invoke(() =>
-                {
-                    var list = ((RelativeLayout)((ContentPage)App.Navigation.NavigationStack.Last()).Content).Children.OfType<ListView>().Single();
-                    ((IListViewController)list).SendRefreshing();
-                });
+                PullDownTheOrderList();
                 Assert.Contains("#4000", app.Screen.WaitFor("#4000"));
             }
         }
