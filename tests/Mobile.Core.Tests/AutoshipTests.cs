@@ -50,15 +50,82 @@ namespace Mobile.Core.Tests
         }
 
         [Fact]
-        public void BackOfficeFailureOnAnAutoshipShowsTheAlertAndLeavesItNotBusy()
+        public void AnAutoshipWithoutADescriptionIsListedByItsFrequency()
         {
             using (var app = AppHarness.SignedIn())
             {
-                app.Menu("Autoships");
-                app.BackOffice.Stop();
+                lock (app.BackOffice.Store.Sync)
+                    app.BackOffice.Store.Find("AutoOrders", 2002)["AutoOrderDescription"] = null;
 
-                Assert.Contains("-- alert: Error --", app.Run("tap Home care refill"));
+                var screen = app.Menu("Autoships");
+                Assert.Contains("- Every four weeks Auto order | Next run date: ", screen);
+                Assert.Contains("- Monthly wellness | Next run date: ", screen);
+                Assert.Empty(Platform.Errors);
+            }
+        }
+
+        /// <summary>With the back office gone, each autoship page that loads shows the error alert instead of failing.</summary>
+        [Fact]
+        public void BackOfficeFailureShowsThePagesAlert()
+        {
+            using (var app = AppHarness.SignedIn())
+            {
+                const string LoadFailed = "-- alert: Error --\nSomething went wrong: ";
+                AddTwoItems(app);
+                app.Run("back");
+                app.BackOffice.Stop();
+                // A failed page stays on its loading layout: settle no longer than its alert needs.
+                app.Screen.SettleTimeout = TimeSpan.FromSeconds(2);
+
+                Assert.Contains(LoadFailed, app.Run("tap Omega Balance Softgels"));
+                app.Run("answer OK");
+                app.Run("back");
+                Assert.Contains(LoadFailed, app.Run("tap Cart"));
+                app.Run("answer OK");
+                app.Run("back");
+                app.Run("back");
+                Assert.Contains(LoadFailed, app.Run("tap Skin Care"));
+                app.Run("answer OK");
+                app.Run("back");
+                app.Run("back");
+                Assert.Contains(LoadFailed, app.Run("tap Home care refill"));
                 Assert.False(Platform.Invoke(() => ((ViewModels.ViewModel)Platform.DisplayedPages(Application.Current).Last().BindingContext).IsBusy));
+                app.Run("answer OK");
+                app.Run("back");
+
+                // The autoship list and the shop's categories once their cached copies run out
+                // (the drawer opens the list anew only from another page).
+                App.Cache.InvalidateMatchingAsync("AutoOrderSummaries_").Wait();
+                App.Cache.InvalidateMatchingAsync("ItemCategories_").Wait();
+                app.Menu("Dashboard");
+                Assert.Contains(LoadFailed, app.Menu("Autoships"));
+                app.Run("answer OK");
+                Assert.Contains(LoadFailed, app.Run("tap Create a new autoship"));
+                Assert.Empty(Platform.Errors);
+            }
+        }
+
+        /// <summary>With the back office gone, the checkout's payment method and address choices show the error alert instead of failing.</summary>
+        [Fact]
+        public void BackOfficeFailureAtCheckoutShowsTheChoicesAlert()
+        {
+            using (var app = AppHarness.SignedIn())
+            {
+                AddTwoItems(app);
+                app.Run("tap Cart");
+                app.Run("tap PROCEED TO CHECKOUT");
+                app.BackOffice.Stop();
+                // The methods and addresses on file once their cached copies are dropped.
+                App.Cache.InvalidateAsync("PaymentMethods_1").Wait();
+                App.Cache.InvalidateAsync("Customer_1").Wait();
+
+                Assert.Contains("-- alert: Error --\nLoading list failed", app.Run("tap Payment method"));
+                app.Run("answer OK");
+                // Back at checkout, its pricing fails too.
+                Assert.Contains("-- alert: Error --", app.Run("back"));
+                app.Run("answer OK");
+                Assert.Contains("-- alert: Error --\nLoading list failed", app.Run("tap Shipping address"));
+                Assert.Empty(Platform.Errors);
             }
         }
 
