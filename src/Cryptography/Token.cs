@@ -105,9 +105,9 @@ namespace Mobile.Core.Cryptography
             var dataBuffer = Encoding.UTF8.GetBytes(serializedObject);
 
             var keyBuffer = Encoding.UTF8.GetBytes(key as string);
-            var symetricKey = algorithm.CreateSymmetricKey(keyBuffer);
+            var symmetricKey = algorithm.CreateSymmetricKey(keyBuffer);
 
-            var encryptedBuffer = WinRTCrypto.CryptographicEngine.Encrypt(symetricKey, dataBuffer);
+            var encryptedBuffer = WinRTCrypto.CryptographicEngine.Encrypt(symmetricKey, dataBuffer);
             return Convert.ToBase64String(encryptedBuffer, 0, encryptedBuffer.Length);
         }
 
@@ -160,9 +160,9 @@ namespace Mobile.Core.Cryptography
             var encryptedBuffer = Convert.FromBase64String(token);
 
             var keyBuffer = Encoding.UTF8.GetBytes(key as string);
-            var symetricKey = algorithm.CreateSymmetricKey(keyBuffer);
+            var symmetricKey = algorithm.CreateSymmetricKey(keyBuffer);
 
-            var decryptedBuffer = WinRTCrypto.CryptographicEngine.Decrypt(symetricKey, encryptedBuffer);
+            var decryptedBuffer = WinRTCrypto.CryptographicEngine.Decrypt(symmetricKey, encryptedBuffer);
             return Encoding.UTF8.GetString(decryptedBuffer, 0, decryptedBuffer.Length);
         }
 

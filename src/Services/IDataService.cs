@@ -53,7 +53,7 @@ namespace Mobile.Core.Services
         Task<CustomerWallItem[]> GetCustomerWallItemsAsync(int customerID, int batchSize = 50, DateTime? startDate = null);
 
         //CalendarEvents
-        Task<CalendarItem> GetCalendarItemAsync(int _calendarItemID);
+        Task<CalendarItem> GetCalendarItemAsync(int calendarItemID);
         Task<List<Calendar>> GetCalendarsAsync(int customerID);
         Task<List<CalendarItem>> GetCalendarItemsAsync(int customerID, DateTime startDate, DateTime endDate);
         Task<CalendarItem> UpdateCalendarItemAsync(CalendarItem calendarEvent);
@@ -67,7 +67,7 @@ namespace Mobile.Core.Services
         /// Both trailing arguments are nullable and default to null, so a caller may calculate
         /// without a ship method or customer.
         /// </summary>
-        Task<CalculatedOrder> CalculcateOrderAsync(IOrderConfiguration configuration, IShoppingCartItem[] items, Models.Address address, int? shipMethodID = null, int? customerID = null);
+        Task<CalculatedOrder> CalculateOrderAsync(IOrderConfiguration configuration, IShoppingCartItem[] items, Models.Address address, int? shipMethodID = null, int? customerID = null);
 
         //Items
         Task<WebCategory[]> GetItemCategoriesAsync(int categoryID);
@@ -96,7 +96,7 @@ namespace Mobile.Core.Services
         /// </summary>
         Task<CustomerRankScore[]> GetDownlineRankScores(int customerID, int page = 1, int rowcount = 50);
         Task<CustomerRankProgress[]> GetCustomerRanksProgress(int customerID);
-        Task<CustomerRankProgress[]> TestCustomerRanksProgress(int foo);
+        Task<CustomerRankProgress[]> TestCustomerRanksProgress(int customerID);
 
         //commissions
         Task<ICommission[]> GetCustomerCommissionsAsync(int customerID);
@@ -108,7 +108,7 @@ namespace Mobile.Core.Services
         Task<HistoricalCommissionBonus[]> GetCustomerHistoricalCommissionBonusesAsync(int customerID, int commissionRunID);
 
         //periods
-        Task<Period[]> GetCustomerPeriodsAsync(List<Models.Period> periodTypeID);
+        Task<Period[]> GetCustomerPeriodsAsync(List<Models.Period> periods);
         Task<Period> GetCurrentPeriodAsync(int periodTypeID);
 
         // reports
@@ -122,7 +122,7 @@ namespace Mobile.Core.Services
 
         //set payment methods
         Task<Mobile.Core.Models.PaymentMethods.DirectDeposit> GetAccountDirectDepositAsync(int customerID);
-        Task SetAccountDirectDepositAsync(SetAccountDirectDepositRequest directdepositrequest);
+        Task SetAccountDirectDepositAsync(SetAccountDirectDepositRequest request);
         Task SetAccountCreditCardTokenAsync(SetAccountCreditCardTokenRequest request);
         Task SetAccountCheckingAsync(SetAccountCheckingRequest request);
 

@@ -179,14 +179,14 @@ namespace Mobile.Core.Services
         /// One calendar item (OData CalendarItems by ID), cached for fifteen minutes under
         /// CalendarItem_{id}; null when the back office holds none.
         /// </summary>
-        public async Task<CalendarItem> GetCalendarItemAsync(int _calendarItemID)
+        public async Task<CalendarItem> GetCalendarItemAsync(int calendarItemID)
         {
-            return await App.Cache.GetAsync(CalendarItemKey(_calendarItemID), CacheInterval.Minutes(15), async () =>
+            return await App.Cache.GetAsync(CalendarItemKey(calendarItemID), CacheInterval.Minutes(15), async () =>
             {
                 var request = new ODataRequest(rowcount: 1)
                 {
                     Entity = "CalendarItems",
-                    Where = new ODataFilter("CalendarItemID == {0}", _calendarItemID),
+                    Where = new ODataFilter("CalendarItemID == {0}", calendarItemID),
                 };
 
                 var data = EnsureSuccess(await SolneniaApi.OData2().GetAsync(request)).FirstOrDefault();

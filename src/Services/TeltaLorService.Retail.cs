@@ -50,9 +50,9 @@ namespace Mobile.Core.Services
             return result.ToArray();
         }
 
-        public string FormatBonusDescription(int BonusID)
+        public string FormatBonusDescription(int bonusID)
         {
-            switch (BonusID) {
+            switch (bonusID) {
                 case (int)Bonus.RetailCustomerProfit:
                     return Bonuses.RetailCustomerProfit;
 
@@ -155,12 +155,12 @@ namespace Mobile.Core.Services
             };
         }
 
-        public async Task<List<ReportDefinition>> GetReportsAsync(int ReportTypeID)
+        public async Task<List<ReportDefinition>> GetReportsAsync(int reportTypeID)
         {
             var dataRequest = new ODataRequest
             {
                 Entity = "Reports",
-                Where = new ODataFilter("ReportTypeID == {0}", ReportTypeID),
+                Where = new ODataFilter("ReportTypeID == {0}", reportTypeID),
                 OrderBy = "CreatedDate asc"
             };
 
@@ -168,10 +168,10 @@ namespace Mobile.Core.Services
             // list, and rows come oldest first.
             var response = await SolneniaApi.ODataMobileReportingContext().GetAsync(dataRequest);
 
-            var Reports = new List<ReportDefinition>();
+            var reports = new List<ReportDefinition>();
             if (response.Status == ResultStatus.Success)
             {
-                Reports.AddRange(response.Json.Select(data => new ReportDefinition
+                reports.AddRange(response.Json.Select(data => new ReportDefinition
                 {
                     ReportId = (Guid)data["ReportID"],
                     Title = (string)data["Title"],
@@ -183,7 +183,7 @@ namespace Mobile.Core.Services
                 }));
             }
 
-            return Reports.ToList();
+            return reports;
         }
 
         /// <summary>

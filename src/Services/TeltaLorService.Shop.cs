@@ -211,7 +211,7 @@ namespace Mobile.Core.Services
         /// is used; without an address the back office uses the customer's main address. Not
         /// cached.
         /// </summary>
-        public async Task<CalculatedOrder> CalculcateOrderAsync(IOrderConfiguration configuration, IShoppingCartItem[] items, Models.Address address, int? shipMethodID = null, int? customerID = null)
+        public async Task<CalculatedOrder> CalculateOrderAsync(IOrderConfiguration configuration, IShoppingCartItem[] items, Models.Address address, int? shipMethodID = null, int? customerID = null)
         {
             var request = new CalculateOrderRequest
             {

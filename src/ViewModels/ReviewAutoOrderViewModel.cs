@@ -176,7 +176,7 @@ namespace Mobile.Core.ViewModels
                 var items = this.ShoppingContext.Cart.Items.ToArray();
 
                 // Calculate the current order
-                this.Order = await App.DataService.CalculcateOrderAsync(
+                this.Order = await App.DataService.CalculateOrderAsync(
                                                     configuration,
                                                     items: items,
                                                     address: this.ShoppingContext.ShippingAddress,

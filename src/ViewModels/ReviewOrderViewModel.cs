@@ -155,7 +155,7 @@ namespace Mobile.Core.ViewModels
                 var configuration = this.ShoppingContext.GetConfiguration();
                 // The cart is copied once, so pricing and the item lookup use the same lines.
                 var shoppingCartItems = this.ShoppingContext.Cart.Items.ToArray();
-                var calculatedOrder = await App.DataService.CalculcateOrderAsync(configuration, shoppingCartItems, this.ShoppingContext.ShippingAddress, this.ShoppingContext.ShipMethodID, this.ShoppingContext.CustomerID);
+                var calculatedOrder = await App.DataService.CalculateOrderAsync(configuration, shoppingCartItems, this.ShoppingContext.ShippingAddress, this.ShoppingContext.ShipMethodID, this.ShoppingContext.CustomerID);
                 // Order is set before items are fetched, so ship method subscribers are notified
                 // first.
                 this.Order = calculatedOrder;

@@ -86,7 +86,7 @@ namespace Mobile.Core.Tests
                 };
                 var address = new Address { Address1 = "1450 Canyon Rd", City = "Provo", State = "UT", Zip = "84604", Country = "US" };
 
-                var order = await App.DataService.CalculcateOrderAsync(configuration, items, address, 1);
+                var order = await App.DataService.CalculateOrderAsync(configuration, items, address, 1);
 
                 Assert.Equal(37.95m + 2 * 26.5m, order.SubTotal);
                 Assert.Equal(30 + 2 * 20m, order.BusinessVolumeTotal);
