@@ -157,7 +157,7 @@ namespace Mobile.Core.Services
         /// <summary>
         /// Returns fixed sample progress for fourteen ranks without touching the API or the cache.
         /// </summary>
-        public async Task<CustomerRankProgress[]> TestCustomerRanksProgress(int foo)
+        public async Task<CustomerRankProgress[]> TestCustomerRanksProgress(int customerID)
         {
             return new List<CustomerRankProgress>()
             {
@@ -498,8 +498,8 @@ namespace Mobile.Core.Services
         {
             switch (periodType)
             {
-                // PeriodTypeID 2 is the only type that gets the month label.
-                case 2:
+                // Monthly is the only type that gets the month label.
+                case PeriodType.Monthly:
                     descrip = descrip.Replace("Month", Labels.Month);
                     break;
                 // Every other type gets the week label. Text without "Week" passes through

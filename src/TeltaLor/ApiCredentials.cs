@@ -1,18 +1,21 @@
+using System.Xml.Serialization;
+
 namespace TeltaLor
 {
-    public interface IApiCredentials
+    /// <summary>
+    /// Implements both interfaces, so one instance serves company-scoped and plain credential
+    /// parameters.
+    /// </summary>
+    public class ApiCredentials : ICompanyApiCredentials, IApiCredentials
     {
-
-        string LoginName { get; set; }
-
-        string Password { get; set; }
-
+        public string LoginName { get; set; }
+        public string Password { get; set; }
+        public string Company { get; set; }
     }
 
-    public interface ICompanyApiCredentials : IApiCredentials
+    public class PaymentApiCredentials : IApiCredentials
     {
-
-        string Company { get; set; }
-
+        public string LoginName { get; set; }
+        public string Password { get; set; }
     }
 }

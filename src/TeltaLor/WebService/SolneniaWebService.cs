@@ -471,9 +471,9 @@ namespace TeltaLor.WebService
             var ns = new XmlSerializerNamespaces();
             // These prefixes make the envelope use the soap, xsi and xsd names in the serialized
             // XML.
-            ns.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
-            ns.Add("xsd", "http://www.w3.org/2001/XMLSchema");
-            ns.Add("soap", "http://schemas.xmlsoap.org/soap/envelope/");
+            ns.Add("xsi", XmlNamespaces.Xsi);
+            ns.Add("xsd", XmlNamespaces.Xsd);
+            ns.Add("soap", XmlNamespaces.Soap);
 
             // The serializer is built from the runtime type, so the whole SoapRequest is written
             // with its actual header and body types.

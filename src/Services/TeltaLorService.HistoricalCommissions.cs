@@ -45,7 +45,7 @@ namespace Mobile.Core.Services
                               PreviousBalance = (decimal)c["PreviousBalance"],
                               BalanceForward = (decimal)c["BalanceForward"],
                               Fee = (decimal)c["Fee"],
-                              PaidRank = ranks.FirstOrDefault(r => (decimal)r.RankID == (decimal)c["PaidRankID"]) ?? Rank.Default,
+                              PaidRank = ranks.FirstOrDefault(r => r.RankID == (int)c["PaidRankID"]) ?? Rank.Default,
                               Period = new Period
                               {
                                   PeriodID = (int)per["PeriodID"],
