@@ -108,9 +108,8 @@ namespace BackOffice
             }
 
             app.MapPost("/3.0/SolneniaApi.asmx", ctx => soap.HandleAsync(ctx));
-            foreach (var context in Schema.Contexts.Keys.ToList())
+            foreach (var name in Schema.Contexts.Keys.ToList())
             {
-                var name = context;
                 app.Map("/" + name, ctx => odata.HandleAsync(ctx, name, ""));
                 app.Map("/" + name + "/{**resource}", ctx => odata.HandleAsync(ctx, name, ctx.Request.Path.Value.Substring(name.Length + 1)));
             }

@@ -57,7 +57,7 @@ namespace BackOffice
                 throw new ArgumentException("Not an address: " + url);
             if (!uri.IsLoopback)
                 throw new ArgumentException("The back-office stand-in listens on loopback only, not on " + uri.Host + ".");
-            Port = uri.IsDefaultPort && uri.Scheme == "https" ? 443 : uri.Port;
+            Port = uri.Port;
             ListenOnLocalhostName = uri.Host == "localhost" && Port != 0;
         }
 

@@ -162,7 +162,7 @@ namespace BackOffice.OData
         {
             if (a == null || b == null) return null;
             if (a is decimal da && b is decimal db) return da.CompareTo(db);
-            if (a is DateTime ta || b is DateTime)
+            if (a is DateTime || b is DateTime)
             {
                 var x = ToDate(a); var y = ToDate(b);
                 if (x.HasValue && y.HasValue) return x.Value.Ticks.CompareTo(y.Value.Ticks);

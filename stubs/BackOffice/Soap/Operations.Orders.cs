@@ -294,7 +294,7 @@ namespace BackOffice.Soap
         IEnumerable<int> CountedStatuses()
         {
             var counted = _store.Extras["CountedOrderStatuses"] as JArray;
-            return counted != null ? counted.Select(t => (int)t) : new[] { 7, 8, 9 };
+            return counted != null ? counted.Select(t => (int)t) : new[] { (int)OrderStatusType.Accepted, (int)OrderStatusType.Printed, (int)OrderStatusType.Shipped };
         }
 
         /// <summary>
@@ -359,7 +359,6 @@ namespace BackOffice.Soap
             _store.Rows("PeriodVolumes").Add(row);
             return row;
         }
-    
 
         /// <summary>Stores the priced lines of an order or autoship under its ID, numbered from 1.</summary>
         void AddDetails(string setName, string idName, int id, string lineName, PricedOrder o)
@@ -385,5 +384,5 @@ namespace BackOffice.Soap
                 });
             }
         }
-}
+    }
 }

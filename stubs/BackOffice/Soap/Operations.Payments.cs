@@ -34,7 +34,7 @@ namespace BackOffice.Soap
             return RequireOrder(orderID);
         }
 
-        /// <summary>Stores a payment against an order and returns (payment row).</summary>
+        /// <summary>Stores a payment against an order and returns the payment row.</summary>
         JObject Pay(JObject order, decimal maxAmount, int paymentTypeID, string display, string authorization)
         {
             var status = (OrderStatusType)Int(order["OrderStatusID"]);
