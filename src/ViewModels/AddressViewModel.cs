@@ -353,7 +353,7 @@ namespace Mobile.Core.ViewModels
 
 						App.Logger.Log("Customer " + Type.ToString() + " address updated");
 
-						Xamarin.Forms.MessagingCenter.Send<AddressViewModel>(this, "Refresh");
+						MessagingCenter.Send(this, "Refresh");
 					}
 					catch (Exception e)
 					{

@@ -12,7 +12,7 @@ namespace Mobile.Core.ViewModels
 	/// </summary>
 	public class AlertsListViewModel : ViewModel
 	{
-		private List<CustomerWallItem> _walitems;
+		private List<CustomerWallItem> _wallItems;
 		private DateTime _startDate;
 		private int _lastID;
 		private bool _isPaginationBusy;
@@ -30,13 +30,13 @@ namespace Mobile.Core.ViewModels
 
 		public List<CustomerWallItem> WallItems
 		{
-			get { return _walitems; }
+			get { return _wallItems; }
 			set
 			{
-				if (_walitems == value)
+				if (_wallItems == value)
 					return;
 
-				_walitems = value;
+				_wallItems = value;
 				OnPropertyChanged("WallItems");
 			}
 		}
@@ -110,7 +110,6 @@ namespace Mobile.Core.ViewModels
 			try
 			{
 				var items = (await App.DataService.GetCustomerWallItemsAsync(App.Identity.CustomerID, RowCount, StartDate)).ToList();
-				var itemsSize = items.Count();
 
 				if (items.Count > 0)
 				{
@@ -120,15 +119,14 @@ namespace Mobile.Core.ViewModels
 				}
 
 				// A later page extends the list; the first load replaces it.
-				var walList = isPagination ? WallItems.Concat(items).ToList() : items.ToList();
-				WallItems = walList;
+				WallItems = isPagination ? WallItems.Concat(items).ToList() : items.ToList();
 
 				// A short page means the feed is exhausted. Unsubscribing the page (the subscriber)
 				// from CellAppearing stops scrolling from asking for more.
 				if (items.Count != RowCount)
 					MessagingCenter.Unsubscribe<Views.AlertsListItemCell, int>(Page, "CellAppearing");
 
-				if (itemsSize == RowCount)
+				if (items.Count == RowCount)
 					App.DataService.GetCustomerWallItemsAsync(App.Identity.CustomerID, RowCount, StartDate);
 			}
 			finally

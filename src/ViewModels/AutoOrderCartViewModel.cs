@@ -81,34 +81,34 @@ namespace Mobile.Core.ViewModels
             set { if (_items == value) { return; } _items = value; this.OnPropertyChanged("Items"); }
         }
 
-        private decimal _CartItemsSubtotal;
+        private decimal _cartItemsSubtotal;
         public decimal CartItemsSubtotal
         {
-            get { return _CartItemsSubtotal; }
-            set { if (_CartItemsSubtotal == value) { return; } _CartItemsSubtotal = value; this.OnPropertyChanged("CartItemsSubtotal"); }
+            get { return _cartItemsSubtotal; }
+            set { if (_cartItemsSubtotal == value) { return; } _cartItemsSubtotal = value; this.OnPropertyChanged("CartItemsSubtotal"); }
         }
         
         public bool hasPaymentMethod;
 
-        private ICommand _RemoveItemFromCartCommand;
+        private ICommand _removeItemFromCartCommand;
         public ICommand RemoveItemFromCartCommand
         {
-            get { return _RemoveItemFromCartCommand; }
-            set { if (_RemoveItemFromCartCommand == value) { return; } _RemoveItemFromCartCommand = value; this.OnPropertyChanged("RemoveItemFromCartCommand"); }
+            get { return _removeItemFromCartCommand; }
+            set { if (_removeItemFromCartCommand == value) { return; } _removeItemFromCartCommand = value; this.OnPropertyChanged("RemoveItemFromCartCommand"); }
         }
 
-        private ICommand _UpdateItemQuantityCommand;
+        private ICommand _updateItemQuantityCommand;
         public ICommand UpdateItemQuantityCommand
         {
-            get { return _UpdateItemQuantityCommand; }
-            set { if (_UpdateItemQuantityCommand == value) { return; } _UpdateItemQuantityCommand = value; this.OnPropertyChanged("UpdateItemQuantityCommand"); }
+            get { return _updateItemQuantityCommand; }
+            set { if (_updateItemQuantityCommand == value) { return; } _updateItemQuantityCommand = value; this.OnPropertyChanged("UpdateItemQuantityCommand"); }
         }
 
-        private ICommand _ViewProductCommand;
+        private ICommand _viewProductCommand;
         public ICommand ViewProductCommand
         {
-            get { return _ViewProductCommand; }
-            set { if (_ViewProductCommand == value) { return; } _ViewProductCommand = value; this.OnPropertyChanged("ViewProductCommand"); }
+            get { return _viewProductCommand; }
+            set { if (_viewProductCommand == value) { return; } _viewProductCommand = value; this.OnPropertyChanged("ViewProductCommand"); }
         }
 
         /********************************************************

@@ -35,10 +35,7 @@ namespace Mobile.Core.ViewModels
             // Drops cached auto order summaries for this customer, matched by key prefix with the
             // customer ID filled in. The call is not awaited, so the constructor goes on before
             // invalidation finishes.
-            App.Cache.InvalidateMatchingAsync("AutoOrderSummaries_{0}", new object[]
-			{
-				this.ShoppingContext.CustomerID
-			});
+            App.Cache.InvalidateMatchingAsync("AutoOrderSummaries_{0}", this.ShoppingContext.CustomerID);
             // The cart is emptied and saved before the stored session for the signed-in identity
             // is removed.
             this.ShoppingContext.Cart.Clear();
@@ -55,7 +52,7 @@ namespace Mobile.Core.ViewModels
         {
             // A fresh navigation stack replaces the detail page, so Back cannot return to the
             // finished order. App.Navigation has to be repointed at the new stack.
-            this.CreateNewItemClicked = new Xamarin.Forms.Command(delegate ()
+            this.CreateNewItemClicked = new Command(delegate ()
             {
                 App.MasterPage.Detail = new NavigationPage(new AutoOrderItemCategoryListView());
                 App.Navigation = App.MasterPage.Detail.Navigation;

@@ -15,7 +15,7 @@ namespace Mobile.Core.ViewModels
 	/// </summary>
 	public class AutoOrderItemCategoryListViewModel : ShoppingViewModel<AutoOrderSession>, IListViewViewModel
 	{
-		private List<WebCategory> _ListItems;
+		private List<WebCategory> _listItems;
 		public AutoOrderItemCategoryListViewModel()
 		{
 			// Subscribed once per instance. The view forwards taps through OnListItemTapped.
@@ -24,13 +24,13 @@ namespace Mobile.Core.ViewModels
 
 		public List<WebCategory> ListItems
 		{
-			get { return _ListItems; }
+			get { return _listItems; }
 			set
 			{
-				if (_ListItems == value)
+				if (_listItems == value)
 					return;
 
-				_ListItems = value;
+				_listItems = value;
 				OnPropertyChanged("ListItems");
 			}
 		}

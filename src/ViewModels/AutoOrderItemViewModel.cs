@@ -63,8 +63,7 @@ namespace Mobile.Core.ViewModels
             // reaches the caller.
             try
             {
-                var item = await App.DataService.GetItemAsync(this.ItemID, this.ShoppingContext.GetConfiguration());
-                this.Item = item;
+                this.Item = await App.DataService.GetItemAsync(this.ItemID, this.ShoppingContext.GetConfiguration());
             }
             finally
             {

@@ -81,37 +81,27 @@ namespace Mobile.Core.ViewModels
 		{
 			// The command parameter is the chosen AddressType. For Main, Mail and Other, Addresses
 			// must already hold an entry of that type, because First throws when none matches.
-			this.ShipToAddressCommand = (ICommand)new Command<AddressType>((Action<AddressType>)(async addressType =>
+			this.ShipToAddressCommand = new Command<AddressType>(async addressType =>
 			{
 				// The session's own ShippingAddress is updated in place, then validated and saved.
-				ShippingAddress instance = this.ShoppingContext.ShippingAddress;
-				AddressType type1 = addressType;
-                switch (type1)
+				ShippingAddress shippingAddress = this.ShoppingContext.ShippingAddress;
+                switch (addressType)
                 {
                     case AddressType.Main:
-                        instance.SetAddress(this.Addresses.First<Address>((Func<Address, bool>)(x =>
-                        {
-                            return x.Type == AddressType.Main;
-                        })));
+                        shippingAddress.SetAddress(this.Addresses.First(x => x.Type == AddressType.Main));
                         break;
                     case AddressType.Mail:
-                        instance.SetAddress(this.Addresses.First<Address>((Func<Address, bool>)(x =>
-                        {
-                            return x.Type == AddressType.Mail;
-                        })));
+                        shippingAddress.SetAddress(this.Addresses.First(x => x.Type == AddressType.Mail));
                         break;
                     case AddressType.Other:
-                        instance.SetAddress(this.Addresses.First<Address>((Func<Address, bool>)(x =>
-                        {
-                            return x.Type == AddressType.Other;
-                        })));
+                        shippingAddress.SetAddress(this.Addresses.First(x => x.Type == AddressType.Other));
                         break;
                     case AddressType.New:
-                        instance.SetAddress(this.NewAddress);
+                        shippingAddress.SetAddress(this.NewAddress);
                         break;
                 }
-                await this.SetShippingAddressAsync(instance);
-			}));
+                await this.SetShippingAddressAsync(shippingAddress);
+			});
 		}
 
 		public ICommand ShipToAddressCommand
@@ -136,12 +126,12 @@ namespace Mobile.Core.ViewModels
 				// Addresses is replaced only when the customer load succeeds. A faulted load is
 				// rethrown from the continuation, so the await surfaces it and IsBusy is still
 				// reset.
-				await App.DataService.GetCustomerAsync(this.ShoppingContext.CustomerID, false, false).ContinueWith((Action<Task<Customer>>)(t =>
+				await App.DataService.GetCustomerAsync(this.ShoppingContext.CustomerID, false, false).ContinueWith(t =>
                 {
                     if (t.IsFaulted)
                         throw new AggregateException(t.Exception);
                     this.Addresses = t.Result.CompleteAddresses;
-                }));
+                });
 			}
 			finally
 			{
@@ -160,10 +150,10 @@ namespace Mobile.Core.ViewModels
 					errorMessages.Add("Please provide a complete address before proceeding.");
 				}
 
-                if (errorMessages.Any<string>())
+                if (errorMessages.Any())
                 {
                     // Nothing is stored and the page stays open until the address is complete.
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
+                    Device.BeginInvokeOnMainThread(() => {
                         this.Page.DisplayAlert("Incomplete Address", string.Join("\n", errorMessages), Resources.Labels.OK);
                     });
                 }

@@ -9,7 +9,7 @@ namespace Mobile.Core.ViewModels
     /// </summary>
     public class CommissionsDetailViewModel : ViewModel
     {
-        ICommission _bonusCommission;
+        ICommission _commission;
         Rank _paidRank;
         bool _isPaidRankBusy;
         CommissionBonus[] _bonuses;
@@ -31,13 +31,13 @@ namespace Mobile.Core.ViewModels
         /// </summary>
         /// <value>The commission.</value>
         public ICommission Commission {
-            get { return _bonusCommission; }
+            get { return _commission; }
             set {
                 // Reference equality, so assigning the same instance raises no notifications.
-                if (_bonusCommission == value)
+                if (_commission == value)
                     return;
                     
-                _bonusCommission = value;
+                _commission = value;
 
                 // lets update all the relative properties now
                 OnPropertyChanged(nameof(HistoricalCommission));

@@ -61,13 +61,13 @@ namespace Mobile.Core.ViewModels
                     async (data) => {
                         // Counts from every contact, so selected contacts hidden by an active
                         // filter are counted and saved too.
-                        var differencesCount = (_unFilteredContacts ?? Contacts).Count(x => x.IsSelected.Equals(true));
-                        if (differencesCount > 0)
+                        var selectedCount = (_unFilteredContacts ?? Contacts).Count(x => x.IsSelected);
+                        if (selectedCount > 0)
                         {
-                            var displayAlert = await Page.DisplayAlert(Mobile.Core.Resources.Labels.Confirmation, 
-                                string.Format(Mobile.Core.Resources.Labels.Save_NewLeads, differencesCount), 
-                                Mobile.Core.Resources.Labels.Yes,
-                                Mobile.Core.Resources.Labels.No);
+                            var displayAlert = await Page.DisplayAlert(Labels.Confirmation, 
+                                string.Format(Labels.Save_NewLeads, selectedCount), 
+                                Labels.Yes,
+                                Labels.No);
                             // Answering No keeps the page open and saves nothing.
                             if (displayAlert)
                             {
@@ -203,7 +203,7 @@ namespace Mobile.Core.ViewModels
         async Task SaveAsync()
         {
             // Selected contacts are saved whether or not the current filter shows them.
-            var selectedContacts = (_unFilteredContacts ?? Contacts).Where(x => x.IsSelected.Equals(true));
+            var selectedContacts = (_unFilteredContacts ?? Contacts).Where(x => x.IsSelected);
             foreach(var lead in selectedContacts.Select(contact => contact.ToLead())) {
                 await AddToLeads(lead);
             }
@@ -325,7 +325,7 @@ namespace Mobile.Core.ViewModels
         public static List<ContactViewModel> ToContactViewModels(this IEnumerable<Contact> contacts)
         {
             // A null sequence gives an empty list instead of throwing.
-            return contacts == null ? new List<ContactViewModel>() : contacts.Select<Contact, ContactViewModel>(contact => contact.ToContactViewModel()).ToList();
+            return contacts == null ? new List<ContactViewModel>() : contacts.Select(contact => contact.ToContactViewModel()).ToList();
         }
     }
 }

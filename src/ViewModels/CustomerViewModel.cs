@@ -48,7 +48,7 @@ namespace Mobile.Core.ViewModels
         {
             // Computed on the first read and cached until Customer changes. False while no
             // customer is loaded. A null EnrollerID counts as 0.
-            get { if (Customer == null) return false; return (bool)(_isPersonallyEnrolled = _isPersonallyEnrolled != null ? (bool)_isPersonallyEnrolled : (Customer.EnrollerID ?? 0) == App.Identity.CustomerID); }
+            get { if (Customer == null) return false; return (bool)(_isPersonallyEnrolled = _isPersonallyEnrolled ?? (Customer.EnrollerID ?? 0) == App.Identity.CustomerID); }
         }
 
         public string RankIdentifier

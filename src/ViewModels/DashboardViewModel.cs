@@ -10,7 +10,7 @@ namespace Mobile.Core.ViewModels
     public class DashboardViewModel : ViewModel
     {
         #region Private Variables
-        private string _message;
+        private string _messageOfTheDay;
         private decimal _currentEarnings;
         private int _nextRankID;
         private string _nextRankDescription;
@@ -60,13 +60,13 @@ namespace Mobile.Core.ViewModels
         /// </summary>
         public string MessageOfTheDay
         {
-            get { return _message; }
+            get { return _messageOfTheDay; }
             set
             {
-                if (string.Equals(_message, value))
+                if (string.Equals(_messageOfTheDay, value))
                     return;
 
-                _message = value;
+                _messageOfTheDay = value;
                 OnPropertyChanged();
             }
         }
@@ -426,9 +426,7 @@ namespace Mobile.Core.ViewModels
 
             try
             {
-                var messageOfTheDay = await App.DataService.GetMessageOfTheDayAsync();
-
-                MessageOfTheDay = messageOfTheDay;
+                MessageOfTheDay = await App.DataService.GetMessageOfTheDayAsync();
             }
             finally
             {
@@ -516,7 +514,7 @@ namespace Mobile.Core.ViewModels
             try
             {
                 //volumes
-                var volumes = await App.DataService.GetCustomerVolumesAsync(customerID, 10, null);
+                var volumes = await App.DataService.GetCustomerVolumesAsync(customerID, PeriodType.QualificationPeriod, null);
 
                 //update the volumes
                 Volumes[0].Value = Convert.ToDouble(volumes.Volume8);

@@ -20,10 +20,10 @@ namespace Mobile.Core.ViewModels
         /// <summary>
         /// Default Constructor - Accepts an IEditable instance to define its data parameter
         /// </summary>
-        /// <param name="fieldValue"></param>
-        public EditorViewModel(IEditable fieldValue)
+        /// <param name="editableData"></param>
+        public EditorViewModel(IEditable editableData)
         {
-            _editableData = fieldValue;
+            _editableData = editableData;
         }
         #endregion
         #region Properties
@@ -68,13 +68,13 @@ namespace Mobile.Core.ViewModels
         /// <summary>
         /// Default Constructor - Accepts both a message and saved data 
         /// </summary>
-        /// <param name="s"></param>
-        /// <param name="d"></param>
-        public EditorSavedEventArgs(string s, object d)
+        /// <param name="message"></param>
+        /// <param name="data"></param>
+        public EditorSavedEventArgs(string message, object data)
         {
             // Message keeps a public setter, so handlers can change it after the args are built.
-            Message = s;
-            this.data = d;
+            Message = message;
+            this.data = data;
         }
         #endregion
         #region Properties

@@ -66,8 +66,7 @@ namespace Mobile.Core.ViewModels
 
             try
             {
-                var item = await App.DataService.GetItemAsync(this.ItemID, this.ShoppingContext.GetConfiguration());
-                this.Item = item;
+                this.Item = await App.DataService.GetItemAsync(this.ItemID, this.ShoppingContext.GetConfiguration());
             }
             finally
             {
@@ -81,7 +80,7 @@ namespace Mobile.Core.ViewModels
         /// </summary>
         public void AddItemToCart()
         {
-            ShoppingCartItem scr = new ShoppingCartItem
+            ShoppingCartItem cartItem = new ShoppingCartItem
             {
                 CustomerID = ShoppingContext.CustomerID,
                 ItemID = Item.ItemID,
@@ -90,7 +89,7 @@ namespace Mobile.Core.ViewModels
                 Type = ShoppingContext.Type,
                 Role = ShoppingCartItemRole.None
             };
-            ShoppingContext.Cart.Add(scr);
+            ShoppingContext.Cart.Add(cartItem);
             // Saved at once so the new line outlives this page.
             ShoppingContext.Cart.SaveChanges();
         }

@@ -34,10 +34,7 @@ namespace Mobile.Core.ViewModels
         {
             // Drops cached order summaries for this customer, matched by key prefix with the
             // customer ID filled in. The call is not awaited.
-            App.Cache.InvalidateMatchingAsync("OrderSummaries_{0}_", new object[]
-			{
-				this.ShoppingContext.CustomerID
-			});
+            App.Cache.InvalidateMatchingAsync("OrderSummaries_{0}_", this.ShoppingContext.CustomerID);
             // The cart is emptied and saved, then the stored session for the signed-in identity is
             // removed.
             this.ShoppingContext.Cart.Clear();
@@ -55,7 +52,7 @@ namespace Mobile.Core.ViewModels
         {
             // A fresh navigation stack replaces the detail page, so Back cannot return to the
             // order. App.Navigation is repointed to match.
-            this.CreateNewItemClicked = new Xamarin.Forms.Command(delegate ()
+            this.CreateNewItemClicked = new Command(delegate ()
             {
                 App.MasterPage.Detail = new NavigationPage(new ItemCategoryListView());
                 App.Navigation = App.MasterPage.Detail.Navigation;

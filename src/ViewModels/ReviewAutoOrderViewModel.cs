@@ -132,7 +132,7 @@ namespace Mobile.Core.ViewModels
 
 
         /********************************************************
-        * Mehods
+        * Methods
         *********************************************************/
 
         public void RegisterCommands()
@@ -142,14 +142,14 @@ namespace Mobile.Core.ViewModels
             this.OnCheckoutClicked = new Command(async () => await this.SubmitOrder());
         }
 
-        private ICommand _OnCheckoutClicked;
+        private ICommand _onCheckoutClicked;
         public ICommand OnCheckoutClicked
         {
-            get { return _OnCheckoutClicked; }
+            get { return _onCheckoutClicked; }
             set
             {
-                if (_OnCheckoutClicked == value) { return; }
-                _OnCheckoutClicked = value;
+                if (_onCheckoutClicked == value) { return; }
+                _onCheckoutClicked = value;
                 this.OnPropertyChanged("OnCheckoutClicked");
             }
         }

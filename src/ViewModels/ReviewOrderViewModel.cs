@@ -263,10 +263,10 @@ namespace Mobile.Core.ViewModels
                     switch (x.Type)
                     {
                         case CreditCardType.New:
-                            result = new SolneniaWebService.ChargeCreditCardTokenRequest((ICreditCard)request);
+                            result = new SolneniaWebService.ChargeCreditCardTokenRequest(x);
                             break;
                         default:
-                            result = new SolneniaWebService.ChargeCreditCardTokenOnFileRequest((ICreditCard)request);
+                            result = new SolneniaWebService.ChargeCreditCardTokenOnFileRequest(x);
                             break;
                     }
                 })
@@ -275,10 +275,10 @@ namespace Mobile.Core.ViewModels
                     switch (x.Type)
                     {
                         case BankAccountType.New:
-                            result = new SolneniaWebService.DebitBankAccountRequest((IBankAccount)request);
+                            result = new SolneniaWebService.DebitBankAccountRequest(x);
                             break;
                         default:
-                            result = new SolneniaWebService.DebitBankAccountOnFileRequest((IBankAccount)request);
+                            result = new SolneniaWebService.DebitBankAccountOnFileRequest(x);
                             break;
                     }
                 })
@@ -287,10 +287,10 @@ namespace Mobile.Core.ViewModels
                     switch (x.Type)
                     {
                         case WalletType.New:
-                            result = new SolneniaWebService.ChargeWalletAccountRequest((IWallet)request);
+                            result = new SolneniaWebService.ChargeWalletAccountRequest(x);
                             break;
                         default:
-                            result = new SolneniaWebService.ChargeWalletAccountOnFileRequest((IWallet)request);
+                            result = new SolneniaWebService.ChargeWalletAccountOnFileRequest(x);
                             break;
                     }
                 })

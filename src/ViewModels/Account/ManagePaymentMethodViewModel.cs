@@ -165,7 +165,7 @@ namespace Mobile.Core.ViewModels.Account
 
         #region Credit Card Properties
 
-        public CreditCardType CreditCardTypeType
+        public CreditCardType CreditCardType
         {
             get { return _creditCardType; }
             set { if (_creditCardType == value) return; _creditCardType = value; OnPropertyChanged(); }
@@ -263,15 +263,15 @@ namespace Mobile.Core.ViewModels.Account
         public async Task<bool> GetRegionsAsync(string countryCode)
         {
             //set default countrycode if not passed
-            var _regionResults = await App.DataService.GetRegionsAsync(!String.IsNullOrEmpty(countryCode) ? countryCode : "US");
+            var regions = await App.DataService.GetRegionsAsync(!String.IsNullOrEmpty(countryCode) ? countryCode : "US");
             //normalize the list to our controls
-            Regions = _regionResults.Select(c => new ListItem<string>() { Description = c.RegionDescription, Value = c.RegionCode })
+            Regions = regions.Select(c => new ListItem<string>() { Description = c.RegionDescription, Value = c.RegionCode })
                 .OrderBy(c => c.Description)
                 .ToList();
             // A null or empty country code loads the US regions. If the current state is not in
             // the new list, for instance after switching country, the first region by description
             // is chosen, or none for a country without regions.
-            if (!Regions.Any(c => c.Value == (string)BillingState))
+            if (!Regions.Any(c => c.Value == BillingState))
                 BillingState = Regions.Count > 0 ? Regions.First().Value : string.Empty;
             //always refresh the selected value
             OnPropertyChanged("BillingState");

@@ -293,7 +293,7 @@ namespace Mobile.Core.ViewModels.Events
 				var delete = await Page.DisplayAlert(Labels.Confirmation, Labels.DeleteEventConfirm, Labels.Yes, Labels.No);
 				if (!delete) return;
 
-				App.Logger.Log($"EventDetail delete confirmed");
+				App.Logger.Log("EventDetail delete confirmed");
 
 				// Pages are popped and the refresh is sent only after the delete succeeds. A
 				// failure leaves the user on the current page and shows an alert.

@@ -7,7 +7,6 @@ using Mobile.Core.Services;
 using Mobile.Core.Services.PushNotification;
 using Mobile.Core.Views;
 using Xamarin.Forms;
-using ExceptionExtensions = Mobile.Core.ExceptionExtensions;
 
 namespace Mobile.Core.ViewModels.PushNotification
 {

@@ -67,8 +67,8 @@ namespace Mobile.Core.ViewModels.Reports
                 Description = Resources.Reports.PersonallyEnrolledTree_Description,
                 CreatedDate = DateTime.UtcNow,
                 ReportId = Guid.NewGuid(),
-                ReportStatusId = (int)ViewModels.Reports.ReportStatus.Active,
-                ReportTypeId = (int)ViewModels.Reports.ReportType.WebView,
+                ReportStatusId = (int)ReportStatus.Active,
+                ReportTypeId = (int)ReportType.WebView,
                 Url = "https://portal.example/authentication/MobileSilentLogin/?id={0}&report=PersonallyEnrolledList&cntrlr=organization"
             });
 
@@ -78,8 +78,8 @@ namespace Mobile.Core.ViewModels.Reports
                 Description = Resources.Reports.DownlineRanks_Description,
                 CreatedDate = DateTime.UtcNow,
                 ReportId = Guid.NewGuid(),
-                ReportStatusId = (int)ViewModels.Reports.ReportStatus.Active,
-                ReportTypeId = (int)ViewModels.Reports.ReportType.WebView,
+                ReportStatusId = (int)ReportStatus.Active,
+                ReportTypeId = (int)ReportType.WebView,
                 Url = "https://portal.example/authentication/MobileSilentLogin/?id={0}&report=DownlineRanksList&cntrlr=organization"
             });
 
@@ -89,8 +89,8 @@ namespace Mobile.Core.ViewModels.Reports
                 Description = Resources.Reports.DownlineSmartships_Description,
                 CreatedDate = DateTime.UtcNow,
                 ReportId = Guid.NewGuid(),
-                ReportStatusId = (int)ViewModels.Reports.ReportStatus.Active,
-                ReportTypeId = (int)ViewModels.Reports.ReportType.WebView,
+                ReportStatusId = (int)ReportStatus.Active,
+                ReportTypeId = (int)ReportType.WebView,
                 Url = "https://portal.example/authentication/MobileSilentLogin/?id={0}&report=DownlineAutoOrdersList&cntrlr=organization"
             });
             
@@ -123,7 +123,7 @@ namespace Mobile.Core.ViewModels.Reports
             {
                 // Only WebView reports are requested. The list is replaced as a whole, which raises
                 // one notification.
-                ReportsList = await App.DataService.GetReportsAsync((int)ViewModels.Reports.ReportType.WebView);
+                ReportsList = await App.DataService.GetReportsAsync((int)ReportType.WebView);
             }
             finally
             {
