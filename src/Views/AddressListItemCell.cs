@@ -19,13 +19,13 @@ namespace Mobile.Core.Views
         {
             base.OnBindingContextChanged();
 
-            var binding = (Address)this.BindingContext;
+            var address = (Address)this.BindingContext;
             // The list sets a null context on the cells it lets go when the addresses reload.
-            if (binding == null)
+            if (address == null)
                 return;
 
             var layout = new ListItemLayout();
-            if (!String.IsNullOrEmpty(binding.AddressDisplay))
+            if (!String.IsNullOrEmpty(address.AddressDisplay))
             {
                 layout = new ListItemLayout
                 {
@@ -113,7 +113,7 @@ namespace Mobile.Core.Views
             };
 
             this.ContextActions.Clear();
-            if (binding.Type != AddressType.Main)
+            if (address.Type != AddressType.Main)
             {
                 this.ContextActions.Add(deleteAction);
             }

@@ -40,10 +40,9 @@ namespace Mobile.Core.Views
 			};
 
 			// check to see if customer has a customerID (needs for avatar)
-			int custID=0;
 			// The avatar needs a customer ID, so it is added only when Field2 parses as an
 			// integer.
-			if(int.TryParse(item.Field2,out custID))
+			if(int.TryParse(item.Field2,out _))
 			{
 				// show avatar
 				var avatar = new Avatar(cache: true);

@@ -73,9 +73,9 @@ namespace Mobile.Core.Views
 						break;
 					case "rank":
 						// Field2 is the customer who advanced; their ranks are shown.
-						int badgeID = 0;
-						if(int.TryParse(msg.Field2,out badgeID))
-							await App.Navigation.PushAsync(new RankListView(badgeID,""));
+						int customerID = 0;
+						if(int.TryParse(msg.Field2,out customerID))
+							await App.Navigation.PushAsync(new RankListView(customerID,""));
 						break;
 					}
 				}
@@ -103,8 +103,8 @@ namespace Mobile.Core.Views
 			);
 
 			// show no items found indicator if not wall items
-			var lblEmptyList = new EmptyListLayout(Mobile.Core.Resources.Labels.NoCustomerWallItemsFound,"emptylist_alerts.png",imageSize:100);
-			lblEmptyList.SetBinding(ListView.IsVisibleProperty, new Binding {
+			var emptyListLayout = new EmptyListLayout(Mobile.Core.Resources.Labels.NoCustomerWallItemsFound,"emptylist_alerts.png",imageSize:100);
+			emptyListLayout.SetBinding(ListView.IsVisibleProperty, new Binding {
 				Path = "WallItems",
 				Converter = new ValueConverter<bool>(value => 
 				{
@@ -115,7 +115,7 @@ namespace Mobile.Core.Views
 
 			// The empty indicator copies the table's frame so it fills the same area the list
 			// would.
-			wrapper.Children.Add (lblEmptyList,
+			wrapper.Children.Add (emptyListLayout,
 				Constraint.RelativeToView (table, (parent, sibling) => {
 					return sibling.X;
 				}),

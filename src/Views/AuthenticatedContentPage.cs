@@ -196,7 +196,7 @@ namespace Mobile.Core.Views
             // changed.
             if ((Parent is NavigationPage navigationPage))
             {
-                navigationPage.BarBackgroundColor = (Color)App.Colors.Primary;
+                navigationPage.BarBackgroundColor = App.Colors.Primary;
                 navigationPage.BarTextColor = Color.White;
             }
         }

@@ -184,7 +184,7 @@ namespace Mobile.Core.Views
             var itemsSubtotal = App.Controls.PrimaryContentLabel();
             itemsSubtotal.HorizontalOptions = LayoutOptions.Fill;
             itemsSubtotal.FontAttributes = FontAttributes.Bold;
-            itemsSubtotal.TextColor = (Color)App.Colors.Primary;
+            itemsSubtotal.TextColor = App.Colors.Primary;
             itemsSubtotal.SetBinding(Label.TextProperty, new Binding() { Path = "CartItemsSubtotal", Converter = new CurrencySignConverter() });
             summary.Children.Add(itemsSubtotal);
 
@@ -322,13 +322,13 @@ namespace Mobile.Core.Views
             };
             actions.Children.Add(deleteButton);
 
-            var button = new Controls.ListItemLayout()
+            var itemLayout = new Controls.ListItemLayout()
             {
                 PrimaryIcon = itemImage,
                 PrimaryContent = new List<View>() { itemDescription, itemPrice },
                 PrimaryGestures = new List<IGestureRecognizer>() { GestureRecognizerFactory.TapCommand("ViewProductCommand", item.ItemID) }
             };
-            content.Children.Add(button);
+            content.Children.Add(itemLayout);
             content.Children.Add(actions);
 
             container.Children.Add(content,

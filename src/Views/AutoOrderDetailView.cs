@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using System.Globalization;
 using Mobile.Core.Converters;
 using Mobile.Core.Resources;
+using FrequencyTypes = TeltaLor.WebService.FrequencyTypes;
 
 namespace Mobile.Core.Views
 {
@@ -59,20 +60,20 @@ namespace Mobile.Core.Views
             var scrollView = new ScrollView() { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
             var mainLayout = new StackLayout() { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, Spacing = 0 };
 
-            var names = new List<View>();
-            names.Add(OrderHighlights());
-            names.Add(OrderDetails());
-            names.Add(Payments());
-            names.Add(ShippingAddress());
-            names.Add(OrderTotals());
+            var sections = new List<View>();
+            sections.Add(OrderHighlights());
+            sections.Add(OrderDetails());
+            sections.Add(Payments());
+            sections.Add(ShippingAddress());
+            sections.Add(OrderTotals());
 
-            foreach (var name in names)
+            foreach (var section in sections)
             {
                 // Separators go only between sections, never before the first. Five sections give
                 // four separators and nine children.
                 if (mainLayout.Children.Count > 0)
                     mainLayout.Children.Add(App.Controls.Separator(0));
-                mainLayout.Children.Add(name);
+                mainLayout.Children.Add(section);
             }
 
             scrollView.Content = mainLayout;
@@ -82,7 +83,7 @@ namespace Mobile.Core.Views
         public Layout<View> OrderHighlights()
         {
             var detailsLayout = new StackLayout() { Orientation = StackOrientation.Vertical, Spacing = 0 };
-            (detailsLayout as StackLayout).Padding = (Thickness)App.Layouts.Margin;
+            detailsLayout.Padding = App.Layouts.Margin;
 
             detailsLayout.Children.Add(() =>
             {
@@ -212,7 +213,7 @@ namespace Mobile.Core.Views
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Spacing = 0,
-                Padding = (Thickness)0
+                Padding = 0
             };
 
             detailLayout.Children.Add(App.Controls.Subheader(Labels.Items));
@@ -267,7 +268,7 @@ namespace Mobile.Core.Views
         public Layout<View> Payments()
         {
             var mainLayout = new StackLayout { Spacing = 0 };
-            (mainLayout as StackLayout).Padding = (Thickness)App.Layouts.Margin;
+            mainLayout.Padding = App.Layouts.Margin;
             mainLayout.Children.Add(App.Controls.SubheaderLabel(Labels.PaymentMethod));
 
             mainLayout.Children.Add(App.Controls.HorizontalSpacer(App.Layouts.Margin));
@@ -334,7 +335,7 @@ namespace Mobile.Core.Views
         public Layout<View> ShippingAddress()
         {
             var shippingLayout = new StackLayout() { Spacing = 0 };
-            (shippingLayout as StackLayout).Padding = (Thickness)App.Layouts.Margin;
+            shippingLayout.Padding = App.Layouts.Margin;
             shippingLayout.Children.Add(App.Controls.SubheaderLabel(Labels.ShippingAddress));
 
             shippingLayout.Children.Add(App.Controls.HorizontalSpacer(App.Layouts.Margin));
@@ -367,7 +368,7 @@ namespace Mobile.Core.Views
         public Layout<View> OrderTotals()
         {
             var orderTotals = new StackLayout { Spacing = 0 };
-            (orderTotals as StackLayout).Padding = (Thickness)App.Layouts.Margin;
+            orderTotals.Padding = App.Layouts.Margin;
             orderTotals.Children.Add(App.Controls.SubheaderLabel(Labels.OrderTotals));
             orderTotals.Children.Add(App.Controls.HorizontalSpacer(App.Layouts.Margin));
 
@@ -462,33 +463,33 @@ namespace Mobile.Core.Views
         {
             switch (id)
             {
-                case 1:
+                case (int)FrequencyTypes.Weekly:
                     // Weekly
                     return Labels.Weekly;
-                case 2:
+                case (int)FrequencyTypes.BiWeekly:
                     // Every 2 weeks
                     return Labels.EveryTwoWeeks;
-                case 8:
+                case (int)FrequencyTypes.EveryFourWeeks:
                     return Labels.Every4Weeks;
-                case 9:
+                case (int)FrequencyTypes.EverySixWeeks:
                     return Labels.Every6Weeks;
-                case 10:
+                case (int)FrequencyTypes.EveryEightWeeks:
                     return Labels.Every8Weeks;
-                case 11:
+                case (int)FrequencyTypes.EveryTwelveWeeks:
                     return Labels.Every12Weeks;
-                case 3:
+                case (int)FrequencyTypes.Monthly:
                     // Monthly
                     return Labels.Monthly;
-                case 7:
+                case (int)FrequencyTypes.BiMonthly:
                     // Bi-Monthly
                     return Labels.BiMonthly;
-                case 4:
+                case (int)FrequencyTypes.Quarterly:
                     // Quarterly
                     return Labels.Quarterly;
-                case 5:
+                case (int)FrequencyTypes.SemiYearly:
                     // Semi-Annually
                     return Labels.SemiAnnually;
-                case 6:
+                case (int)FrequencyTypes.Yearly:
                     return Labels.Yearly;
                 default:
                     return Labels.Unknown;

@@ -62,7 +62,7 @@ namespace Mobile.Core.Views
 
 			// The row template and tap handling come from the view model only when it implements
 			// IListViewViewModel; otherwise the list keeps its default cells.
-			IListViewViewModel listViewVM = ViewModel as IListViewViewModel;
+			IListViewViewModel listViewVM = ViewModel;
 			if (listViewVM != null) {
 				listView.ItemTemplate = listViewVM.GetListViewDataTemplate();
 				listView.ItemTapped += listViewVM.OnListItemTapped;

@@ -116,10 +116,10 @@ namespace Mobile.Core.Views
                 PrimaryIcon = new Image()
                     .Bind(Image.SourceProperty, "SelectedPaymentMethodType", paymentMethod, convert: (value, parameter) => {
                         var result = "icon_radiobutton_off.png";
-                        var paymentMethodType = parameter as IPaymentMethod;
+                        var parameterPaymentMethod = parameter as IPaymentMethod;
                         // The match is by PaymentMethodType, not by instance. Every saved method
                         // sharing a type shows the "on" icon together.
-                        if (paymentMethodType != null && (PaymentMethodType)value == paymentMethodType.PaymentMethodType)
+                        if (parameterPaymentMethod != null && (PaymentMethodType)value == parameterPaymentMethod.PaymentMethodType)
                         {
                             result = "icon_radiobutton_on.png";
                         }
@@ -153,8 +153,8 @@ namespace Mobile.Core.Views
                     }
                 }
             }.Bind(VisualElement.IsVisibleProperty, "SelectedPaymentMethodType", paymentMethod, convert: (value, parameter) => {
-                var paymentMethodType = parameter as IPaymentMethod;
-                return paymentMethodType != null && (PaymentMethodType)value == paymentMethodType.PaymentMethodType;
+                var parameterPaymentMethod = parameter as IPaymentMethod;
+                return parameterPaymentMethod != null && (PaymentMethodType)value == parameterPaymentMethod.PaymentMethodType;
             }));
 
             return content;

@@ -122,7 +122,6 @@ namespace Mobile.Core.Views
             layout.Children.Add(Spinner(nameof(DashboardViewModel.IsCompanyNewsBusy)));
             foreach (var item in ViewModel.CompanyNewsItems)
             {
-                var newsItem = item;
                 var title = App.Controls.PrimaryContentLabel()
                     .Bind(Label.TextProperty, nameof(DashboardCompanyNewsItemViewModel.Title))
                     .Bind(Label.FontAttributesProperty, nameof(DashboardCompanyNewsItemViewModel.IsRead), isRead => isRead is bool && (bool)isRead ? FontAttributes.None : FontAttributes.Bold);
@@ -131,12 +130,12 @@ namespace Mobile.Core.Views
 
                 var row = new ListItemLayout
                 {
-                    BindingContext = newsItem,
+                    BindingContext = item,
                     Flat = true,
                     PrimaryContent = new List<View> { title, date },
                     PrimaryGestures = new List<IGestureRecognizer>
                     {
-                        GestureRecognizerFactory.AnimatedTapAsync(async view => await App.Navigation.PushAsync(new NewsDetailView(newsItem.CompanyNewsItemID)), true)
+                        GestureRecognizerFactory.AnimatedTapAsync(async view => await App.Navigation.PushAsync(new NewsDetailView(item.CompanyNewsItemID)), true)
                     }
                 }.Bind(IsVisibleProperty, nameof(DashboardCompanyNewsItemViewModel.CompanyNewsItemID), id => id is int && (int)id != 0);
                 layout.Children.Add(row);

@@ -13,7 +13,7 @@ namespace Mobile.Core.Views
             Orientation = StackOrientation.Vertical;
             HorizontalOptions = LayoutOptions.CenterAndExpand;
             VerticalOptions = LayoutOptions.Center;
-            BackgroundColor = transparentBackground ? Color.Transparent : (Color)App.Colors.Divider;
+            BackgroundColor = transparentBackground ? Color.Transparent : App.Colors.Divider;
             Padding = new Thickness(App.Layouts.Margin);
 
             // EndAndExpand here and StartAndExpand on the label split the spare height between

@@ -46,41 +46,41 @@ namespace Mobile.Core.Views
 
             // ItemsSource takes the collection present now; only visibility is bound to ListItems.
             // A null or non-list value hides both the list and the empty placeholder.
-            var ListView = new ListView()
+            var listView = new ListView()
             {
                 HasUnevenRows = true,
                 ItemsSource = ViewModel.ListItems
             }.Bind(IsVisibleProperty, "ListItems", (value) => value is IList && ((IList) value).Count > 0);
             // Subscribed before the view model handler, so the row is deselected first and the
             // view model should take the tapped item from the event arguments.
-            ListView.ItemTapped += (s, e) => ((ListView) s).SelectedItem = null;
+            listView.ItemTapped += (s, e) => ((ListView) s).SelectedItem = null;
 
-            var viewModel = ViewModel as Core.ViewModels.IListViewViewModel;
+            var viewModel = ViewModel;
             if (viewModel != null)
             {
-                ListView.ItemTemplate = viewModel.GetListViewDataTemplate();
-                ListView.ItemTapped += viewModel.OnListItemTapped;
+                listView.ItemTemplate = viewModel.GetListViewDataTemplate();
+                listView.ItemTapped += viewModel.OnListItemTapped;
             }
 
-            relativeLayout.Children.Add(ListView,
+            relativeLayout.Children.Add(listView,
                 Constraint.Constant(0),
                 Constraint.Constant(0),
                 Constraint.RelativeToParent((parent) => parent.Width),
                 Constraint.RelativeToParent((parent) => parent.Height));
 
-            var EmptyListLayout = new EmptyListLayout(Mobile.Core.Resources.Labels.NoItemCategoriesFound, "emptylist_orders.png");
-            EmptyListLayout.SetBinding(IsVisibleProperty, new Binding()
+            var emptyListLayout = new EmptyListLayout(Mobile.Core.Resources.Labels.NoItemCategoriesFound, "emptylist_orders.png");
+            emptyListLayout.SetBinding(IsVisibleProperty, new Binding()
             {
                 Path = "ListItems",
                 Converter = new ValueConverter<bool>((value) => value is IList && ((IList)value).Count == 0)
             });
             // Covers the list's frame; the two visibility conditions exclude each other, so only
             // one shows.
-            relativeLayout.Children.Add(EmptyListLayout,
-                Constraint.RelativeToView(ListView, (parent, sibling) => sibling.X),
-                Constraint.RelativeToView(ListView, (parent, sibling) => sibling.Y),
-                Constraint.RelativeToView(ListView, (parent, sibling) => sibling.Width),
-                Constraint.RelativeToView(ListView, (parent, sibling) => sibling.Height));
+            relativeLayout.Children.Add(emptyListLayout,
+                Constraint.RelativeToView(listView, (parent, sibling) => sibling.X),
+                Constraint.RelativeToView(listView, (parent, sibling) => sibling.Y),
+                Constraint.RelativeToView(listView, (parent, sibling) => sibling.Width),
+                Constraint.RelativeToView(listView, (parent, sibling) => sibling.Height));
 
             Content = relativeLayout;
         }

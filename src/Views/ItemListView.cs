@@ -49,41 +49,41 @@ namespace Mobile.Core.Views
 
             // Shown only when ListItems is a list with at least one entry; ItemsSource is not
             // bound and keeps the collection assigned now.
-            var ListView = new ListView()
+            var listView = new ListView()
             {
                 HasUnevenRows = true,
                 ItemsSource = ViewModel.ListItems
             }.Bind(IsVisibleProperty, "ListItems", (value) => value is IList && ((IList)value).Count > 0);
-            ListView.ItemTapped += (s, e) => ((ListView)s).SelectedItem = null;
+            listView.ItemTapped += (s, e) => ((ListView)s).SelectedItem = null;
 
             // A view model without IListViewViewModel gets the default item template and no tap
             // handling beyond the deselect above.
-            var viewModel = ViewModel as Core.ViewModels.IListViewViewModel;
+            var viewModel = ViewModel;
             if (viewModel != null)
             {
-                ListView.ItemTemplate = viewModel.GetListViewDataTemplate();
-                ListView.ItemTapped += viewModel.OnListItemTapped;
+                listView.ItemTemplate = viewModel.GetListViewDataTemplate();
+                listView.ItemTapped += viewModel.OnListItemTapped;
             }
 
-            relativeLayout.Children.Add(ListView,
+            relativeLayout.Children.Add(listView,
                 Constraint.Constant(0),
                 Constraint.Constant(0),
                 Constraint.RelativeToParent((parent) => parent.Width),
                 Constraint.RelativeToParent((parent) => parent.Height));
 
-            var EmptyListLayout = new EmptyListLayout(Mobile.Core.Resources.Labels.NoItemsFound, "emptylist_orders.png");
-            EmptyListLayout.SetBinding(IsVisibleProperty, new Binding()
+            var emptyListLayout = new EmptyListLayout(Mobile.Core.Resources.Labels.NoItemsFound, "emptylist_orders.png");
+            emptyListLayout.SetBinding(IsVisibleProperty, new Binding()
             {
                 Path = "ListItems",
                 Converter = new ValueConverter<bool>((value) => value is IList && ((IList)value).Count == 0)
             });
             // Shares the list's frame so the placeholder appears where the list would, and only
             // when ListItems is an empty list.
-            relativeLayout.Children.Add(EmptyListLayout,
-                Constraint.RelativeToView(ListView, (parent, sibling) => sibling.X),
-                Constraint.RelativeToView(ListView, (parent, sibling) => sibling.Y),
-                Constraint.RelativeToView(ListView, (parent, sibling) => sibling.Width),
-                Constraint.RelativeToView(ListView, (parent, sibling) => sibling.Height));
+            relativeLayout.Children.Add(emptyListLayout,
+                Constraint.RelativeToView(listView, (parent, sibling) => sibling.X),
+                Constraint.RelativeToView(listView, (parent, sibling) => sibling.Y),
+                Constraint.RelativeToView(listView, (parent, sibling) => sibling.Width),
+                Constraint.RelativeToView(listView, (parent, sibling) => sibling.Height));
 
             Content = relativeLayout;
         }

@@ -211,7 +211,7 @@ namespace Mobile.Core.Views
 				Path = "Item.ItemCode",
 				Converter = new ValueConverter<string>(value =>
 				{
-					return string.Format(Labels.SKUFormat, (string)value);
+					return string.Format(Labels.SKUFormat, value);
 				})
 			});
 			layout.Children.Add(itemCodeLabel);

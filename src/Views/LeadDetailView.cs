@@ -46,12 +46,12 @@ namespace Mobile.Core.Views
 
             // make sure our title reflects an empty name
             this.Bind(TitleProperty, "FullName", new ValueConverter<string>((value) => {
-                var lead = (string)value;
-                if (String.IsNullOrWhiteSpace(lead))
+                var name = (string)value;
+                if (String.IsNullOrWhiteSpace(name))
                 {
-                    lead = Mobile.Core.Resources.Labels.UnnamedLead;
+                    name = Mobile.Core.Resources.Labels.UnnamedLead;
                 }
-                return lead;
+                return name;
             }));
 
             // Placeholder only. OnAuthenticatedAppearing replaces it with the scroll view after

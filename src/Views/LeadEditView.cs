@@ -152,23 +152,23 @@ namespace Mobile.Core.Views
 				VerticalOptions = LayoutOptions.FillAndExpand
 			};
 
-			var address1Label = new Controls.FloatLabelEntry
+			var address1Entry = new Controls.FloatLabelEntry
 			{
 				Placeholder = Labels.Address1,
 				BindingContext = ViewModel.MainAddress,
 				Keyboard = Keyboard.Chat,
 			};
-			address1Label.SetBinding(Controls.FloatLabelEntry.TextProperty, "Address1");
-			stackLayout.Children.Add(address1Label);
+			address1Entry.SetBinding(Controls.FloatLabelEntry.TextProperty, "Address1");
+			stackLayout.Children.Add(address1Entry);
 
-			var address2Label = new Controls.FloatLabelEntry
+			var address2Entry = new Controls.FloatLabelEntry
 			{
 				Placeholder = Labels.Address2,
 				BindingContext = ViewModel.MainAddress,
 				Keyboard = Keyboard.Chat
 			};
-			address2Label.SetBinding(Controls.FloatLabelEntry.TextProperty, "Address2");
-			stackLayout.Children.Add(address2Label);
+			address2Entry.SetBinding(Controls.FloatLabelEntry.TextProperty, "Address2");
+			stackLayout.Children.Add(address2Entry);
 
 			var regionsPickers = RegionsPickers();
 			regionsPickers.BindingContext = ViewModel.MainAddress;

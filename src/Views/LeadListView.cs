@@ -276,9 +276,8 @@ namespace Mobile.Core.Views
 			{
 				App.MasterPage.IsPresented = false;
 
-                var actions = await DisplayActionSheet(Labels.AddLead, Labels.Cancel, null,
+                var action = await DisplayActionSheet(Labels.AddLead, Labels.Cancel, null,
                     new [] {Labels.ImportFromContacts ,Labels.New}); 
-				var action = actions;
 
 				// Cancel or dismissing the sheet matches neither label, and nothing happens.
 				if (action == Labels.ImportFromContacts)

@@ -265,7 +265,7 @@ namespace Mobile.Core.Views
 					{
                         // Only customer types 1 and 3 enter the app; types 2 and 4 get an alert
                         // and stay on this page, and any other type gets no message at all.
-                        if(App.Identity.CustomerTypeID == 1 || App.Identity.CustomerTypeID == 3)
+                        if(App.Identity.CustomerTypeID == CustomerTypes.IBO || App.Identity.CustomerTypeID == CustomerTypes.PreferredIBO)
 						{
 							// Keeps the entries disabled and the button hidden while the consent
 							// prompts and the page switch run.
@@ -307,7 +307,7 @@ namespace Mobile.Core.Views
                             }
 							ViewModel.IsBusy = false;
 						}
-                        else if (App.Identity.CustomerTypeID == 2) //RetailCustomer
+                        else if (App.Identity.CustomerTypeID == CustomerTypes.RetailCustomer)
                         {
                             await DisplayAlert("Customer Type-Retail Customer", String.Format("If you're a MELTANIA Retail Customer, please go to this website https://replicated.example/?repid={0}", App.Identity.CustomerID), Mobile.Core.Resources.Labels.OK);
                         }

@@ -288,16 +288,16 @@ namespace Mobile.Core.Views
 		public async Task OnItemTapped (object data)
 		{
 			if (data is NavigationListItem) {
-				var localPage = data as NavigationListItem;
+				var navigationItem = data as NavigationListItem;
 				// Page() runs on every tap, so a new page is built even when it ends up unused.
-				var page = localPage.Page ();
+				var page = navigationItem.Page ();
 				// The url will serve as the location to open in a browser;
 				// page will contain stuff that is expected to open a Navigation Page
 				if (page == null) {
 					// A null page means the section is not available yet: an alert is shown and
 					// the method returns before the drawer is closed.
 					Device.BeginInvokeOnMainThread (
-						() => DisplayAlert (localPage.Name, Labels.ComingSoon, Labels.OK)
+						() => DisplayAlert (navigationItem.Name, Labels.ComingSoon, Labels.OK)
 					);
 					return;
 				}
@@ -312,12 +312,12 @@ namespace Mobile.Core.Views
 						ParentPage.Detail = page;
 						// App.Navigation must follow the new detail so later pushes, such as the
 						// avatar and name taps, land on the visible stack.
-						App.Navigation = ((MasterDetailPage)ParentPage).Detail.Navigation;
+						App.Navigation = ParentPage.Detail.Navigation;
 					}
 				} else {
 					// Pages that are not NavigationPages, such as Settings, are pushed onto the
 					// current detail's stack instead of replacing it.
-					if (localPage.IsModal) {
+					if (navigationItem.IsModal) {
 						await App.Navigation.PushModalAsync (page);
 					} else {
 						await App.Navigation.PushAsync (page);
@@ -327,8 +327,8 @@ namespace Mobile.Core.Views
 			// This is checked separately from the NavigationListItem branch, so a matching item
 			// opens its Url() in the device browser.
 			if (data is ExternalNavigationListItem) {
-				var localPage = (ExternalNavigationListItem)data;
-				Device.OpenUri (new Uri (localPage.Url ()));
+				var navigationItem = (ExternalNavigationListItem)data;
+				Device.OpenUri (new Uri (navigationItem.Url ()));
 			}
 
 			// be sure to close drawer

@@ -211,16 +211,16 @@ namespace Mobile.Core.Views
 
             // The picker offers a single option, checks, and writes its value "Check" to
             // SelectedPayableType.
-            var picker = new System.Collections.Generic.List<ListPickerItem>
+            var items = new System.Collections.Generic.List<ListPickerItem>
 	        {
 	            new ListPickerItem
 	            {
 	                Description = Labels.Checks,
-	                Value = "Check"
+	                Value = ManageCommissionsViewModel.CheckPayableType
 	            }
 	        };
 
-            list.ItemsSource = picker;
+            list.ItemsSource = items;
             list.SetBinding(ListPicker.SelectedValueProperty, new Binding("SelectedPayableType", BindingMode.TwoWay));
 
             return list;
@@ -236,7 +236,7 @@ namespace Mobile.Core.Views
 		        ToolbarItems.Remove(doneItem);
 		    }
 
-		    var scanButton = new ToolbarItem
+		    var doneButton = new ToolbarItem
 		    {
 		        Text = Mobile.Core.Resources.Labels.Done,
 		        Order = ToolbarItemOrder.Primary,
@@ -244,9 +244,9 @@ namespace Mobile.Core.Views
 		        CommandParameter = this
 		    };
 		    // DoneCommand receives the page itself as its parameter.
-		    scanButton.SetBinding(MenuItem.CommandProperty, "DoneCommand");
+		    doneButton.SetBinding(MenuItem.CommandProperty, "DoneCommand");
 
-	        ToolbarItems.Add(scanButton);
+	        ToolbarItems.Add(doneButton);
 		}
 	}
 }

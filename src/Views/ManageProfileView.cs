@@ -105,7 +105,7 @@ namespace Mobile.Core.Views
                 ToolbarItems.Remove(doneItem);
             }
 
-            var scanButton = new ToolbarItem
+            var doneButton = new ToolbarItem
             {
                 Text = Mobile.Core.Resources.Labels.Done,
                 Order = ToolbarItemOrder.Primary,
@@ -113,9 +113,9 @@ namespace Mobile.Core.Views
                 CommandParameter = this
             };
             // DoneCommand receives the page itself as its parameter.
-            scanButton.SetBinding(MenuItem.CommandProperty, "DoneCommand");
+            doneButton.SetBinding(MenuItem.CommandProperty, "DoneCommand");
 
-            ToolbarItems.Add(scanButton);
+            ToolbarItems.Add(doneButton);
         }
 
         protected override void OnDisappearing()

@@ -98,7 +98,7 @@ namespace Mobile.Core.Views
                 Spacing = 0
             };
 
-            var divider = new ScrollView()
+            var itemListScroll = new ScrollView()
             {
                 IsClippedToBounds = true,
                 BackgroundColor = App.Colors.Divider,
@@ -106,7 +106,7 @@ namespace Mobile.Core.Views
                 Content = ItemList()
             };
 
-            layout.Children.Add(divider);
+            layout.Children.Add(itemListScroll);
 
             // The list starts just below the header and fills the rest of the page. For example, a
             // 640-tall page with an 80-tall header puts the list at Y 80 with height 560.
@@ -287,15 +287,15 @@ namespace Mobile.Core.Views
             {
                 // Looks the row up again by ClassId at tap time. If the row is already gone, the
                 // lookup gives null and the tap does nothing.
-                var _view = ItemListLayout.Children.FirstOrDefault(view => view.ClassId == item.ID.ToString());
+                var row = ItemListLayout.Children.FirstOrDefault(view => view.ClassId == item.ID.ToString());
 
-                if (_view != null)
+                if (row != null)
                 {
                     // The scale is not awaited, so it runs alongside the 500 ms fade. The row is
                     // removed only after the fade finishes.
-                    _view.ScaleTo(0.5, 500, Easing.CubicOut);
-                    await _view.FadeTo(0,500, Easing.CubicOut);
-                    ItemListLayout.Children.Remove(_view);
+                    row.ScaleTo(0.5, 500, Easing.CubicOut);
+                    await row.FadeTo(0,500, Easing.CubicOut);
+                    ItemListLayout.Children.Remove(row);
                     // Makes the remaining rows reflow into the freed space straight away.
                     ItemListLayout.ForceLayout();
                 }

@@ -72,12 +72,12 @@ namespace Mobile.Core.Views
 				((ListView)sender).SelectedItem = null;
 
 				// Tapped items that are not a CompanyNewsItem are ignored.
-				var orderSummary = e.Item as CompanyNewsItem;
-				if (orderSummary != null)
+				var newsItem = e.Item as CompanyNewsItem;
+				if (newsItem != null)
 				{
 					// Pushes onto the stack that MasterView assigns to App.Navigation, so back
 					// returns to this list.
-					await App.Navigation.PushAsync(new NewsDetailView(orderSummary.CompanyNewsItemID));
+					await App.Navigation.PushAsync(new NewsDetailView(newsItem.CompanyNewsItemID));
 				}
 			};
 

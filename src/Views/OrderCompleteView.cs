@@ -46,12 +46,12 @@ namespace Mobile.Core.Views
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
 
-            var HitBox = new HitBox();
-            relativeLayout.Children.Add(HitBox,
+            var hitBox = new HitBox();
+            relativeLayout.Children.Add(hitBox,
                 Constraint.Constant(App.Layouts.Margin),
                 Constraint.Constant(App.Layouts.Margin),
-                Constraint.RelativeToParent((Parent) => Parent.Width - (App.Layouts.Margin * 2)),
-                Constraint.RelativeToParent((Parent) => Parent.Height - (App.Layouts.Margin * 2)));
+                Constraint.RelativeToParent((parent) => parent.Width - (App.Layouts.Margin * 2)),
+                Constraint.RelativeToParent((parent) => parent.Height - (App.Layouts.Margin * 2)));
             
             var OrderCompleteImage = new Image()
             {
@@ -61,10 +61,10 @@ namespace Mobile.Core.Views
             // The image starts one eighth of the hit box height down and is a third of it tall;
             // for a height of 600 that is y 75, height 200.
             relativeLayout.Children.Add(OrderCompleteImage,
-                Constraint.RelativeToView(HitBox, (parent, sibling) => sibling.X),
-                Constraint.RelativeToView(HitBox, (parent, sibling) => sibling.Height / 8),
-                Constraint.RelativeToView(HitBox, (parent, sibling) => sibling.Width),
-                Constraint.RelativeToView(HitBox, (parent, sibling) => sibling.Height / 3));
+                Constraint.RelativeToView(hitBox, (parent, sibling) => sibling.X),
+                Constraint.RelativeToView(hitBox, (parent, sibling) => sibling.Height / 8),
+                Constraint.RelativeToView(hitBox, (parent, sibling) => sibling.Width),
+                Constraint.RelativeToView(hitBox, (parent, sibling) => sibling.Height / 3));
 
             var YourOrderIsCompleteLabel = new Label()
             {
@@ -75,10 +75,10 @@ namespace Mobile.Core.Views
             // No height constraint, so the label keeps its measured height and the order number
             // below follows it.
             relativeLayout.Children.Add(YourOrderIsCompleteLabel,
-                Constraint.RelativeToView(HitBox, (parent, sibling) => sibling.X),
+                Constraint.RelativeToView(hitBox, (parent, sibling) => sibling.X),
                 Constraint.RelativeToView(OrderCompleteImage,
                     (parent, sibling) => sibling.Y + sibling.Height + App.Layouts.Margin),
-                Constraint.RelativeToView(HitBox, (parent, sibling) => sibling.Width));
+                Constraint.RelativeToView(hitBox, (parent, sibling) => sibling.Width));
 
             // OrderID is the single format argument; the text joins the Order label, a space and
             // OrderIDFormat.
@@ -99,10 +99,10 @@ namespace Mobile.Core.Views
             // The y constraint subtracts the fixed 48 height so the button's bottom edge meets the
             // bottom of the hit box.
             relativeLayout.Children.Add(CreateNewOrderButton,
-                Constraint.RelativeToView(HitBox, (parent, sibling) => sibling.X),
-                Constraint.RelativeToView(HitBox,
+                Constraint.RelativeToView(hitBox, (parent, sibling) => sibling.X),
+                Constraint.RelativeToView(hitBox,
                     (parent, sibling) => sibling.Y + sibling.Height - 48),
-                Constraint.RelativeToView(HitBox, (parent, sibling) => sibling.Width),
+                Constraint.RelativeToView(hitBox, (parent, sibling) => sibling.Width),
                 Constraint.Constant(48));
             
             Content = relativeLayout;

@@ -469,26 +469,26 @@ namespace Mobile.Core.Views
             // city/state/zip order.
             layout.Children.Add(() =>
             {
-                var linkableLayout = new Label();
-                linkableLayout.SetBinding(Label.TextProperty, "Order.Recipient.FullName");
+                var label = new Label();
+                label.SetBinding(Label.TextProperty, "Order.Recipient.FullName");
 
-                return linkableLayout;
+                return label;
             });
 
             layout.Children.Add(() =>
             {
-                var linkableLayout = new Label();
-                linkableLayout.SetBinding(Label.TextProperty, "Order.Recipient.AddressDisplay");
+                var label = new Label();
+                label.SetBinding(Label.TextProperty, "Order.Recipient.AddressDisplay");
 
-                return linkableLayout;
+                return label;
             });
 
             layout.Children.Add(() =>
             {
-                var linkableLayout = new Label();
-                linkableLayout.SetBinding(Label.TextProperty, "Order.Recipient.CityStateZip");
+                var label = new Label();
+                label.SetBinding(Label.TextProperty, "Order.Recipient.CityStateZip");
 
-                return linkableLayout;
+                return label;
             });
 
             return layout;

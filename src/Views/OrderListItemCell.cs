@@ -6,6 +6,7 @@ using Mobile.Core.Converters;
 using Mobile.Core.Models;
 using Mobile.Core.Resources;
 using Xamarin.Forms;
+using OrderStatusType = TeltaLor.WebService.OrderStatusType;
 
 
 namespace Mobile.Core.Views
@@ -77,26 +78,26 @@ namespace Mobile.Core.Views
 			switch (order.OrderStatusID)
 			{
 				// Problem
-				case 0:
-				case 2:
-				case 3:
-				case 4:
+				case (int)OrderStatusType.Incomplete:
+				case (int)OrderStatusType.CCDeclined:
+				case (int)OrderStatusType.ACHDeclined:
+				case (int)OrderStatusType.Canceled:
 					icon.Source = "warning.png";
 					break;
 				// Pending
-				case 1:
-				case 5:
-				case 6:
-				case 10:
+				case (int)OrderStatusType.Pending:
+				case (int)OrderStatusType.CCPending:
+				case (int)OrderStatusType.ACHPending:
+				case (int)OrderStatusType.PendingInventory:
 					icon.Source = "pending.png";
 					break;
 				// Complete
-				case 7:
-				case 8:
+				case (int)OrderStatusType.Accepted:
+				case (int)OrderStatusType.Printed:
 					icon.Source = "success.png";
 					break;
 				// Shipped
-				case 9:
+				case (int)OrderStatusType.Shipped:
 					icon.Source = "shipped.png";
 					break;
 

@@ -82,7 +82,6 @@ namespace Mobile.Core.Views {
 	        menuItemDelete.SetBinding (MenuItem.CommandParameterProperty, new Binding ("."));
 
 	        menuItemDelete.Clicked += async (sender, e) => {
-		        var menuItem = ((MenuItem)sender);
 		        // Deletes by the bound MessageID, not by the menu item's CommandParameter.
 		        ViewModel.DeleteMessage (MessageID);
 	        };

@@ -68,7 +68,7 @@ namespace Mobile.Core.Views.Account
             {
                 Text = Labels.Done,
                 Order = ToolbarItemOrder.Primary,
-                Icon = (FileImageSource)"toolbar_check.png",
+                Icon = "toolbar_check.png",
                 CommandParameter = this
             };
 

@@ -49,7 +49,7 @@ namespace Mobile.Core.Views.Account
         {
             base.OnAuthenticatedAppearing();
 
-            var workingResult = await ViewModel.GetCountriesAsync();
+            await ViewModel.GetCountriesAsync();
 
             // The form is built only after the countries call has completed, so the country picker
             // is created once "Countries" has been loaded.
@@ -82,7 +82,7 @@ namespace Mobile.Core.Views.Account
 
         private void BuildUi()
         {
-            var table = new RelativeLayout
+            var relativeLayout = new RelativeLayout
                         {
                             BackgroundColor = Color.White,
                             HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -97,7 +97,7 @@ namespace Mobile.Core.Views.Account
                                  IsClippedToBounds = true
                              };
 
-            var stackTable = new StackLayout
+            var stackLayout = new StackLayout
                              {
                                  Padding = new Thickness(App.Layouts.Margin),
                                  Orientation = StackOrientation.Vertical,
@@ -109,36 +109,36 @@ namespace Mobile.Core.Views.Account
             // ------ start form -----
 
             // common fields
-            stackTable.Children.Add(NameOnAccountEntry());
+            stackLayout.Children.Add(NameOnAccountEntry());
 
             // Only the two bank account types get bank fields; every other type, including the
             // wallet types, gets the card fields.
             if (ViewModel.PaymentMethodType == PaymentMethodType.PrimaryBankAccount || ViewModel.PaymentMethodType == PaymentMethodType.NewBankAccount)
             {
-                stackTable.Children.Add(BankNameEntry);
-                stackTable.Children.Add(AccountNumberEntry);
-                stackTable.Children.Add(RoutingNumberEntry);
+                stackLayout.Children.Add(BankNameEntry);
+                stackLayout.Children.Add(AccountNumberEntry);
+                stackLayout.Children.Add(RoutingNumberEntry);
             }
             else
                 // else it must be creditcard
             {
-                stackTable.Children.Add(CardNumberEntry());
-                stackTable.Children.Add(ExpirationAndCvvEntry());
+                stackLayout.Children.Add(CardNumberEntry());
+                stackLayout.Children.Add(ExpirationAndCvvEntry());
             }
 
             // The billing address is shown for both bank accounts and cards.
-            stackTable.Children.Add(AddressEntry());
+            stackLayout.Children.Add(AddressEntry());
 
             // -------- end form ----------
 
-            scrollView.Content = stackTable;
+            scrollView.Content = stackLayout;
 
             // The scroll view is pinned at the origin and sized to the parent's full width and
             // height, so a form taller than the screen scrolls inside it.
-            table.Children.Add(scrollView, Constraint.Constant(0), Constraint.Constant(0), Constraint.RelativeToParent(parent => parent.Width),
+            relativeLayout.Children.Add(scrollView, Constraint.Constant(0), Constraint.Constant(0), Constraint.RelativeToParent(parent => parent.Width),
                 Constraint.RelativeToParent(parent => parent.Height));
 
-            Content = table;
+            Content = relativeLayout;
         }
 
         private View AddressEntry()

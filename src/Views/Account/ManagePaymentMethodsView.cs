@@ -100,11 +100,11 @@ namespace Mobile.Core.Views.Account
                     var paymentMethod = e.Item as IPaymentMethod;
 
                     // Need a view model
-                    var viewModelForAddress = ViewModel.GetListViewCellViewModel(paymentMethod);
+                    var paymentMethodViewModel = ViewModel.GetListViewCellViewModel(paymentMethod);
                     // No editor is pushed when the view model supplies none for this item.
-                    if (viewModelForAddress != null)
+                    if (paymentMethodViewModel != null)
                     {
-                        await App.Navigation.PushAsync(new ManagePaymentMethodView(viewModelForAddress));
+                        await App.Navigation.PushAsync(new ManagePaymentMethodView(paymentMethodViewModel));
                     }
                 }
                 catch (Exception ex)

@@ -84,7 +84,7 @@ namespace Mobile.Core.Views.Events
                 Spacing = 0
             };
 
-            var listViews = new List<View>
+            var rows = new List<View>
             {
                 Description(),
                 When(),
@@ -94,9 +94,9 @@ namespace Mobile.Core.Views.Events
 
             // Separators go only between rows, never before the first. Four rows give three
             // separators.
-            for (int i = 0; i < listViews.Count; i++)
+            for (int i = 0; i < rows.Count; i++)
             {
-                var view = listViews[i];
+                var view = rows[i];
 
                 if (i > 0)
                 {
@@ -114,13 +114,13 @@ namespace Mobile.Core.Views.Events
             // platforms get Edit as primary and Delete in the secondary menu.
             if (Device.OS == TargetPlatform.iOS && ViewModel.CustomerId == App.Identity.CustomerID)
             {
-                var btnEvent = new ToolbarItem
+                var btnEdit = new ToolbarItem
                 {
                     Text = Labels.Edit
                 };
-                btnEvent.Clicked += OnEditItem;
+                btnEdit.Clicked += OnEditItem;
 
-                ToolbarItems.Add(btnEvent);
+                ToolbarItems.Add(btnEdit);
             }
             else if (ViewModel.CustomerId == App.Identity.CustomerID)
             {

@@ -19,19 +19,19 @@ namespace Mobile.Core.Views.Account.Cells
 
             // A null context casts to null, both type checks below fail, and the cell shows an
             // empty layout; a non-null context that isn't an IPaymentMethod throws here.
-            var product = (IPaymentMethod)BindingContext;
+            var paymentMethod = (IPaymentMethod)BindingContext;
 
             var layout = new ListItemLayout();
             var content = new List<View>();
             // The CreditCard and BankAccount branches are independent checks. Any other payment
             // method type gets neither an icon nor content.
-            if (product is CreditCard)
+            if (paymentMethod is CreditCard)
             {
                 layout.PrimaryIcon = new Image { Source = "icon_creditcard.png" };
 
                 // A complete item lists its stored details. An incomplete one shows only a
                 // tap-to-add prompt above its type.
-                if (product.IsComplete)
+                if (paymentMethod.IsComplete)
                 {
                     // These paths bind against the cell's BindingContext, so the labels show the
                     // item's own property values.
@@ -61,11 +61,11 @@ namespace Mobile.Core.Views.Account.Cells
                 layout.PrimaryContent = content;
             }
 
-            if (product is BankAccount)
+            if (paymentMethod is BankAccount)
             {
                 layout.PrimaryIcon = new Image { Source = "icon_bank.png" };
 
-                if (product.IsComplete)
+                if (paymentMethod.IsComplete)
                 {
                     content.Add(App.Controls.PrimaryContentLabel().Bind(Label.TextProperty, "BankName"));
                     content.Add(App.Controls.PrimaryContentLabel().Bind(Label.TextProperty, "AccountNumber"));
