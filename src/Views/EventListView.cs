@@ -378,17 +378,17 @@ namespace Mobile.Core.Views
                 HasShadow = false,
             };
 
-			// Rule 1: My Order
+			// Rule 1: my event
 			if (App.Identity.CustomerID == item.CustomerID)
 			{
 				eventArea.BackgroundColor = Color.FromHex("ff8c00");
 			}
-			// Rule 2: Corporate Order
+			// Rule 2: a corporate event
 			else if (App.SolneniaApiConfiguration.CorporateCustomerId == item.CustomerID)
 			{
 				eventArea.BackgroundColor = Color.FromHex("0099ff");
 			}
-			// Rule 3: Other Distributor Order
+			// Rule 3: another distributor's event
 			else if (App.SolneniaApiConfiguration.CorporateCustomerId != item.CustomerID && App.Identity.CustomerID != item.CustomerID)
 			{
 				eventArea.BackgroundColor = Color.FromHex("58b058");
