@@ -11,7 +11,7 @@ namespace Mobile.Core.Controls
 		/// </summary>
 		public static readonly BindableProperty StrokeColorProperty = BindableProperty.Create<CircleImage, Color> (p => p.StrokeColor, Color.Transparent);
 
-		public static readonly BindableProperty StrokeThicknessProperty = BindableProperty.Create<CircleImage, double> (p => p.StrokeThickness, 0.0f);
+		public static readonly BindableProperty StrokeThicknessProperty = BindableProperty.Create<CircleImage, double> (p => p.StrokeThickness, 0.0);
 
 		public Color StrokeColor {
 			get {

@@ -61,8 +61,7 @@ namespace Mobile.Core.Controls
         /// </summary>
         public Label SubheaderLabel(string text)
         {
-            var label = ContentLabel(text, App.Fonts.Heading6, App.Colors.Primary, 0, false);
-            return label;
+            return ContentLabel(text, App.Fonts.Heading6, App.Colors.Primary, 0, false);
         }
 
         /// <summary>

@@ -139,30 +139,26 @@ namespace Mobile.Core.Controls
 
         protected virtual async void OnFloatLabelSelectedIndexChanged(object sender, EventArgs e)
         {
-            // get the controls that make up the float label control
-            var parent = _picker;
-            var element = _label;
-
             // Setting Padding in the constructor lays the frame out before the caption exists.
-            if (parent == null || element == null)
+            if (_picker == null || _label == null)
                 return;
 
             // -1 is the default index and means nothing is chosen.
             if (SelectedIndex != -1)
             {
                 // show the label above the picker control
-                element.FadeTo(1, 200, Easing.SinOut);
+                _label.FadeTo(1, 200, Easing.SinOut);
                 // FadeTo is not awaited, so the fade and the slide run together over the same 200
                 // ms. The lift is 12 on iOS and Android and 10 on Windows Phone.
-                await element.TranslateTo(parent.X, parent.Y - Device.OnPlatform(12, 12, 10), 200, Easing.SinOut);
+                await _label.TranslateTo(_picker.X, _picker.Y - Device.OnPlatform(12, 12, 10), 200, Easing.SinOut);
             }
             else
             {
                 // hide the label below the picker control
-                element.FadeTo(0, 200, Easing.SinIn);
+                _label.FadeTo(0, 200, Easing.SinIn);
                 // Translation is relative to the label's own slot at the top of the stack, so
                 // moving it by the picker's Y lays it over the picker.
-                await element.TranslateTo(parent.X, parent.Y, 200, Easing.SinIn);
+                await _label.TranslateTo(_picker.X, _picker.Y, 200, Easing.SinIn);
             }
         }
     }

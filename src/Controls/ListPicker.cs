@@ -158,22 +158,20 @@ namespace Mobile.Core.Controls
 
                     if (newvalue != null)
                     {
-                        var items = newvalue;
-
-                        foreach (var item in items)
+                        foreach (var item in newvalue)
                         {
                             picker.Items.Add(item.Description);
                         }
 
                         // This keeps the current SelectedValue across a source change. A null Value
                         // matches only a null SelectedValue.
-                        var itemsource = items.FirstOrDefault(c => object.Equals(c.Value, picker.SelectedValue));
+                        var match = newvalue.FirstOrDefault(c => object.Equals(c.Value, picker.SelectedValue));
                         var selectedIndex = 0;
-                        if (itemsource != null)
+                        if (match != null)
                         {
                             // The index is the matched item's own position, so duplicate
                             // descriptions still select the matched item.
-                            selectedIndex = items.IndexOf(itemsource);
+                            selectedIndex = newvalue.IndexOf(match);
                         }
 
                         // With no match, the first entry is selected. Any index change then fills

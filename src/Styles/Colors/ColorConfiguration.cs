@@ -51,11 +51,11 @@ namespace Mobile.Core.Styles.Colors
             return color.Darken(0.4);
         }
 
-        public static Color Darken(this ColorConfiguration color, double inverval = 0.1)
+        public static Color Darken(this ColorConfiguration color, double interval = 0.1)
         {
             // We're using a negative value here because since the luminosity is between 0-1,
             // a negative is needed to make the Color's luminosity "darker".
-            return color.Color.AddLuminosity(-inverval);
+            return color.Color.AddLuminosity(-interval);
         }
 
         public static Color Light(this ColorConfiguration color)
@@ -73,11 +73,11 @@ namespace Mobile.Core.Styles.Colors
             return color.Lighten(0.4);
         }
 
-        public static Color Lighten(this ColorConfiguration color, double inverval = 0.1)
+        public static Color Lighten(this ColorConfiguration color, double interval = 0.1)
         {
             // Since the luminosity is between 0-1,
             // a positive value is needed to make the Color's luminosity "brighter".
-            return color.Color.AddLuminosity(inverval);
+            return color.Color.AddLuminosity(interval);
         }
     }
 
