@@ -367,7 +367,7 @@ namespace Mobile.Stubs.Phone
             if (app != null)
             {
                 Guard(() => EnablePlatform(app));
-                foreach (var modal in app.MainPage?.Navigation.ModalStack ?? (IReadOnlyList<Page>)new Page[0])
+                foreach (var modal in app.MainPage?.Navigation.ModalStack ?? new Page[0])
                     Guard(() => EnablePlatform(modal));
             }
 

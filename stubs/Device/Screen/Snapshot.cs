@@ -92,13 +92,12 @@ namespace Mobile.Stubs.Phone
             foreach (var notification in Platform.Notifications)
             {
                 _lines.Add("notification: " + Clean(notification.Title) + (string.IsNullOrEmpty(notification.Text) ? "" : " - " + Clean(notification.Text)));
-                var n = notification;
                 _targets.Add(new Target
                 {
                     Kind = "notification",
                     Names = { notification.Title, notification.Text, "notification" },
                     Label = "notification " + notification.Title,
-                    Tap = () => { Platform.RemoveNotification(n); n.OnTap?.Invoke(); }
+                    Tap = () => { Platform.RemoveNotification(notification); notification.OnTap?.Invoke(); }
                 });
             }
 
@@ -140,14 +139,12 @@ namespace Mobile.Stubs.Phone
                 }
                 else if (p is MultiPage<Page> multi)
                 {
-                    var tabbed = multi;
                     var tabs = new List<string>();
                     foreach (var child in multi.Children)
                     {
                         var title = string.IsNullOrEmpty(child.Title) ? child.GetType().Name : child.Title;
                         tabs.Add(child == multi.CurrentPage ? "[*" + Clean(title) + "*]" : "[" + Clean(title) + "]");
-                        var c = child;
-                        _targets.Add(new Target { Kind = "tab", Names = { title }, Label = "tab " + title, Tap = () => tabbed.CurrentPage = c });
+                        _targets.Add(new Target { Kind = "tab", Names = { title }, Label = "tab " + title, Tap = () => multi.CurrentPage = child });
                     }
                     tabLines.Add("tabs: " + string.Join(" ", tabs));
                     p = multi.CurrentPage;
