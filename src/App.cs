@@ -41,7 +41,7 @@ namespace Mobile.Core
             // checked again before the app opens.
             MessagingCenter.Subscribe<Identity>(this, "Authenticated", identity => Sqlite.SaveIdentity(identity));
             Identity = Sqlite.GetIdentity();
-            MainPage = Identity != null ? (Page)new ReauthenticateView() : new LoginView();
+            MainPage = Identity != null ? new ReauthenticateView() : new LoginView();
         }
     }
 

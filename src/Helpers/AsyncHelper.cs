@@ -42,7 +42,7 @@ namespace Mobile.Core.Helpers
                 var finished = await Task.WhenAny(task, Task.Delay(milliseconds, cancellation.Token)).ConfigureAwait(false);
                 if (finished != task)
                 {
-                    var ignored = task.ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted);
+                    _ = task.ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted);
                     throw new TimeoutException(string.Format("The operation did not finish within {0} ms.", milliseconds));
                 }
 

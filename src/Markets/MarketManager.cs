@@ -1,7 +1,3 @@
-using TeltaLor;
-using Mobile.Core.Models;
-using Mobile.Core.Services;
-
 namespace Mobile.Core.Markets
 {
     /// <summary>
@@ -20,8 +16,8 @@ namespace Mobile.Core.Markets
         {
             // You could add custom logic to handle more countries here.
             return (country == "US")
-                ? (IMarket)new UnitedStatesMarket()
-                : (IMarket)new UnitedStatesMarket();
+                ? new UnitedStatesMarket()
+                : new UnitedStatesMarket();
         }
 
         #endregion

@@ -27,22 +27,22 @@ namespace Mobile.Core.Markets
         {
             public int WarehouseID
             {
-                get { return 1; }
+                get { return Warehouses.Default; }
             }
 
             public string CurrencyCode
             {
-                get { return "usd"; }
+                get { return CurrencyCodes.DollarsUS; }
             }
 
             public int PriceTypeID
             {
-                get { return 3; }
+                get { return PriceTypes.PreferredWholesale; }
             }
 
             public int LanguageID
             {
-                get { return 0; }
+                get { return Languages.English; }
             }
 
             public string DefaultCountryCode

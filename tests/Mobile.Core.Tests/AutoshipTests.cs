@@ -226,7 +226,7 @@ namespace Mobile.Core.Tests
                 Assert.Contains("== < Checkout ==", screen);
                 Assert.Contains("> Payment method | Card ending in 1881", screen);
 
-                var card = (JObject)app.Stored(s => s.Extras["Billing"]["11"]["PrimaryCreditCard"]);
+                var card = app.Stored(s => s.Extras["Billing"]["11"]["PrimaryCreditCard"]);
                 Assert.StartsWith("TOK1881", (string)card["CreditCardToken"]);
                 Assert.Equal(3, (int)card["ExpirationMonth"]);
                 Assert.Equal(2029, (int)card["ExpirationYear"]);

@@ -31,7 +31,7 @@ namespace Mobile.Core.Tests
 
                 await App.DataService.LoginAsync("anna", "Sunrise-2024", CancellationToken.None);
                 Assert.Equal(1, App.Identity.CustomerID);
-                Assert.Equal(1, App.Identity.CustomerTypeID);
+                Assert.Equal(CustomerTypes.IBO, App.Identity.CustomerTypeID);
                 Assert.Equal("en-US", App.Identity.Market.CultureCode);
                 Assert.True(await App.DataService.IsAuthenticatedAsync());
 
@@ -207,8 +207,8 @@ namespace Mobile.Core.Tests
             {
                 var first = await App.DataService.GetDownlineRankScores(1, 1, 2);
                 var second = await App.DataService.GetDownlineRankScores(1, 2, 2);
-                var weekly = await App.DataService.GetCustomerPeriodsAsync(new List<Period> { new Period { PeriodTypeID = 1, PeriodID = 506 } });
-                var monthly = await App.DataService.GetCustomerPeriodsAsync(new List<Period> { new Period { PeriodTypeID = 2, PeriodID = 205 } });
+                var weekly = await App.DataService.GetCustomerPeriodsAsync(new List<Period> { new Period { PeriodTypeID = PeriodType.Weekly, PeriodID = 506 } });
+                var monthly = await App.DataService.GetCustomerPeriodsAsync(new List<Period> { new Period { PeriodTypeID = PeriodType.Monthly, PeriodID = 205 } });
 
                 Assert.Equal(2, second.Length);
                 Assert.Empty(first.Select(c => c.CustomerID).Intersect(second.Select(c => c.CustomerID)));
@@ -223,8 +223,8 @@ namespace Mobile.Core.Tests
             using (await SignedInAsync())
             {
                 var ranks = await App.DataService.GetRanksAsync();
-                var volumes = await App.DataService.GetCustomerVolumesAsync(1, 2);
-                var paidRank = await App.DataService.GetCustomerPaidRankAsync(1, 2);
+                var volumes = await App.DataService.GetCustomerVolumesAsync(1, PeriodType.Monthly);
+                var paidRank = await App.DataService.GetCustomerPaidRankAsync(1, PeriodType.Monthly);
 
                 Assert.Equal(new[] { "Associate", "Bronze", "Silver", "Gold", "Platinum", "Diamond" }, ranks.Select(c => c.RankDescription));
                 Assert.Equal(180m, volumes.Volume5);
